@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+public class AuthorizationResponce : LanrolinCloudApiResponse<Dictionary<string, string>>
+{
+
+}

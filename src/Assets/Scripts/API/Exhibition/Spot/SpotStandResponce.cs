@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+public class SpotStandsResponce : LanrolinCloudApiResponse<List<StandData>>
+{
+
+}

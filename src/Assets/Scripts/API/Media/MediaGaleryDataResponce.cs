@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+public class MediaGaleryDataResponce : LanrolinCloudApiResponse<List<MediaObject2D>>
+{
+
+}

@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+public class MediaGaleryListResponce : LanrolinCloudApiResponse<List<MediaGalery2D>>
+{
+
+}

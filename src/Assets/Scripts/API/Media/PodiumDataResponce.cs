@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+public class PodiumDataResponce : LanrolinCloudApiResponse<List<MediaObject3D>>
+{
+
+}

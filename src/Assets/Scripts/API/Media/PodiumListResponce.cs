@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+public class PodiumsListResponce : LanrolinCloudApiResponse<List<MediaGalery3D>>
+{
+
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public abstract class PlayerOnTriggerExecutableBehaviour : MonoBehaviour
+{
+    public abstract void OnTriggerEnterExecute();
+    public abstract void OnTriggerExitExecute();
+}

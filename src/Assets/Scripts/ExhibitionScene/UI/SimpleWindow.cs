@@ -1,0 +1,15 @@
+public class SimpleWindow : UICanvasWindow
+{
+    public void SetActiveWindow(bool value)
+    {
+        if (value)
+        {
+            OpenWindow();
+        }
+        else
+        {
+            CloseWindow();
+
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+[RequireComponent(typeof(IPointerHoverUiHandler))]
+public class UiCursorHoverReactor : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
+{
+    private IPointerHoverUiHandler _hoverHandler;
+
+    private void Start()
+    {
+        _hoverHandler = GetComponent<IPointerHoverUiHandler>();
+    }
+    public void OnPointerEnter(PointerEventData eventData)
+    {
+        _hoverHandler?.SetPointerOnUIStatus(true);
+    }
+
+    public void OnPointerExit(PointerEventData eventData)
+    {
+        _hoverHandler?.SetPointerOnUIStatus(false);
+    }
+}

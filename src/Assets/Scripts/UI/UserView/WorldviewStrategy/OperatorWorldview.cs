@@ -1,0 +1,49 @@
+using UnityEngine;
+
+public class OperatorWorldview : FirstPersonWorldview
+{
+    protected float _accumulatedVerticalAngleDelta = 0;
+
+    public override void OnFrameUpdate()
+    {
+        if (_boostEnabled)
+        {
+            this._accelerationPercent +=  Time.deltaTime * this._boostMultiplayer;
+            if (this._accelerationPercent > 1)
+            {
+                this._accelerationPercent = 1;
+            }
+        }
+        else
+        {
+            this._accelerationPercent -=  Time.deltaTime * this._boostMultiplayer;
+            if (this._accelerationPercent < 0)
+            {
+                this._accelerationPercent = 0;
+            }
+        }
+        var moveDir = _cameraTargetOwner.Owner.TransformDirection(this._currenInputDirection);  
+        _cameraTargetOwner.OwnerMoveBehaviour.ApplyMove(moveDir,this._currenInputDirection, this._accelerationPercent);
+        _cameraTargetOwner.OwnerMoveBehaviour.ApplyTurn(Quaternion.Euler(this._accumulatedVerticalAngleDelta, this._accumulatedHorizontalAngleDelta, 0f));
+        this._accumulatedHorizontalAngleDelta = 0;
+        this._accumulatedVerticalAngleDelta = 0;
+    }
+
+    public override void ApplyLookChange(Vector2 value)
+    {
+        var tempVerticalAngle = this._verticalAngle + value.y * (this._invertY ? -1 : 1);
+        this._accumulatedVerticalAngleDelta = ClampAngle(tempVerticalAngle, -360, 360);
+        var accumulatedHorizontalTempTestAle = this._accumulatedHorizontalAngleDelta + value.x;
+        this._accumulatedHorizontalAngleDelta = ClampAngle(accumulatedHorizontalTempTestAle, -360, 360);
+    }
+
+    public override void ApplyVerticalDirectionChange(float direction)
+    {
+        this._currenInputDirection = new Vector3(this._currenInputDirection.x, direction, this._currenInputDirection.z);
+    }
+
+    public override void ApplyHorizontalDirectionChange(Vector2 direction)
+    {
+        this._currenInputDirection = new Vector3(direction.x, this._currenInputDirection.y, direction.y);
+    }
+}

@@ -1,0 +1,7 @@
+public class ThirdPersonWorldview : FirstPersonWorldview
+{
+    public override void ApplyZoom(float value)
+    {
+        this._cameraManager.ApplyZoom(value);
+    }
+}
