@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System;
 using System.Threading.Tasks;
 using System.Diagnostics;
-using CloudEntity;
+using static CloudEntity;
 using System.Runtime.CompilerServices;
 
 using Debug = UnityEngine.Debug;

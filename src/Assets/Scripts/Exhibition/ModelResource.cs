@@ -2,9 +2,7 @@ using System.Threading.Tasks;
 using UnityEngine;
 using TriLibCore;
 using TriLibCore.Interfaces;
-using TriLibCore.General;
 using Numba.Awaiting;
-using Numba.Utils;
 using UnityEngine.Networking;
  
 using LanrolinSDK;

@@ -5,8 +5,6 @@ using System.Threading.Tasks;
 using Numba.Awaiting;
 using UnityEngine;
 using UnityEngine.Networking;
-using YoutubePlayer;
-using YoutubePlayer.Models;
 
 public enum EMediaResourceType
 {

@@ -1,4 +1,4 @@
-using CloudEntity;
+using static CloudEntity;
 using System.Collections.Generic;
 
 using UnityEngine;

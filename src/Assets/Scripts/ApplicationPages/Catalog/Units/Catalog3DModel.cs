@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.IO;
 
 using TriLibCore;
+using TriLibCore.Interfaces;
 
 public class CatalogModel
 {
