@@ -166,11 +166,22 @@ namespace UnityStandIn
         {
             string key = path + "|" + type.FullName;
             if (_resources.TryGetValue(key, out Object cached) && cached != null) return cached;
-            Object result = _resourceBuilders.TryGetValue(path, out Func<Object> build) ? build() : null;
+            Object result = _resourceBuilders.TryGetValue(path, out Func<Object> build) ? build() : ShippedFile(path, type);
             if (result is GameObject built && typeof(Component).IsAssignableFrom(type)) result = built.GetComponent(type);
             if (result == null || !type.IsInstanceOfType(result)) result = Placeholder(path, type);
             _resources[key] = result;
             return result;
+        }
+
+        /// <summary>A text or binary asset that ships in a Resources folder beside the program (Resources/path.*).</summary>
+        static Object ShippedFile(string path, Type type)
+        {
+            if (!type.IsAssignableFrom(typeof(TextAsset))) return null;
+            string folder = System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", System.IO.Path.GetDirectoryName(path) ?? "");
+            string file = System.IO.Directory.Exists(folder)
+                ? System.IO.Directory.GetFiles(folder, System.IO.Path.GetFileName(path) + ".*").FirstOrDefault()
+                : null;
+            return file == null ? null : new TextAsset(System.IO.File.ReadAllBytes(file)) { name = path };
         }
 
         static Object Placeholder(string path, Type type)
@@ -507,7 +518,11 @@ namespace UnityStandIn
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
             {
                 var list = (IList)Activator.CreateInstance(type);
-                foreach (object item in (IList)value) list.Add(CloneValue(item, map));
+                foreach (object item in (IList)value)
+                {
+                    object cloned = CloneValue(item, map);
+                    if (cloned != null || item is not Delegate) list.Add(cloned);
+                }
                 return list;
             }
             if (SerializedFields.IsSerializableClass(type) || type.Assembly == typeof(Object).Assembly && !(type.Namespace ?? "").StartsWith("System"))
@@ -529,8 +544,11 @@ namespace UnityStandIn
         static Delegate RemapDelegate(Delegate d, Dictionary<object, object> map)
         {
             Delegate result = null;
+            // as in Unity only the listeners a scene or prefab could hold (methods of objects, or static ones) are cloned;
+            // the ones code added (closures) stay with the original
             foreach (Delegate single in d.GetInvocationList())
             {
+                if (single.Target != null && single.Target is not Object) continue;
                 Delegate part = single.Target is Object target && map.TryGetValue(target, out object mapped)
                     ? Delegate.CreateDelegate(single.GetType(), mapped, single.Method)
                     : single;

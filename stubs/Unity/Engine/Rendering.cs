@@ -45,6 +45,16 @@ namespace UnityEngine
         public LightType type = LightType.Point;
     }
 
+    public class TextAsset : Object
+    {
+        readonly byte[] _bytes;
+        public TextAsset() : this("") { }
+        public TextAsset(string text) { _bytes = System.Text.Encoding.UTF8.GetBytes(text ?? ""); }
+        internal TextAsset(byte[] bytes) { _bytes = bytes; }
+        public string text => System.Text.Encoding.UTF8.GetString(_bytes);
+        public byte[] bytes => _bytes;
+    }
+
     public class Shader : Object
     {
         public static Shader Find(string name) => new Shader { name = name };

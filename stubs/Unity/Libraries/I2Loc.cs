@@ -1,5 +1,5 @@
 // Stand-in for I2 Localization's LocalizationManager: its terms come from the terms file that ships with the main code
-// (I2Languages.json beside the program: {"languages": [...], "terms": {"Term": ["text in language 1", ...]}}).
+// (Resources/I2Languages.json beside the program: {"languages": [...], "terms": {"Term": ["text in language 1", ...]}}).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,7 +25,7 @@ namespace I2.Loc
             get
             {
                 if (_file != null) return _file;
-                string path = Path.Combine(AppContext.BaseDirectory, FileName);
+                string path = Path.Combine(AppContext.BaseDirectory, "Resources", FileName);
                 _file = System.IO.File.Exists(path) ? JsonConvert.DeserializeObject<TermsFile>(System.IO.File.ReadAllText(path)) : new TermsFile();
                 return _file;
             }

@@ -322,7 +322,7 @@ namespace VivoxUnity
         public void EndSetActiveDevice(IAsyncResult result) => Completed.End(result);
     }
 
-    internal sealed class TextMessage : IChannelTextMessage, IDirectedTextMessage
+    internal sealed class ChannelMessage : IChannelTextMessage, IDirectedTextMessage
     {
         public AccountId Sender { get; set; }
         public string Message { get; set; }
@@ -418,7 +418,7 @@ namespace VivoxUnity
 
         internal void Joined(AccountId account) => ParticipantMap.Add(account.ToString(), new Participant(this, account, account.Equals(Account)));
         internal void Left(AccountId account) => ParticipantMap.Remove(account.ToString());
-        internal void Received(AccountId sender, string message) => _messages.Enqueue(new TextMessage { Sender = sender, Message = message, ChannelSession = this });
+        internal void Received(AccountId sender, string message) => _messages.Enqueue(new ChannelMessage { Sender = sender, Message = message, ChannelSession = this });
         internal void SpeakingChanged(AccountId account, bool speaking)
         {
             if (ParticipantMap.TryGetValue(account.ToString(), out IParticipant p)) ((Participant)p).SpeechDetected = speaking;
@@ -498,7 +498,7 @@ namespace VivoxUnity
         }
         public void EndSendDirectedMessage(IAsyncResult result) => Completed.End(result);
 
-        internal void ReceivedDirected(AccountId sender, string message) => _directed.Enqueue(new TextMessage { Sender = sender, Message = message });
+        internal void ReceivedDirected(AccountId sender, string message) => _directed.Enqueue(new ChannelMessage { Sender = sender, Message = message });
         internal void DirectedFailed(AccountId target) => _failed.Enqueue(new FailedMessage { Sender = target, RequestId = Guid.NewGuid().ToString(), StatusCode = 404 });
         internal IEnumerable<ChannelSession> Channels => _channels.Cast<ChannelSession>();
     }

@@ -25,7 +25,7 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         List<UnityAction> _listeners = new List<UnityAction>();
-        public void AddListener(UnityAction call) { _listeners.Add(call); ListenerCount = _listeners.Count; }
+        public void AddListener(UnityAction call) { if (!_listeners.Contains(call)) _listeners.Add(call); ListenerCount = _listeners.Count; }
         public void RemoveListener(UnityAction call) { _listeners.Remove(call); ListenerCount = _listeners.Count; }
         public void RemoveAllListeners() { _listeners.Clear(); ListenerCount = 0; }
         public void Invoke() { foreach (UnityAction call in _listeners.ToList()) call(); }
@@ -35,7 +35,7 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
-        public void AddListener(UnityAction<T0> call) { _listeners.Add(call); ListenerCount = _listeners.Count; }
+        public void AddListener(UnityAction<T0> call) { if (!_listeners.Contains(call)) _listeners.Add(call); ListenerCount = _listeners.Count; }
         public void RemoveListener(UnityAction<T0> call) { _listeners.Remove(call); ListenerCount = _listeners.Count; }
         public void RemoveAllListeners() { _listeners.Clear(); ListenerCount = 0; }
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> call in _listeners.ToList()) call(arg0); }
@@ -45,7 +45,7 @@ namespace UnityEngine.Events
     public class UnityEvent<T0, T1> : UnityEventBase
     {
         List<UnityAction<T0, T1>> _listeners = new List<UnityAction<T0, T1>>();
-        public void AddListener(UnityAction<T0, T1> call) { _listeners.Add(call); ListenerCount = _listeners.Count; }
+        public void AddListener(UnityAction<T0, T1> call) { if (!_listeners.Contains(call)) _listeners.Add(call); ListenerCount = _listeners.Count; }
         public void RemoveListener(UnityAction<T0, T1> call) { _listeners.Remove(call); ListenerCount = _listeners.Count; }
         public void RemoveAllListeners() { _listeners.Clear(); ListenerCount = 0; }
         public void Invoke(T0 arg0, T1 arg1) { foreach (UnityAction<T0, T1> call in _listeners.ToList()) call(arg0, arg1); }
@@ -55,7 +55,7 @@ namespace UnityEngine.Events
     public class UnityEvent<T0, T1, T2> : UnityEventBase
     {
         List<UnityAction<T0, T1, T2>> _listeners = new List<UnityAction<T0, T1, T2>>();
-        public void AddListener(UnityAction<T0, T1, T2> call) { _listeners.Add(call); ListenerCount = _listeners.Count; }
+        public void AddListener(UnityAction<T0, T1, T2> call) { if (!_listeners.Contains(call)) _listeners.Add(call); ListenerCount = _listeners.Count; }
         public void RemoveListener(UnityAction<T0, T1, T2> call) { _listeners.Remove(call); ListenerCount = _listeners.Count; }
         public void RemoveAllListeners() { _listeners.Clear(); ListenerCount = 0; }
         public void Invoke(T0 arg0, T1 arg1, T2 arg2) { foreach (UnityAction<T0, T1, T2> call in _listeners.ToList()) call(arg0, arg1, arg2); }

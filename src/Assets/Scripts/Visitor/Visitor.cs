@@ -363,7 +363,7 @@ public class Visitor : MonoBehaviour, IClickableObject, ICameraTargetOwner, ISit
             {
                 Singleton<ExhibitionBehaviour>.Instance.CommunicationProvider.LeaveConcreteZoneChannel();
                 _currentSubzone = null;
-                Singleton<ExhibitionBehaviour>.Instance.UI.ShowAllert(I2.Loc.LocalizationManager.GetTranslation("AllertWindow/ChangeChatChannel") + " " + zone.Name, allertShowingTime: 3f);
+                Singleton<ExhibitionBehaviour>.Instance.UI.ShowAllert(I2.Loc.LocalizationManager.GetTranslation("AllertWindow/ChangeChatChannel") + " " + zone.Name, duration: 3f);
             }
 
             Singleton<ExhibitionBehaviour>.Instance.OnLocalVisitorSwitchZoneState(zone.Id.ToString(), true);
@@ -377,7 +377,7 @@ public class Visitor : MonoBehaviour, IClickableObject, ICameraTargetOwner, ISit
             {
                 _currentSubzone = subzone;
                 Singleton<ExhibitionBehaviour>.Instance.CommunicationProvider.JoinToChannel(_currentSubzone.VoiceName, false);
-                Singleton<ExhibitionBehaviour>.Instance.UI.ShowAllert(I2.Loc.LocalizationManager.GetTranslation("AllertWindow/ChangeChatChannel") + " Meetingroom", allertShowingTime: 3f);
+                Singleton<ExhibitionBehaviour>.Instance.UI.ShowAllert(I2.Loc.LocalizationManager.GetTranslation("AllertWindow/ChangeChatChannel") + " Meetingroom", duration: 3f);
             }
         }
 

@@ -61,7 +61,7 @@ public class PodiumSettingsWindow : UICanvasResizableWindow
         }
         _currentAnimations = animations;
         _currentAnimations.StateChangedEvent += _currentAnimations_StateChangedEvent;
-        var view = _resourceViews.First(v => v.Resource.IsEqual(resource));
+        var view = _resourceViews.First(v => v.Resource.Equals(resource));
         if (_currentAnimations.AnimationsCount > 0)
         {
             view.ActivateAnimationButton();

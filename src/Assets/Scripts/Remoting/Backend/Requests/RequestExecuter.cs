@@ -8,7 +8,7 @@ using AsyncOperation = UnityEngine.AsyncOperation;
 
 public static class RequestExecuter
 {
-    public static async Task<T> RunApiRequest<T>(UnityWebRequest request, IProgressView progressHandler) where T : class
+    public static async Task<T> RunApiRequest<T>(UnityWebRequest request, IProgressView progressHandler = null) where T : class
     {
         request.certificateHandler = new AcceptAllCertificatesSignedWithASpecificPublicKey();
         

@@ -314,7 +314,7 @@ public class GroupingWindow : UICanvasResizableWindow
 
         if (Singleton<ExhibitionBehaviour>.Instance.GroupManager.Group.IsLocalVisitorCreator)
         {
-            IParticipant p = ((IReadOnlyDictionary<string, IParticipant>)sender)[e.Key];
+            IParticipant p = ((VivoxUnity.IReadOnlyDictionary<string, IParticipant>)sender)[e.Key];
 
             ChangeGroupVisitorsList(p, false);
         }
@@ -329,7 +329,7 @@ public class GroupingWindow : UICanvasResizableWindow
 
         if (Singleton<ExhibitionBehaviour>.Instance.GroupManager.Group.IsLocalVisitorCreator)
         {
-            IParticipant p = ((IReadOnlyDictionary<string, IParticipant>)sender)[e.Key];
+            IParticipant p = ((VivoxUnity.IReadOnlyDictionary<string, IParticipant>)sender)[e.Key];
             ChangeGroupVisitorsList(p, true);
         }
     }
