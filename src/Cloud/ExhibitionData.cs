@@ -25,17 +25,14 @@ public class ExhibitionData
     private void OnDeserialized(StreamingContext context)
     {
         ExhibitionImage = new ImageResource();
-        ExhibitionImage.Initialize(preview_url);
+        if (!string.IsNullOrEmpty(preview_url))
+        {
+            ExhibitionImage.Initialize(preview_url);
+        }
     }
 
     public async Task LoadPreview()
     {
-        if (ExhibitionImage == null)
-        {
-            ExhibitionImage = new ImageResource();
-            ExhibitionImage.Initialize(preview_url);
-        }
-
         if (!ExhibitionImage.IsLoaded)
         {
             await ExhibitionImage.Load();

@@ -24,6 +24,7 @@ namespace UnityStandIn
         internal static readonly List<MonoBehaviour> Behaviours = new List<MonoBehaviour>();
         internal static readonly Scheduler Scheduler = new Scheduler();
         internal static MainThreadContext Context;
+        internal static bool Loading;
         internal static SceneData ActiveScene;
         static Stopwatch _clock;
         static int _mainThreadId;
@@ -120,6 +121,9 @@ namespace UnityStandIn
 
         internal static void ScheduleDestroy(Object target, float delay) => _destroyQueue.Add((target, Time.time + delay));
 
+        /// <summary>Every object of the loaded scenes (and the kept ones), in hierarchy order.</summary>
+        public static IEnumerable<GameObject> SceneObjects() => AllSceneObjects();
+
         internal static IEnumerable<GameObject> AllSceneObjects()
         {
             var all = new List<GameObject>();
@@ -157,7 +161,12 @@ namespace UnityStandIn
             SceneData scene = NewScene(_sceneBuilders[index].name, index);
             SceneData previous = ActiveScene;
             ActiveScene = scene;
-            _sceneBuilders[index].build();
+            // as Unity's loader does, every object and field of the scene is in place before the first Awake
+            Loading = true;
+            try { _sceneBuilders[index].build(); }
+            finally { Loading = false; }
+            foreach (GameObject root in _scenes.Append(SceneData.DontDestroyOnLoad).SelectMany(s => s.Roots).ToList())
+                if (root.activeInHierarchy) Lifecycle.OnHierarchyActiveChanged(root, true);
             if (additive && previous != null && previous.isLoaded) ActiveScene = previous;
             return scene;
         }
@@ -223,13 +232,14 @@ namespace UnityStandIn
         {
             if (component is not MonoBehaviour b) return;
             Host.Behaviours.Add(b);
-            if (!b.gameObject.activeInHierarchy) return;
+            if (!b.gameObject.activeInHierarchy || Host.Loading) return;
             Awake(b);
             if (b.enabled && b) Enable(b);
         }
 
         public static void OnHierarchyActiveChanged(GameObject go, bool active)
         {
+            if (Host.Loading) return;
             foreach (Component c in go.Components.ToList())
             {
                 if (c is not MonoBehaviour b || b._destroyed) continue;
@@ -246,6 +256,7 @@ namespace UnityStandIn
 
         public static void OnEnabledChanged(MonoBehaviour b, bool enabled)
         {
+            if (Host.Loading) return;
             if (enabled && !b._onEnableCalled) Enable(b);
             else if (!enabled && b._onEnableCalled) Disable(b);
         }

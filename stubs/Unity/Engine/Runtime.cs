@@ -58,9 +58,10 @@ namespace UnityEngine
 
     public static class Application
     {
+        // laid out as an installed player: <data folder>/Lanrolin/Lanrolin_Data/StreamingAssets
         public static string persistentDataPath => Folder("persistent");
-        public static string streamingAssetsPath => Folder(Path.Combine("Player_Data", "StreamingAssets"));
-        public static string dataPath => Folder("Player_Data");
+        public static string dataPath => Folder(Path.Combine("Lanrolin", "Lanrolin_Data"));
+        public static string streamingAssetsPath => Folder(Path.Combine("Lanrolin", "Lanrolin_Data", "StreamingAssets"));
         public static string temporaryCachePath => Folder("cache");
         static string Folder(string name)
         {

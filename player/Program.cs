@@ -1,0 +1,47 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Threading;
+using UnityEngine.SceneManagement;
+using UnityStandIn;
+
+namespace LanrolinPlayer
+{
+    /// <summary>The player: registers the scenes, loads the first, steps frames and reads the user's typed lines.</summary>
+    public static class Program
+    {
+        public static void Main(string[] args)
+        {
+            bool catalog = args.Length > 0 && args[0] == "catalog";
+            int dataArg = Array.IndexOf(args, "--data");
+            string data = dataArg >= 0 && dataArg + 1 < args.Length ? args[dataArg + 1] : Path.Combine(AppContext.BaseDirectory, catalog ? "catalog-data" : "data");
+
+            Host.Initialize(data);
+            Scenes.Register(catalog);
+            bool running = true;
+            Host.QuitAction = () => running = false;
+            SceneManager.LoadScene(0);
+
+            var lines = new BlockingCollection<string>();
+            new Thread(() =>
+            {
+                string line;
+                while ((line = Console.ReadLine()) != null) lines.Add(line);
+            }) { IsBackground = true }.Start();
+
+            double waitUntil = 0;
+            while (running)
+            {
+                Host.Step();
+                Thread.Sleep(1000 / 60);
+                if (UnityEngine.Time.realtimeSinceStartup < waitUntil || !lines.TryTake(out string typed)) continue;
+                string command = typed.Trim();
+                if (command.Length == 0 || command.StartsWith("#")) continue;
+                if (command == "quit") UnityEngine.Application.Quit();
+                else if (command.StartsWith("wait")) waitUntil = UnityEngine.Time.realtimeSinceStartup + double.Parse(command.Substring(4).Trim(), System.Globalization.CultureInfo.InvariantCulture);
+                else if (command == "screen") Console.Write(TypedInput.Screen());
+                else Console.WriteLine(TypedInput.Execute(command));
+            }
+        }
+    }
+}

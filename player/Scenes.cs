@@ -1,0 +1,13 @@
+using UnityStandIn;
+
+namespace LanrolinPlayer
+{
+    /// <summary>The scenes of a build, in build order.</summary>
+    public static class Scenes
+    {
+        public static void Register(bool catalog)
+        {
+            Host.RegisterScene(LoadingScene.Name, LoadingScene.Build);
+        }
+    }
+}

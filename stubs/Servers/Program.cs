@@ -1,0 +1,29 @@
+// The stand-in servers' start: each listens on 127.0.0.1 at the port the settings file gives.
+using System;
+using System.IO;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+
+namespace StandInServers
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            string settingsPath = args.Length > 0 ? args[0] : Path.Combine(AppContext.BaseDirectory, "LanrolinSettings.json");
+            var settings = JObject.Parse(File.ReadAllText(settingsPath));
+            string data = Path.Combine(AppContext.BaseDirectory, "data");
+
+            var cloud = new CloudServer(data, new Uri((string)settings["CLOUD_API_LINK"]).Port);
+            cloud.Start();
+            Console.WriteLine($"Cloud API stand-in: {cloud.BaseUrl}api/");
+
+            Console.WriteLine("Servers are running; Ctrl+C stops them.");
+            var stop = new ManualResetEventSlim();
+            Console.CancelKeyPress += (_, e) => { e.Cancel = true; stop.Set(); };
+            stop.Wait();
+            cloud.Stop();
+            return 0;
+        }
+    }
+}

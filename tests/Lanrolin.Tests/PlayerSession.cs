@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using LanrolinPlayer;
+using StandInServers;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityStandIn;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// The player as a user starts it, against the stand-in servers on free ports: one engine per test run, driven on its
+/// own frame thread. Tests type lines, wait for what comes back, and read the screen.
+/// </summary>
+public static class PlayerSession
+{
+    static readonly BlockingCollection<Action> _work = new BlockingCollection<Action>();
+    static readonly Lazy<bool> _started = new Lazy<bool>(Start);
+    static Thread _frameThread;
+
+    public static CloudServer Cloud { get; private set; }
+
+    static bool Start()
+    {
+        string data = Path.Combine(AppContext.BaseDirectory, "data");
+        Cloud = new CloudServer(data, FreePort());
+        Cloud.Start();
+        string settings = $"{{\"CLOUD_API_LINK\":\"{Cloud.BaseUrl}api/\",\"RUNTIME_MULTYPLAYER_SERVER_IP\":\"127.0.0.1\"," +
+                          $"\"RUNTIME_MULTYPLAYER_SERVER_PORT\":{FreePort()},\"VOICE_SERVICE_LINK\":\"127.0.0.1:{FreePort()}\"," +
+                          $"\"CATALOG_API_LINK\":\"http://127.0.0.1:{FreePort()}/api/\",\"EXHIBITION_BUNDLES_CATALOGS_LINK\":\"{Cloud.BaseUrl}bundles/catalogs.txt\"}}";
+
+        var ready = new ManualResetEventSlim();
+        _frameThread = new Thread(() =>
+        {
+            Host.Initialize(Path.Combine(Path.GetTempPath(), "lanrolin-tests-" + Guid.NewGuid().ToString("N")));
+            Host.Log = (type, message) => { if (type != LogType.Log) Console.WriteLine($"[{type}] {message}"); };
+            Host.QuitAction = () => Quitted = true;
+            Host.RegisterResource("LanrolinSettings", () => new TextAsset(settings));
+            Scenes.Register(false);
+            ready.Set();
+            foreach (Action work in _work.GetConsumingEnumerable()) work();
+        }) { IsBackground = true, Name = "frame thread" };
+        _frameThread.Start();
+        ready.Wait();
+        return true;
+    }
+
+    public static bool Quitted { get; private set; }
+
+    static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    /// <summary>Runs the function on the frame thread, as the player's own code runs.</summary>
+    public static T On<T>(Func<T> function)
+    {
+        _ = _started.Value;
+        if (Thread.CurrentThread == _frameThread) return function();
+        T result = default;
+        Exception error = null;
+        using var done = new ManualResetEventSlim();
+        _work.Add(() =>
+        {
+            try { result = function(); }
+            catch (Exception e) { error = e; }
+            finally { done.Set(); }
+        });
+        done.Wait();
+        if (error != null) throw new Exception(error.Message, error);
+        return result;
+    }
+
+    /// <summary>The first scene again, as at the player's start.</summary>
+    public static void Restart() => On(() =>
+    {
+        SceneManager.LoadScene(0);
+        return Host.RunUntil(() => false, 0.2);
+    });
+
+    /// <summary>A typed line, as the user types it; fails the test when the player does not understand it.</summary>
+    public static string Type(string line)
+    {
+        string answer = On(() => TypedInput.Execute(line));
+        Assert.False(answer.StartsWith("!"), answer);
+        return answer;
+    }
+
+    public static string Screen() => On(TypedInput.Screen);
+
+    /// <summary>Lets frames run until the condition holds (the test fails when it does not in time).</summary>
+    public static void WaitFor(Func<bool> condition, double seconds = 15, string what = "the condition")
+    {
+        Assert.True(On(() => Host.RunUntil(condition, seconds)), $"{what} did not happen within {seconds} s");
+    }
+
+    /// <summary>The typed <c>wait</c>: frames run for that long.</summary>
+    public static void Wait(double seconds) => On(() => { Host.Run(seconds); return true; });
+
+    public static void WaitForScreen(string text, double seconds = 15) =>
+        WaitFor(() => TypedInput.Screen().Contains(text), seconds, $"'{text}' on the screen");
+
+    public static T Find<T>(int index = 0) where T : Component => On(() => TypedInput.Find(typeof(T)).Cast<T>().ElementAtOrDefault(index));
+
+    public static void LogIn(string login, string password)
+    {
+        Restart();
+        Type($"AuthorizationWindow[0]._loginInput {login}");
+        Type($"AuthorizationWindow[0]._passwordInput {password}");
+        Type("AuthorizationWindow[0].OnSubmitClick");
+    }
+}
