@@ -10,6 +10,13 @@ namespace LanrolinPlayer
     /// <summary>The player: registers the scenes, loads the first, steps frames and reads the user's typed lines.</summary>
     public static class Program
     {
+        /// <summary>What an installed player finds beside its folder: the user settings with their defaults.</summary>
+        public static void Install(string data)
+        {
+            string settings = Path.Combine(data, "settings.json");
+            if (!File.Exists(settings)) File.Copy(Path.Combine(AppContext.BaseDirectory, "settings.json"), settings);
+        }
+
         public static void Main(string[] args)
         {
             bool catalog = args.Length > 0 && args[0] == "catalog";
@@ -17,6 +24,7 @@ namespace LanrolinPlayer
             string data = dataArg >= 0 && dataArg + 1 < args.Length ? args[dataArg + 1] : Path.Combine(AppContext.BaseDirectory, catalog ? "catalog-data" : "data");
 
             Host.Initialize(data);
+            Install(data);
             Scenes.Register(catalog);
             bool running = true;
             Host.QuitAction = () => running = false;
@@ -42,6 +50,7 @@ namespace LanrolinPlayer
                 else if (command == "screen") Console.Write(TypedInput.Screen());
                 else Console.WriteLine(TypedInput.Execute(command));
             }
+            Environment.Exit(0);
         }
     }
 }

@@ -8,6 +8,9 @@ namespace LanrolinPlayer
         public static void Register(bool catalog)
         {
             Host.RegisterScene(LoadingScene.Name, LoadingScene.Build);
+            Host.RegisterScene(ExhibitionScene.Name, ExhibitionScene.Build);
+            Host.RegisterScene(LocationScene.Name, LocationScene.Build);
+            Prefabs.Register();
         }
     }
 }

@@ -18,11 +18,16 @@ namespace StandInServers
             cloud.Start();
             Console.WriteLine($"Cloud API stand-in: {cloud.BaseUrl}api/");
 
+            var runtime = new RuntimeServer((int)settings["RUNTIME_MULTYPLAYER_SERVER_PORT"]);
+            runtime.Start();
+            Console.WriteLine($"Runtime server stand-in: 127.0.0.1:{runtime.Port}");
+
             Console.WriteLine("Servers are running; Ctrl+C stops them.");
             var stop = new ManualResetEventSlim();
             Console.CancelKeyPress += (_, e) => { e.Cancel = true; stop.Set(); };
             stop.Wait();
             cloud.Stop();
+            runtime.Stop();
             return 0;
         }
     }

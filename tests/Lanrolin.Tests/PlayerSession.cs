@@ -10,6 +10,7 @@ using StandInServers;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityStandIn;
+using Object = UnityEngine.Object;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -25,20 +26,27 @@ public static class PlayerSession
     static Thread _frameThread;
 
     public static CloudServer Cloud { get; private set; }
+    public static RuntimeServer Runtime { get; private set; }
+    public static int RuntimePort { get; private set; }
 
     static bool Start()
     {
         string data = Path.Combine(AppContext.BaseDirectory, "data");
         Cloud = new CloudServer(data, FreePort());
         Cloud.Start();
+        RuntimePort = FreePort();
+        Runtime = new RuntimeServer(RuntimePort);
+        Runtime.Start();
         string settings = $"{{\"CLOUD_API_LINK\":\"{Cloud.BaseUrl}api/\",\"RUNTIME_MULTYPLAYER_SERVER_IP\":\"127.0.0.1\"," +
-                          $"\"RUNTIME_MULTYPLAYER_SERVER_PORT\":{FreePort()},\"VOICE_SERVICE_LINK\":\"127.0.0.1:{FreePort()}\"," +
+                          $"\"RUNTIME_MULTYPLAYER_SERVER_PORT\":{RuntimePort},\"VOICE_SERVICE_LINK\":\"127.0.0.1:{FreePort()}\"," +
                           $"\"CATALOG_API_LINK\":\"http://127.0.0.1:{FreePort()}/api/\",\"EXHIBITION_BUNDLES_CATALOGS_LINK\":\"{Cloud.BaseUrl}bundles/catalogs.txt\"}}";
 
         var ready = new ManualResetEventSlim();
         _frameThread = new Thread(() =>
         {
-            Host.Initialize(Path.Combine(Path.GetTempPath(), "lanrolin-tests-" + Guid.NewGuid().ToString("N")));
+            string folder = Path.Combine(Path.GetTempPath(), "lanrolin-tests-" + Guid.NewGuid().ToString("N"));
+            Host.Initialize(folder);
+            LanrolinPlayer.Program.Install(folder);
             Host.Log = (type, message) => { if (type != LogType.Log) Console.WriteLine($"[{type}] {message}"); };
             Host.QuitAction = () => Quitted = true;
             Host.RegisterResource("LanrolinSettings", () => new TextAsset(settings));
@@ -52,6 +60,12 @@ public static class PlayerSession
     }
 
     public static bool Quitted { get; private set; }
+
+    public static void RestartRuntime()
+    {
+        Runtime = new RuntimeServer(RuntimePort);
+        Runtime.Start();
+    }
 
     static int FreePort()
     {
@@ -84,6 +98,9 @@ public static class PlayerSession
     /// <summary>The first scene again, as at the player's start.</summary>
     public static void Restart() => On(() =>
     {
+        // a new start: what a quitted exhibition left behind goes with the process in the player
+        foreach (var exhibition in Object.FindObjectsOfType<ExhibitionBehaviour>()) Object.DestroyImmediate(exhibition.gameObject);
+        Quitted = false;
         SceneManager.LoadScene(0);
         return Host.RunUntil(() => false, 0.2);
     });
@@ -111,6 +128,18 @@ public static class PlayerSession
         WaitFor(() => TypedInput.Screen().Contains(text), seconds, $"'{text}' on the screen");
 
     public static T Find<T>(int index = 0) where T : Component => On(() => TypedInput.Find(typeof(T)).Cast<T>().ElementAtOrDefault(index));
+
+    /// <summary>Logs in and enters the exhibition of that card, waiting until the visitor stands in it.</summary>
+    public static ExhibitionBehaviour Enter(string login, string password, int card = 0)
+    {
+        LogIn(login, password);
+        WaitForScreen($"ExhibitionView[{card}] _nameField");
+        Type($"ExhibitionView[{card}].OnEnterClick");
+        WaitFor(() => ExhibitionBehaviour.Instance != null && ExhibitionBehaviour.Instance.LocalVisitor != null
+                      && !ExhibitionBehaviour.Instance.UI.Get<ExhibitionLoadingWindow>("_exhibitionLoadingWindow").IsOpened, 30, "entering the exhibition");
+        Wait(1.5);
+        return On(() => ExhibitionBehaviour.Instance);
+    }
 
     public static void LogIn(string login, string password)
     {

@@ -61,6 +61,23 @@ namespace UnityStandIn
 
         /// <summary>A prefab: a GameObject outside every scene, with no lifecycle until it is instantiated.</summary>
         public static GameObject NewPrefab(string name) => new GameObject(name, null, true);
+        /// <summary>Turns a scene object into a prefab: out of every scene, active, with no lifecycle until instantiated.</summary>
+        public static void MakePrefab(GameObject go)
+        {
+            if (go.transform.parent != null) go.transform.parent.Children.Remove(go.transform);
+            else go.Scene?.Roots.Remove(go);
+            go.transform._parent = null;
+            MarkAsset(go);
+            go.SetActive(true);
+        }
+
+        static void MarkAsset(GameObject go)
+        {
+            go.IsAsset = true;
+            go.Scene = null;
+            foreach (Transform child in go.transform.Children) MarkAsset(child.gameObject);
+        }
+
         /// <summary>A GameObject created directly under a parent (a prefab's or a scene object's).</summary>
         public static GameObject NewObject(string name, Transform parent)
         {
@@ -210,7 +227,7 @@ namespace UnityStandIn
         internal static void SendToAll(string message)
         {
             foreach (MonoBehaviour b in Behaviours.ToList())
-                if (b != null) Messages.Send(b, message);
+                if (b != null && b._awoken && b.gameObject.activeInHierarchy) Messages.Send(b, message);
         }
     }
 
@@ -370,8 +387,9 @@ namespace UnityStandIn
             {
                 if (type.IsAbstract) return null;
                 GameObject placeholder = Host.NewObject(fieldName, owner.transform);
-                // the project's own behaviours stay asleep in a placeholder: only the scene's real objects run
-                if (typeof(MonoBehaviour).IsAssignableFrom(type) && type.Assembly != Engine) placeholder.SetActive(false);
+                // the project's own behaviours stay asleep in a placeholder, and a placeholder collider takes no part
+                // in physics: only the scene's real objects run
+                if ((typeof(MonoBehaviour).IsAssignableFrom(type) && type.Assembly != Engine) || typeof(Collider).IsAssignableFrom(type)) placeholder.SetActive(false);
                 return type == typeof(Transform) ? placeholder.transform : placeholder.AddComponent(type);
             }
             if (IsSerializableClass(type) && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)

@@ -1,6 +1,6 @@
 // Stand-in for Unity's physics, kept plain: colliders are axis-aligned boxes in world space (a CharacterController or
 // CapsuleCollider as its bounding box); Raycast and CheckSphere test them with layer masks; CharacterController.Move
-// moves the transform; a moving body's box starting or stopping to overlap a trigger sends OnTriggerEnter/Exit to both.
+// moves the transform and stops on the top of a solid box under it; a moving body's box starting or stopping to overlap a trigger sends OnTriggerEnter/Exit to both.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -93,9 +93,25 @@ namespace UnityEngine
             if (!enabled) return CollisionFlags.None;
             Vector3 before = transform.position;
             transform.position = before + motion;
+            isGrounded = false;
+            if (motion.y <= 0f)
+            {
+                // the body stops on the top of what is under it (the colliders it stood above)
+                Bounds was = bounds, now = was;
+                was.center -= motion;
+                float? top = UnityEngine.Object.FindObjectsOfType<Collider>()
+                    .Where(c => c.IsLive && !c.isTrigger && c.gameObject != gameObject && !c.transform.IsChildOf(transform))
+                    .Select(c => c.bounds)
+                    .Where(b => b.max.y <= was.min.y + stepOffset && b.max.y >= now.min.y && b.min.x <= now.max.x && b.max.x >= now.min.x && b.min.z <= now.max.z && b.max.z >= now.min.z)
+                    .Select(b => (float?)b.max.y).Max();
+                if (top != null)
+                {
+                    transform.position += new Vector3(0, top.Value - now.min.y, 0);
+                    isGrounded = true;
+                }
+            }
             float dt = Time.deltaTime > 0 ? Time.deltaTime : 1f / 60f;
             velocity = (transform.position - before) / dt;
-            isGrounded = motion.y <= 0f;
             return isGrounded ? CollisionFlags.Below : CollisionFlags.None;
         }
 

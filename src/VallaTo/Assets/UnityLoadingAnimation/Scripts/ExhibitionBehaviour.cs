@@ -329,7 +329,7 @@ public class ExhibitionBehaviour : Singleton<ExhibitionBehaviour>
 
     private async Task<List<string>> LoadCatalogsList()
     {
-        const string url = "https://storage.example/exhibition-bundles/catalogs.txt";
+        string url = LanrolinApplication.EXHIBITION_BUNDLES_CATALOGS_LINK;
 
         var request = Singleton<LanrolinApplication>.Instance.CloudProvider.ConfigureGetRequestHTTPS(url);
         await request.SendWebRequest();

@@ -44,7 +44,7 @@ public class StandView : MonoBehaviour
     
     private void Awake()
     {
-        _checkModelQueueThread = new Thread(CheckModelsLoadQueueProcess);
+        _checkModelQueueThread = new Thread(CheckModelsLoadQueueProcess) { IsBackground = true };
         _checkModelQueueThread.Start();
     }
 

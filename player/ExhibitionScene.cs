@@ -1,0 +1,56 @@
+using System;
+using System.Linq;
+using Cinemachine;
+using UnityEngine;
+using static LanrolinPlayer.SceneKit;
+
+namespace LanrolinPlayer
+{
+    /// <summary>
+    /// The exhibition scene: ExhibitionBehaviour with its runtime client, UI, sounds, worldview strategies and the main
+    /// camera, all under one root that stays while the location scene loads.
+    /// </summary>
+    public static class ExhibitionScene
+    {
+        public const string Name = "Exhibition";
+
+        public static void Build()
+        {
+            var root = Object(Name);
+            var exhibition = root.AddComponent<ExhibitionBehaviour>();
+
+            var client = Add<ApplicationClientBehaviour>("RuntimeClient", root.transform)
+                .Set("_networkPortTCP", LanrolinApplication.RUNTIME_MULTYPLAYER_SERVER_PORT);
+            var ui = Add<ExhibitionUI>("UI", root.transform).Realize("_catalogArmamentPage");
+            var sounds = Add<ExhibitionSoundEffectsController>("Sounds", root.transform);
+
+            var camera = Object("Main Camera", root.transform);
+            camera.tag = "MainCamera";
+            camera.AddComponent<Camera>();
+            camera.AddComponent<CinemachineBrain>().enabled = false;
+
+            var worldview = Add<UserWorldviewBuilder>("Worldview", root.transform)
+                .Set("HandlableInputActions", Enum.GetValues(typeof(EInputActionType)).Cast<EInputActionType>().ToArray());
+            worldview.Set("_viewBehaviours", new WorldviewStrategy[]
+            {
+                Strategy<FirstPersonWorldview, VirtualCameraManager>(worldview, EWorldviewType.FirstPerson),
+                Strategy<ThirdPersonWorldview, VirtualCameraManager>(worldview, EWorldviewType.ThirdPerson),
+                Strategy<FreeLookAutorotate, FreeLookCameraManager>(worldview, EWorldviewType.FreeLookAutorotate),
+                Strategy<PhotoModeWorldview, VirtualCameraManager>(worldview, EWorldviewType.PhotoMode),
+                Strategy<OperatorWorldview, VirtualCameraManager>(worldview, EWorldviewType.Operator)
+            });
+
+            exhibition.Set("_lanrolinNetworkClient", client).Set("_ui", ui).Set("_soundPlayer", sounds).Set("_worldviewBuilder", worldview)
+                .Set("_supportedEmojies", Enumerable.Range(1, 5).Select(i => new Texture2D(64, 64) { name = $"Emoji{i}" }).ToList());
+        }
+
+        static WorldviewStrategy Strategy<TStrategy, TCamera>(UserWorldviewBuilder builder, EWorldviewType type)
+            where TStrategy : WorldviewStrategy where TCamera : CameraManager
+        {
+            var strategy = Add<TStrategy>(type.ToString(), builder.transform);
+            var camera = Add<TCamera>(type + "Camera", strategy.transform);
+            if (camera is VirtualCameraManager) Add<Cinemachine3rdPersonFollow>("Body", camera.transform);
+            return strategy.Set("_worldview", type).Set("_cameraManager", camera);
+        }
+    }
+}
