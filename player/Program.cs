@@ -26,6 +26,7 @@ namespace LanrolinPlayer
             Host.Initialize(data);
             Install(data);
             Scenes.Register(catalog);
+            VivoxUnity.VoiceService.Address = LanrolinApplication.VOICE_SERVICE_LINK;
             bool running = true;
             Host.QuitAction = () => running = false;
             SceneManager.LoadScene(0);

@@ -22,12 +22,17 @@ namespace StandInServers
             runtime.Start();
             Console.WriteLine($"Runtime server stand-in: 127.0.0.1:{runtime.Port}");
 
+            var voice = new VoiceServer(int.Parse(((string)settings["VOICE_SERVICE_LINK"]).Split(':')[1]));
+            voice.Start();
+            Console.WriteLine($"Voice and text service stand-in: 127.0.0.1:{voice.Port}");
+
             Console.WriteLine("Servers are running; Ctrl+C stops them.");
             var stop = new ManualResetEventSlim();
             Console.CancelKeyPress += (_, e) => { e.Cancel = true; stop.Set(); };
             stop.Wait();
             cloud.Stop();
             runtime.Stop();
+            voice.Stop();
             return 0;
         }
     }

@@ -46,8 +46,14 @@ public class ExhibitionTests
         WaitFor(() => peer.Received.Any(m => m.pipe == 1 && BitConverter.ToInt32(m.data, 0) == (int)MessageType.VisitorViewSynchronization
                                                && BitConverter.ToSingle(m.data, 8) == 1f && BitConverter.ToSingle(m.data, 16) == 2f), 5, "the local move reaching the peer");
 
+        using var voice = new VoicePeer(Voice.Port, Peer.Profile("Vera", "Sokolova", "").CommunicationId, "Vera Sokolova");
+        voice.Join(On(() => exhibition.CommunicationProvider.WorldExhibitionChannel.Channel.ToString()));
+        WaitFor(() => exhibition.CommunicationProvider.WorldExhibitionChannel.Participants.Count == 2, 10, "the peer in the world channel");
+
         peer.Dispose();
+        voice.Dispose();
         WaitFor(() => exhibition.GetVisitorByNetworkId(peer.Id) == null, 10, "the peer's visitor leaving");
+        WaitFor(() => exhibition.CommunicationProvider.WorldExhibitionChannel.Participants.Count == 1, 10, "the peer leaving the world channel");
     }
 
     [Fact]

@@ -98,3 +98,35 @@ public sealed class Peer : IDisposable
 
     public void Dispose() => _tcp.Close();
 }
+
+/// <summary>Another visitor's voice client: a client of the voice and text service stand-in that the test drives.</summary>
+public sealed class VoicePeer : IDisposable
+{
+    readonly TcpClient _tcp;
+    readonly System.IO.StreamWriter _writer;
+    public readonly ConcurrentQueue<Newtonsoft.Json.Linq.JObject> Received = new ConcurrentQueue<Newtonsoft.Json.Linq.JObject>();
+    public readonly Newtonsoft.Json.Linq.JObject Account;
+
+    public VoicePeer(int port, string name, string display)
+    {
+        // the issuer and domain VivoxManager gives every account
+        Account = new Newtonsoft.Json.Linq.JObject { ["issuer"] = "YOUR_VIVOX_ISSUER", ["name"] = name, ["domain"] = "mtu1xp.vivox.com", ["display"] = display };
+        _tcp = new TcpClient("127.0.0.1", port);
+        _writer = new System.IO.StreamWriter(_tcp.GetStream()) { AutoFlush = true };
+        new Thread(() =>
+        {
+            try
+            {
+                var reader = new System.IO.StreamReader(_tcp.GetStream());
+                string line;
+                while ((line = reader.ReadLine()) != null) Received.Enqueue(Newtonsoft.Json.Linq.JObject.Parse(line));
+            }
+            catch (Exception) { }
+        }) { IsBackground = true }.Start();
+        Send(new Newtonsoft.Json.Linq.JObject { ["op"] = "login", ["account"] = Account });
+    }
+
+    public void Send(Newtonsoft.Json.Linq.JObject message) => _writer.WriteLine(message.ToString(Formatting.None));
+    public void Join(string channel) => Send(new Newtonsoft.Json.Linq.JObject { ["op"] = "join", ["channel"] = channel });
+    public void Dispose() => _tcp.Close();
+}

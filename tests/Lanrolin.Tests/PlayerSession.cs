@@ -27,6 +27,7 @@ public static class PlayerSession
 
     public static CloudServer Cloud { get; private set; }
     public static RuntimeServer Runtime { get; private set; }
+    public static VoiceServer Voice { get; private set; }
     public static int RuntimePort { get; private set; }
 
     static bool Start()
@@ -37,8 +38,10 @@ public static class PlayerSession
         RuntimePort = FreePort();
         Runtime = new RuntimeServer(RuntimePort);
         Runtime.Start();
+        Voice = new VoiceServer(FreePort());
+        Voice.Start();
         string settings = $"{{\"CLOUD_API_LINK\":\"{Cloud.BaseUrl}api/\",\"RUNTIME_MULTYPLAYER_SERVER_IP\":\"127.0.0.1\"," +
-                          $"\"RUNTIME_MULTYPLAYER_SERVER_PORT\":{RuntimePort},\"VOICE_SERVICE_LINK\":\"127.0.0.1:{FreePort()}\"," +
+                          $"\"RUNTIME_MULTYPLAYER_SERVER_PORT\":{RuntimePort},\"VOICE_SERVICE_LINK\":\"127.0.0.1:{Voice.Port}\"," +
                           $"\"CATALOG_API_LINK\":\"http://127.0.0.1:{FreePort()}/api/\",\"EXHIBITION_BUNDLES_CATALOGS_LINK\":\"{Cloud.BaseUrl}bundles/catalogs.txt\"}}";
 
         var ready = new ManualResetEventSlim();
@@ -51,6 +54,7 @@ public static class PlayerSession
             Host.QuitAction = () => Quitted = true;
             Host.RegisterResource("LanrolinSettings", () => new TextAsset(settings));
             Scenes.Register(false);
+            VivoxUnity.VoiceService.Address = $"127.0.0.1:{Voice.Port}";
             ready.Set();
             foreach (Action work in _work.GetConsumingEnumerable()) work();
         }) { IsBackground = true, Name = "frame thread" };

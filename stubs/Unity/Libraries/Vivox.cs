@@ -1,7 +1,8 @@
 // Stand-in for the VivoxUnity SDK (voice and text chat): logins, channels and their participants (keyed by
 // AccountId.ToString()), channel text delivered to every session in the channel (the sender's too), directed messages
 // to the recipient's login session, speaking and mute flags, one default input and one default output device.
-// No sound is carried. Events are raised on the main thread, as the SDK does. Sessions meet in VoiceService.
+// No sound is carried. Events are raised on the main thread, as the SDK does. Sessions meet in the voice and text
+// service stand-in (VoiceService is its client side).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -231,7 +232,7 @@ namespace VivoxUnity
     internal sealed class Completed : IAsyncResult
     {
         public Completed(Exception error = null) { Error = error; }
-        public Exception Error { get; }
+        public Exception Error { get; private set; }
         public object AsyncState => null;
         public System.Threading.WaitHandle AsyncWaitHandle { get; } = new System.Threading.ManualResetEvent(true);
         public bool CompletedSynchronously => false;
@@ -241,7 +242,12 @@ namespace VivoxUnity
         public static IAsyncResult Later(AsyncCallback callback, Action work)
         {
             var result = new Completed();
-            Host.Post(() => { work?.Invoke(); callback?.Invoke(result); });
+            Host.Post(() =>
+            {
+                try { work?.Invoke(); }
+                catch (Exception e) { result.Error = e; }
+                callback?.Invoke(result);
+            });
             return result;
         }
     }
@@ -450,7 +456,8 @@ namespace VivoxUnity
             State = LoginState.LoggingIn;
             return Completed.Later(callback, () =>
             {
-                VoiceService.Login(this);
+                try { VoiceService.Login(this); }
+                catch (Exception) { State = LoginState.LoggedOut; throw; }
                 State = LoginState.LoggedIn;
             });
         }

@@ -1,54 +1,98 @@
-// Part of the VivoxUnity stand-in: where the stand-in's sessions meet. Logins, channels and their members live here;
-// joining a channel tells every member about the newcomer and the newcomer about every member; text goes to every
-// member of the channel (the sender too); a directed message goes to the recipient's login session.
+// Part of the VivoxUnity stand-in: its client side of the voice and text service stand-in (stubs/Servers, loopback TCP,
+// one JSON object a line). Each login session has its own connection; what the service sends (members joining and
+// leaving a channel, channel text, directed messages) reaches the sessions on the main thread, as the SDK's events do.
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net.Sockets;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+using UnityStandIn;
 
 namespace VivoxUnity
 {
-    internal static class VoiceService
+    public static class VoiceService
     {
-        static readonly Dictionary<string, LoginSession> _logins = new Dictionary<string, LoginSession>();
-        static readonly Dictionary<string, List<ChannelSession>> _channels = new Dictionary<string, List<ChannelSession>>();
+        /// <summary>"host:port" of the voice and text service: the host sets it from the program's settings.</summary>
+        public static string Address = "127.0.0.1:5482";
 
-        static List<ChannelSession> Members(ChannelSession session)
+        static readonly Dictionary<LoginSession, Connection> _connections = new Dictionary<LoginSession, Connection>();
+
+        sealed class Connection
         {
-            string key = session.Channel.ToString();
-            if (!_channels.TryGetValue(key, out List<ChannelSession> members)) _channels[key] = members = new List<ChannelSession>();
-            return members;
-        }
-
-        public static void Login(LoginSession login) => _logins[login.LoginSessionId.ToString()] = login;
-        public static void Logout(LoginSession login) => _logins.Remove(login.LoginSessionId.ToString());
-
-        public static void Join(ChannelSession session)
-        {
-            List<ChannelSession> members = Members(session);
-            if (members.Contains(session)) return;
-            members.Add(session);
-            foreach (ChannelSession member in members)
+            public TcpClient Tcp;
+            public StreamWriter Writer;
+            public readonly object Lock = new object();
+            public void Send(JObject message)
             {
-                member.Joined(session.Account);
-                if (member != session) session.Joined(member.Account);
+                try { lock (Lock) Writer.WriteLine(message.ToString(Newtonsoft.Json.Formatting.None)); }
+                catch (Exception) { }
             }
         }
 
-        public static void Leave(ChannelSession session)
+        static JObject Account(AccountId id) => new JObject { ["issuer"] = id.Issuer, ["name"] = id.Name, ["domain"] = id.Domain, ["display"] = id.DisplayName };
+        static AccountId Account(JToken json) => new AccountId((string)json["issuer"], (string)json["name"], (string)json["domain"], (string)json["display"]);
+
+        internal static void Login(LoginSession login)
         {
-            List<ChannelSession> members = Members(session);
-            if (!members.Remove(session)) return;
-            foreach (ChannelSession member in members) member.Left(session.Account);
+            string[] address = Address.Split(':');
+            var tcp = new TcpClient(address[0], int.Parse(address[1])) { NoDelay = true };
+            var connection = new Connection { Tcp = tcp, Writer = new StreamWriter(tcp.GetStream()) { AutoFlush = true } };
+            _connections[login] = connection;
+            connection.Send(new JObject { ["op"] = "login", ["account"] = Account(login.LoginSessionId) });
+            new Thread(() => Read(login, tcp)) { IsBackground = true, Name = "voice service" }.Start();
         }
 
-        public static void SendText(ChannelSession from, string message)
+        static void Read(LoginSession login, TcpClient tcp)
         {
-            foreach (ChannelSession member in Members(from).ToList()) member.Received(from.Account, message);
+            try
+            {
+                var reader = new StreamReader(tcp.GetStream());
+                string line;
+                while ((line = reader.ReadLine()) != null)
+                {
+                    JObject message = JObject.Parse(line);
+                    Host.Post(() => Deliver(login, message));
+                }
+            }
+            catch (Exception) { }
         }
 
-        public static void SendDirected(LoginSession from, AccountId to, string message)
+        static void Deliver(LoginSession login, JObject message)
         {
-            if (_logins.TryGetValue(to.ToString(), out LoginSession target)) target.ReceivedDirected(from.LoginSessionId, message);
-            else from.DirectedFailed(to);
+            ChannelSession channel = login.Channels.FirstOrDefault(c => c.Channel.ToString() == (string)message["channel"]);
+            switch ((string)message["op"])
+            {
+                case "joined": channel?.Joined(Account(message["account"])); break;
+                case "left": channel?.Left(Account(message["account"])); break;
+                case "text": channel?.Received(Account(message["sender"]), (string)message["message"]); break;
+                case "direct": login.ReceivedDirected(Account(message["sender"]), (string)message["message"]); break;
+                case "failed": login.DirectedFailed(Account(message["to"])); break;
+            }
         }
+
+        internal static void Logout(LoginSession login)
+        {
+            if (!_connections.Remove(login, out Connection connection)) return;
+            connection.Tcp.Close();
+        }
+
+        static void Send(LoginSession login, JObject message)
+        {
+            if (_connections.TryGetValue(login, out Connection connection)) connection.Send(message);
+        }
+
+        internal static void Join(ChannelSession session) =>
+            Send((LoginSession)session.Parent, new JObject { ["op"] = "join", ["channel"] = session.Channel.ToString() });
+
+        internal static void Leave(ChannelSession session) =>
+            Send((LoginSession)session.Parent, new JObject { ["op"] = "leave", ["channel"] = session.Channel.ToString() });
+
+        internal static void SendText(ChannelSession from, string message) =>
+            Send((LoginSession)from.Parent, new JObject { ["op"] = "text", ["channel"] = from.Channel.ToString(), ["message"] = message });
+
+        internal static void SendDirected(LoginSession from, AccountId to, string message) =>
+            Send(from, new JObject { ["op"] = "direct", ["to"] = Account(to), ["message"] = message });
     }
 }
