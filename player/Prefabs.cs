@@ -75,7 +75,7 @@ namespace LanrolinPlayer
 
         static GameObject PodiumContent()
         {
-            var podium = Prefab<ModelPodium>("PodiumContent");
+            var podium = Prefab<ModelPodium>("PodiumContent").Set("_contentLayer", 1);
             var panel = Object("Panel", Object("UI", podium.transform).transform);
             podium.Set("_settingsButton", Object("SettingsButton", panel.transform));
             return podium.gameObject;

@@ -145,6 +145,10 @@ public static class PlayerSession
         return On(() => ExhibitionBehaviour.Instance);
     }
 
+    /// <summary>Which of the screen's objects of its type the component is (the i of a typed line).</summary>
+    public static int IndexOf<T>(T component) where T : Component =>
+        On(() => TypedInput.Find(typeof(T)).ToList().IndexOf(component));
+
     public static void LogIn(string login, string password)
     {
         Restart();

@@ -423,6 +423,7 @@ namespace ReadyPlayerMe
 
         IEnumerator Load(string url, bool withModel)
         {
+            yield return null; // the loader answers in a later frame, failures too
             if (string.IsNullOrEmpty(url) || !url.EndsWith(".glb"))
             {
                 Fail(url, FailureType.UrlProcessError, "Invalid avatar URL or short code.");

@@ -55,6 +55,7 @@ public class Location : MonoBehaviour
                 var view = _standPoints[pointIndex].GetComponent<StandView>();
                 var zone = _standPoints[pointIndex].GetComponent<Zone>();
                 zone.Initialize(this, standData.Id, standData.Name, view, false);
+                zone.OnLocalVisitorColliderEvent.AddListener(view.OnLocalVisitorChangeEnterState);
                 await view.Initialize(standData, zone);
                 Stands.Add(view);
             }

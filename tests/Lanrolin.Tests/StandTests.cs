@@ -1,0 +1,73 @@
+using System;
+using System.Linq;
+using StandInServers;
+using Tasks.Demo;
+using UnityEngine;
+using LanrolinPlayer;
+using Xunit;
+using static PlayerSession;
+
+public class StandTests
+{
+    static readonly Vector3 ArmourWorks = new Vector3(-15, 0, 15);
+
+    [Fact]
+    public void E7_WalkingIntoAStandSwitchesZoneVoiceAndContentAndBackToGlobal()
+    {
+        var exhibition = Enter("anna@expo.test", "anna123");
+        using var peer = new Peer(RuntimePort).Join("1", Peer.Profile("Vera", "Sokolova", Cloud.BaseUrl + "avatars/man2.glb"));
+        // a visitor already in the stand shared its gallery's third item (the brochure) at page 2
+        peer.Send(MessageType.ZoneContentStateSynchronization, 11, 0, 111, 2, true, 1);
+        peer.WaitFor(MessageType.ZoneContentStateSynchronization);
+
+        On(() => exhibition.LocalVisitor.transform.position = ArmourWorks);
+        WaitFor(() => exhibition.CurrentConcreteZone != null && exhibition.CurrentConcreteZone.Id == 11, 10, "entering the stand's zone");
+        WaitForScreen("Armour Works");
+        string communicationId = On(() => LanrolinApplication.Instance.CloudProvider.LocalUserProfile.CommunicationId);
+        WaitFor(() => Voice.Members("public.1.11@mtu1xp.vivox.com").Contains(communicationId), 10, "joining the stand's voice channel");
+        var galery = On(() => exhibition.CurrentLocation.Stands[0].Galeries[0]);
+        WaitFor(() => galery.CurrentResource is PDFResource && galery.EnableNetworkSynchronization, 10, "the shared brochure");
+        WaitFor(() => galery.Get<StandGaleryPDFPlayer>("_pdfPlayer").PageIndex == 1, 10, "the shared page");
+
+        On(() => exhibition.LocalVisitor.transform.position = Vector3.zero);
+        WaitFor(() => exhibition.CurrentConcreteZone == null, 10, "leaving for the global zone");
+        WaitFor(() => Voice.Members("public.1.Global@mtu1xp.vivox.com").Contains(communicationId), 10, "joining the global voice channel");
+        Assert.False(On(() => galery.EnableNetworkSynchronization));
+    }
+}
+
+public class GaleryTests
+{
+    [Fact]
+    public void E8_TheAdminSelectsAndSharesAGaleryItemAndItsPageWithTheZone()
+    {
+        var exhibition = Enter("anna@expo.test", "anna123");
+        using var peer = new Peer(RuntimePort).Join("1", Peer.Profile("Vera", "Sokolova", Cloud.BaseUrl + "avatars/man2.glb"));
+        On(() => exhibition.LocalVisitor.transform.position = new Vector3(-15, 0, 15));
+        WaitFor(() => exhibition.CurrentConcreteZone != null, 10, "entering the stand");
+        var galery = On(() => exhibition.CurrentLocation.Stands[0].Galeries[0]);
+        int index = IndexOf(galery);
+
+        Type($"StandScreenGalery[{index}].OnOpenSettingsMenuClick");
+        WaitForScreen("_resourceNameField: Promo");
+        Type("GaleryResourceView[1]._selectedToggle on");
+        WaitFor(() => galery.CurrentResource is VideoResource && !galery.IsResourceLoading, 10, "the video shown");
+        Assert.False(On(() => galery.EnableNetworkSynchronization));
+
+        Type("StandGalerySettingsWindow[0]._shareModeToggle on");
+        WaitFor(() => galery.EnableNetworkSynchronization, 10, "sharing on");
+        Type("GaleryResourceView[2]._selectedToggle on");
+        WaitFor(() => galery.CurrentResource is PDFResource && galery.Get<StandGaleryPDFPlayer>("_pdfPlayer").IsDocumentLoaded, 10, "the shared brochure");
+        Type($"StandGaleryPDFPlayer[{IndexOf(galery.Get<StandGaleryPDFPlayer>("_pdfPlayer"))}].OnNextPage");
+        WaitFor(() => galery.Get<StandGaleryPDFPlayer>("_pdfPlayer").PageIndex == 1, 10, "the shared page turning");
+
+        // what the other visitors in the zone were sent: the brochure (item 2), shared, at page 1
+        WaitFor(() => peer.Received.Any(m => BitConverter.ToInt32(m.data, 0) == (int)MessageType.ZoneContentStateSynchronization
+                                          && BitConverter.ToInt32(m.data, 12) == 111 && BitConverter.ToInt32(m.data, 16) == 2
+                                          && BitConverter.ToBoolean(m.data, 20) && m.data.Length >= 25 && BitConverter.ToInt32(m.data, 21) == 1), 5, "the peer receiving the shared page");
+        Assert.Equal(3, On(() => galery.Get<StandGaleryPDFPlayer>("_pdfPlayer").PageCount));
+
+        Type($"StandScreenGalery[{index}].OnFullscreenClick");
+        WaitFor(() => exhibition.UI.GetGaleryFullscreenWindow().IsOpened, 5, "the fullscreen window");
+    }
+}
