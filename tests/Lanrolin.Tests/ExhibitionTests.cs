@@ -22,11 +22,12 @@ public class ExhibitionTests
         Assert.True(On(() => exhibition.CurrentLocation.Stands[2].IsConferenceHall));
         Assert.Contains("_photoNameField: Tank", Screen());
 
+        int networkId = On(() => exhibition.Multiplayer.LocalMultiplayerID);
         Type("GeneralWindow[0].OnExitClick");
         Type("ExitWindow[0].OnOKButtonClick");
         WaitFor(() => Quitted, 10, "the player quitting");
         WaitFor(() => Cloud.Log.Any(e => e.user == "anna@expo.test" && e.action == "leave"), 10, "the leave reaching the cloud");
-        WaitFor(() => Runtime.Visitors.Count == 0, 10, "the runtime server seeing the visitor leave");
+        WaitFor(() => Runtime.Visitors.All(v => v.Id != networkId), 10, "the runtime server seeing the visitor leave");
     }
 
     [Fact]

@@ -102,8 +102,19 @@ public static class PlayerSession
     /// <summary>The first scene again, as at the player's start.</summary>
     public static void Restart() => On(() =>
     {
-        // a new start: what a quitted exhibition left behind goes with the process in the player
-        foreach (var exhibition in Object.FindObjectsOfType<ExhibitionBehaviour>()) Object.DestroyImmediate(exhibition.gameObject);
+        // a new start: what the last test left (connections, the voice login, the kept objects) goes, as with the
+        // player's process
+        foreach (var exhibition in Object.FindObjectsOfType<ExhibitionBehaviour>())
+        {
+            exhibition.Multiplayer.Disconnect();
+            Object.DestroyImmediate(exhibition.gameObject);
+        }
+        if (LanrolinApplication.Instance != null)
+        {
+            var logout = LanrolinApplication.Instance.CommunicationProvider.Uninitialize();
+            Host.RunUntil(() => logout.IsCompleted, 5);
+            Object.DestroyImmediate(LanrolinApplication.Instance.gameObject);
+        }
         Quitted = false;
         SceneManager.LoadScene(0);
         return Host.RunUntil(() => false, 0.2);
@@ -143,6 +154,14 @@ public static class PlayerSession
                       && !ExhibitionBehaviour.Instance.UI.Get<ExhibitionLoadingWindow>("_exhibitionLoadingWindow").IsOpened, 30, "entering the exhibition");
         Wait(1.5);
         return On(() => ExhibitionBehaviour.Instance);
+    }
+
+    /// <summary>A peer joining the exhibition; returns once its visitor stands in the player's scene.</summary>
+    public static Peer Meet(ExhibitionBehaviour exhibition, string first = "Vera", string last = "Sokolova")
+    {
+        var peer = new Peer(RuntimePort).Join("1", Peer.Profile(first, last, Cloud.BaseUrl + "avatars/man2.glb"));
+        WaitFor(() => exhibition.GetVisitorByNetworkId(peer.Id) != null, 15, "the peer's visitor appearing");
+        return peer;
     }
 
     /// <summary>Which of the screen's objects of its type the component is (the i of a typed line).</summary>

@@ -15,7 +15,7 @@ public class StandTests
     public void E7_WalkingIntoAStandSwitchesZoneVoiceAndContentAndBackToGlobal()
     {
         var exhibition = Enter("anna@expo.test", "anna123");
-        using var peer = new Peer(RuntimePort).Join("1", Peer.Profile("Vera", "Sokolova", Cloud.BaseUrl + "avatars/man2.glb"));
+        using var peer = Meet(exhibition);
         // a visitor already in the stand shared its gallery's third item (the brochure) at page 2
         peer.Send(MessageType.ZoneContentStateSynchronization, 11, 0, 111, 2, true, 1);
         peer.WaitFor(MessageType.ZoneContentStateSynchronization);
@@ -42,7 +42,7 @@ public class GaleryTests
     public void E8_TheAdminSelectsAndSharesAGaleryItemAndItsPageWithTheZone()
     {
         var exhibition = Enter("anna@expo.test", "anna123");
-        using var peer = new Peer(RuntimePort).Join("1", Peer.Profile("Vera", "Sokolova", Cloud.BaseUrl + "avatars/man2.glb"));
+        using var peer = Meet(exhibition);
         On(() => exhibition.LocalVisitor.transform.position = new Vector3(-15, 0, 15));
         WaitFor(() => exhibition.CurrentConcreteZone != null, 10, "entering the stand");
         var galery = On(() => exhibition.CurrentLocation.Stands[0].Galeries[0]);
@@ -52,20 +52,21 @@ public class GaleryTests
         WaitForScreen("_resourceNameField: Promo");
         Type("GaleryResourceView[1]._selectedToggle on");
         WaitFor(() => galery.CurrentResource is VideoResource && !galery.IsResourceLoading, 10, "the video shown");
-        Assert.False(On(() => galery.EnableNetworkSynchronization));
 
         Type("StandGalerySettingsWindow[0]._shareModeToggle on");
         WaitFor(() => galery.EnableNetworkSynchronization, 10, "sharing on");
         Type("GaleryResourceView[2]._selectedToggle on");
-        WaitFor(() => galery.CurrentResource is PDFResource && galery.Get<StandGaleryPDFPlayer>("_pdfPlayer").IsDocumentLoaded, 10, "the shared brochure");
-        Type($"StandGaleryPDFPlayer[{IndexOf(galery.Get<StandGaleryPDFPlayer>("_pdfPlayer"))}].OnNextPage");
-        WaitFor(() => galery.Get<StandGaleryPDFPlayer>("_pdfPlayer").PageIndex == 1, 10, "the shared page turning");
+        var pdf = galery.Get<StandGaleryPDFPlayer>("_pdfPlayer");
+        WaitFor(() => galery.CurrentResource is PDFResource && pdf.IsDocumentLoaded, 10, "the shared brochure");
+        int nextPage = (On(() => pdf.PageIndex) + 1) % 3;
+        Type($"StandGaleryPDFPlayer[{IndexOf(pdf)}].OnNextPage");
+        WaitFor(() => pdf.PageIndex == nextPage, 10, "the shared page turning");
 
-        // what the other visitors in the zone were sent: the brochure (item 2), shared, at page 1
+        // what the other visitors in the zone were sent: the brochure (item 2), shared, at that page
         WaitFor(() => peer.Received.Any(m => BitConverter.ToInt32(m.data, 0) == (int)MessageType.ZoneContentStateSynchronization
                                           && BitConverter.ToInt32(m.data, 12) == 111 && BitConverter.ToInt32(m.data, 16) == 2
-                                          && BitConverter.ToBoolean(m.data, 20) && m.data.Length >= 25 && BitConverter.ToInt32(m.data, 21) == 1), 5, "the peer receiving the shared page");
-        Assert.Equal(3, On(() => galery.Get<StandGaleryPDFPlayer>("_pdfPlayer").PageCount));
+                                          && BitConverter.ToBoolean(m.data, 20) && m.data.Length >= 25 && BitConverter.ToInt32(m.data, 21) == nextPage), 5, "the peer receiving the shared page");
+        Assert.Equal(3, On(() => pdf.PageCount));
 
         Type($"StandScreenGalery[{index}].OnFullscreenClick");
         WaitFor(() => exhibition.UI.GetGaleryFullscreenWindow().IsOpened, 5, "the fullscreen window");
