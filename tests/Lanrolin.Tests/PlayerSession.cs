@@ -102,6 +102,8 @@ public static class PlayerSession
     /// <summary>The first scene again, as at the player's start.</summary>
     public static void Restart() => On(() =>
     {
+        // a player that quitted ran out its last frames (a disconnect's alert waits 4 s before leaving)
+        if (Quitted) Host.Run(4.5);
         // a new start: what the last test left (connections, the voice login, the kept objects) goes, as with the
         // player's process
         foreach (var exhibition in Object.FindObjectsOfType<ExhibitionBehaviour>())
