@@ -22,6 +22,9 @@ namespace LanrolinPlayer
             var client = Add<ApplicationClientBehaviour>("RuntimeClient", root.transform)
                 .Set("_networkPortTCP", LanrolinApplication.RUNTIME_MULTYPLAYER_SERVER_PORT);
             var ui = Add<ExhibitionUI>("UI", root.transform).Realize("_catalogArmamentPage");
+            // the code never opens these two: their prefabs show them from the start
+            ui.Get<UploadFileWindow>("_uploadFileWindowPrefab").Set("_isHideOnAwake", false);
+            ui.Get<VisitorProfileWindow>("_profileWindowPrefab").Set("_isHideOnAwake", false);
             var sounds = Add<ExhibitionSoundEffectsController>("Sounds", root.transform);
 
             var camera = Object("Main Camera", root.transform);

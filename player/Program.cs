@@ -49,6 +49,7 @@ namespace LanrolinPlayer
                 if (command == "quit") UnityEngine.Application.Quit();
                 else if (command.StartsWith("wait")) waitUntil = UnityEngine.Time.realtimeSinceStartup + double.Parse(command.Substring(4).Trim(), System.Globalization.CultureInfo.InvariantCulture);
                 else if (command == "screen") Console.Write(TypedInput.Screen());
+                else if (command.StartsWith("choose ")) Host.FileDialogPaths = new[] { command.Substring(7).Trim() };
                 else Console.WriteLine(TypedInput.Execute(command));
             }
             Environment.Exit(0);

@@ -8,6 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -115,8 +116,9 @@ namespace StandInServers
                     string headers = part.Substring(0, headerEnd);
                     string value = part.Substring(headerEnd + 4);
                     if (value.EndsWith("\r\n")) value = value.Substring(0, value.Length - 2);
-                    string name = Between(headers, "name=\"", "\"");
-                    string fileName = headers.Contains("filename=") ? Between(headers, "filename=", "\r\n").Trim('"', ';', ' ') : null;
+                    string name = Regex.Match(headers, "[; ]name=\"?([^\";\r\n]*)").Groups[1].Value;
+                    Match file = Regex.Match(headers, "filename=\"?([^\";\r\n]*)");
+                    string fileName = file.Success ? file.Groups[1].Value : null;
                     if (fileName != null) { form[name] = Convert.ToBase64String(Encoding.Latin1.GetBytes(value)); form[name + ".filename"] = fileName; }
                     else form[name] = Encoding.UTF8.GetString(Encoding.Latin1.GetBytes(value));
                 }
@@ -130,15 +132,6 @@ namespace StandInServers
                 }
             }
             return form;
-        }
-
-        static string Between(string text, string start, string end)
-        {
-            int i = text.IndexOf(start, StringComparison.Ordinal);
-            if (i < 0) return "";
-            i += start.Length;
-            int j = text.IndexOf(end, i, StringComparison.Ordinal);
-            return j < 0 ? text.Substring(i) : text.Substring(i, j - i);
         }
 
         static object Ok(object data) => new { status = true, data, message = "" };
@@ -208,9 +201,39 @@ namespace StandInServers
                 case "visit":
                 case "leave":
                     return Logged(login_, endpoint, form.GetValueOrDefault("id", ""));
+                case "pushcontent":
+                    return PushContent(login_, form);
                 default:
                     return Fail($"Unknown method {endpoint}");
             }
+        }
+
+        /// <summary>A file (or a catalog item) uploaded into a stand's gallery ("present") or podium ("3d") slot.</summary>
+        object PushContent(string login, Dictionary<string, string> form)
+        {
+            string kind = form.GetValueOrDefault("type") switch { "present" => "galleries", "3d" => "podiums", _ => null };
+            JObject stand = Find("stands", int.TryParse(form.GetValueOrDefault("stand_id"), out int standId) ? standId : -1);
+            JObject slot = stand == null || kind == null ? null
+                : stand[kind].Cast<JObject>().FirstOrDefault(g => (string)g["slot"] == form.GetValueOrDefault("slot"));
+            if (slot == null) return Fail("No such stand slot");
+            var media = new JObject { ["name"] = form.GetValueOrDefault("name", ""), ["description"] = form.GetValueOrDefault("description", "") };
+            if (form.TryGetValue("file", out string file))
+            {
+                string extension = form.GetValueOrDefault("file.filename", "");
+                string stored = Path.Combine("uploads", Guid.NewGuid().ToString("N") + (extension.StartsWith(".") ? extension : Path.GetExtension(extension)));
+                Directory.CreateDirectory(Path.Combine(_dataFolder, "uploads"));
+                File.WriteAllBytes(Path.Combine(_dataFolder, stored), Convert.FromBase64String(file));
+                media["url"] = "{data}/" + stored.Replace(Path.DirectorySeparatorChar, '/');
+            }
+            else if (int.TryParse(form.GetValueOrDefault("catalog_id"), out int catalogId))
+            {
+                media["url"] = "";
+                media["catalogId"] = catalogId;
+            }
+            else return Fail("Nothing to upload");
+            if (kind == "podiums" && media["catalogId"] == null) media["catalogId"] = -1;
+            ((JArray)slot["media"]).Add(media);
+            return Logged(login, "pushcontent", (string)media["url"] + " " + (string)media["name"]);
         }
 
         object Logged(string login, string action, string value)

@@ -72,3 +72,71 @@ public class GaleryTests
         WaitFor(() => exhibition.UI.GetGaleryFullscreenWindow().IsOpened, 5, "the fullscreen window");
     }
 }
+
+public class PodiumTests
+{
+    [Fact]
+    public void E9_APodiumLoadsTheSelectedModelPlaysItsAnimationsAndSharesThem()
+    {
+        var exhibition = Enter("anna@expo.test", "anna123");
+        using var peer = Meet(exhibition);
+        On(() => exhibition.LocalVisitor.transform.position = new Vector3(-15, 0, 15));
+        WaitFor(() => exhibition.CurrentConcreteZone != null, 10, "entering the stand");
+        var podium = On(() => exhibition.CurrentLocation.Stands[0].Get<ModelPodium[]>("_podiums")[0]);
+
+        Type($"ModelPodium[{IndexOf(podium)}].OnOpenSettingsMenuClick");
+        WaitForScreen("_resourceNameField: Drone");
+        Type("PodiumResourceView[0]._selectedToggle on");
+        Transform spawn = podium.Get<Transform>("_spawnPoint");
+        WaitFor(() => spawn.childCount == 1 && spawn.GetChild(0).name == "Tank" && !podium.IsModelLoading, 15, "the tank's model on the podium");
+        WaitForScreen("AnimationRow[1] _animationNameField: Drive");
+
+        Type("AnimationRow[1].OnClick");
+        var animation = On(() => spawn.GetComponentInChildren<Animation>());
+        WaitFor(() => animation.IsPlaying("Drive"), 5, "the Drive animation playing");
+        Type("PodiumSettingsWindow[0].OnStopAnimationClick");
+        WaitFor(() => !animation.isPlaying, 5, "the animation stopping");
+
+        Type("PodiumSettingsWindow[0]._shareModeToggle on");
+        WaitFor(() => podium.EnableNetworkSynchronization, 5, "sharing on");
+        Type("AnimationRow[0].OnClick");
+        WaitFor(() => animation.IsPlaying("TurretTurn"), 5, "the shared TurretTurn animation playing");
+        // the zone's other visitors were sent the podium's state: the tank (0), shared, TurretTurn playing
+        WaitFor(() => peer.Received.Any(m => BitConverter.ToInt32(m.data, 0) == (int)MessageType.ZoneContentStateSynchronization
+                                          && BitConverter.ToInt32(m.data, 8) == 1 && BitConverter.ToInt32(m.data, 12) == 112
+                                          && BitConverter.ToInt32(m.data, 16) == 0 && System.Text.Encoding.UTF8.GetString(m.data).Contains("TurretTurn")), 5, "the peer receiving the podium's state");
+    }
+}
+
+public class UploadTests
+{
+    [Fact]
+    public void E10_AnUploadedFileIsStoredInTheSlotAndEveryVisitorsStandReloads()
+    {
+        var exhibition = Enter("anna@expo.test", "anna123");
+        using var peer = Meet(exhibition);
+        On(() => exhibition.LocalVisitor.transform.position = new Vector3(-15, 0, 15));
+        WaitFor(() => exhibition.CurrentConcreteZone != null, 10, "entering the stand");
+        var galery = On(() => exhibition.CurrentLocation.Stands[0].Galeries[0]);
+        int before = On(() => exhibition.CurrentLocation.Stands[0].Data.Screens[0].Media.Count);
+
+        Type($"StandScreenGalery[{IndexOf(galery)}].OnUploadFileClick");
+        string notes = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "notes.txt");
+        System.IO.File.WriteAllText(notes, "not a picture");
+        On(() => UnityStandIn.Host.FileDialogPaths = new[] { notes });
+        Type("UploadFileWindow[0].OnSelectFileClick");
+        Assert.Equal("", On(() => Find<UploadFileWindow>().Get<string>("_filePathForUploading")));
+
+        string photo = System.IO.Path.Combine(AppContext.BaseDirectory, "data", "media", "photo_drone.png");
+        On(() => UnityStandIn.Host.FileDialogPaths = new[] { photo });
+        Type("UploadFileWindow[0].OnSelectFileClick");
+        Type("UploadFileWindow[0]._fileDescriptionInput The drone at the show");
+        Type("UploadFileWindow[0].OnUploadFileClick");
+
+        WaitFor(() => Cloud.Log.Any(e => e.action == "pushcontent" && e.value.EndsWith("photo_drone.png")), 10, "the upload stored by the cloud");
+        WaitFor(() => peer.Received.Any(m => BitConverter.ToInt32(m.data, 0) == (int)MessageType.StandContentListUpdate && BitConverter.ToInt32(m.data, 4) == 11), 10, "the peer told to reload the stand");
+        WaitFor(() => exhibition.CurrentLocation.Stands[0].Data.Screens[0].Media.Count == before + 1, 10, "the stand reloading its content");
+        WaitForScreen("UploadFileWindow[0] _logField: File uploaded");
+        Assert.Equal("The drone at the show", On(() => exhibition.CurrentLocation.Stands[0].Data.Screens[0].Media.Last().description));
+    }
+}

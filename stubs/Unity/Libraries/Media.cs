@@ -492,12 +492,15 @@ namespace SFB
         public ExtensionFilter(string filterName, params string[] filterExtensions) { Name = filterName; Extensions = filterExtensions; }
     }
 
-    /// <summary>The file dialog: it returns the path(s) the host was given for the user's choice.</summary>
+    /// <summary>The file dialog: it returns the path(s) the host was given for the user's choice, of the kinds the
+    /// filters let the user pick.</summary>
     public static class StandaloneFileBrowser
     {
         public static string[] OpenFilePanel(string title, string directory, ExtensionFilter[] extensions, bool multiselect)
         {
-            string[] chosen = Host.FileDialogPaths ?? Array.Empty<string>();
+            var allowed = (extensions ?? Array.Empty<ExtensionFilter>()).Where(f => f.Extensions != null).SelectMany(f => f.Extensions).ToList();
+            string[] chosen = (Host.FileDialogPaths ?? Array.Empty<string>())
+                .Where(p => allowed.Count == 0 || allowed.Contains("*") || allowed.Contains(Path.GetExtension(p).TrimStart('.').ToLowerInvariant())).ToArray();
             return multiselect ? chosen : chosen.Take(1).ToArray();
         }
     }
