@@ -149,7 +149,7 @@ namespace LanrolinPlayer
             if (!go.activeSelf) return;
             CanvasGroup group = go.GetComponent<CanvasGroup>();
             if (group != null && group.alpha <= 0f) return;
-            Component own = go.GetComponents<Component>().FirstOrDefault(c => c.GetType().Assembly == typeof(LanrolinApplication).Assembly);
+            Component own = go.GetComponents<Component>().FirstOrDefault(c => c.GetType().Assembly == typeof(LanrolinApplication).Assembly && c is not Selectable);
             if (own != null) owner = Name(own);
             foreach (Component c in go.GetComponents<Component>())
             {
