@@ -25,6 +25,7 @@ namespace LanrolinPlayer
             // the code never opens these two: their prefabs show them from the start
             ui.Get<UploadFileWindow>("_uploadFileWindowPrefab").Set("_isHideOnAwake", false);
             ui.Get<VisitorProfileWindow>("_profileWindowPrefab").Set("_isHideOnAwake", false);
+            ui.Get<ArmamentPage>("_catalogArmamentPage").Get<RectTransform>("_twixTthRowsContainer").gameObject.AddComponent<CanvasGroup>();
             var sounds = Add<ExhibitionSoundEffectsController>("Sounds", root.transform);
 
             var camera = Object("Main Camera", root.transform);

@@ -19,18 +19,20 @@ namespace StandInServers
     {
         readonly HttpListener _listener = new HttpListener();
         readonly string _dataFolder;
-        readonly JObject _data;
+        protected readonly JObject _data;
         readonly ConcurrentDictionary<string, JObject> _sessions = new ConcurrentDictionary<string, JObject>();
         readonly object _lock = new object();
 
         /// <summary>What the visitors did, as (user login, action, value): visit, leave, updateavatar, addusercontact, pickitem, pushcontent.</summary>
         public readonly ConcurrentQueue<(string user, string action, string value)> Log = new ConcurrentQueue<(string, string, string)>();
 
-        public CloudServer(string dataFolder, int port)
+        public CloudServer(string dataFolder, int port) : this(dataFolder, port, "cloud.json") { }
+
+        protected CloudServer(string dataFolder, int port, string dataFile)
         {
             _dataFolder = Path.GetFullPath(dataFolder);
             Port = port;
-            _data = JObject.Parse(File.ReadAllText(Path.Combine(_dataFolder, "cloud.json")));
+            _data = JObject.Parse(File.ReadAllText(Path.Combine(_dataFolder, dataFile)));
             _listener.Prefixes.Add($"http://127.0.0.1:{port}/");
         }
 
@@ -134,14 +136,14 @@ namespace StandInServers
             return form;
         }
 
-        static object Ok(object data) => new { status = true, data, message = "" };
-        static object Fail(string message) => new { status = false, data = (object)null, message };
+        protected static object Ok(object data) => new { status = true, data, message = "" };
+        protected static object Fail(string message) => new { status = false, data = (object)null, message };
 
-        JArray Table(string name) => (JArray)_data[name];
+        protected JArray Table(string name) => (JArray)_data[name];
         JObject Find(string table, int id) => Table(table).Cast<JObject>().FirstOrDefault(o => (int)o["Id"] == id);
-        static int Id(System.Collections.Specialized.NameValueCollection query) => int.TryParse(query["id"], out int id) ? id : -1;
+        protected static int Id(System.Collections.Specialized.NameValueCollection query) => int.TryParse(query["id"], out int id) ? id : -1;
 
-        object Answer(string endpoint, System.Collections.Specialized.NameValueCollection query, Dictionary<string, string> form)
+        protected virtual object Answer(string endpoint, System.Collections.Specialized.NameValueCollection query, Dictionary<string, string> form)
         {
             if (endpoint == "token")
             {

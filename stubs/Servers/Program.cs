@@ -26,6 +26,10 @@ namespace StandInServers
             voice.Start();
             Console.WriteLine($"Voice and text service stand-in: 127.0.0.1:{voice.Port}");
 
+            var catalog = new CatalogServer(data, new Uri((string)settings["CATALOG_API_LINK"]).Port);
+            catalog.Start();
+            Console.WriteLine($"Catalog API stand-in: {catalog.BaseUrl}api/");
+
             Console.WriteLine("Servers are running; Ctrl+C stops them.");
             var stop = new ManualResetEventSlim();
             Console.CancelKeyPress += (_, e) => { e.Cancel = true; stop.Set(); };
@@ -33,6 +37,7 @@ namespace StandInServers
             cloud.Stop();
             runtime.Stop();
             voice.Stop();
+            catalog.Stop();
             return 0;
         }
     }

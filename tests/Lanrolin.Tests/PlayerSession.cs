@@ -28,6 +28,7 @@ public static class PlayerSession
     public static CloudServer Cloud { get; private set; }
     public static RuntimeServer Runtime { get; private set; }
     public static VoiceServer Voice { get; private set; }
+    public static CatalogServer Catalog { get; private set; }
     public static int RuntimePort { get; private set; }
 
     static bool Start()
@@ -38,11 +39,13 @@ public static class PlayerSession
         RuntimePort = FreePort();
         Runtime = new RuntimeServer(RuntimePort);
         Runtime.Start();
+        Catalog = new CatalogServer(data, FreePort());
+        Catalog.Start();
         Voice = new VoiceServer(FreePort());
         Voice.Start();
         string settings = $"{{\"CLOUD_API_LINK\":\"{Cloud.BaseUrl}api/\",\"RUNTIME_MULTYPLAYER_SERVER_IP\":\"127.0.0.1\"," +
                           $"\"RUNTIME_MULTYPLAYER_SERVER_PORT\":{RuntimePort},\"VOICE_SERVICE_LINK\":\"127.0.0.1:{Voice.Port}\"," +
-                          $"\"CATALOG_API_LINK\":\"http://127.0.0.1:{FreePort()}/api/\",\"EXHIBITION_BUNDLES_CATALOGS_LINK\":\"{Cloud.BaseUrl}bundles/catalogs.txt\"}}";
+                          $"\"CATALOG_API_LINK\":\"{Catalog.BaseUrl}api/\",\"EXHIBITION_BUNDLES_CATALOGS_LINK\":\"{Cloud.BaseUrl}bundles/catalogs.txt\"}}";
 
         var ready = new ManualResetEventSlim();
         _frameThread = new Thread(() =>

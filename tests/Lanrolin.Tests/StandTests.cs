@@ -105,6 +105,13 @@ public class PodiumTests
         WaitFor(() => peer.Received.Any(m => BitConverter.ToInt32(m.data, 0) == (int)MessageType.ZoneContentStateSynchronization
                                           && BitConverter.ToInt32(m.data, 8) == 1 && BitConverter.ToInt32(m.data, 12) == 112
                                           && BitConverter.ToInt32(m.data, 16) == 0 && System.Text.Encoding.UTF8.GetString(m.data).Contains("TurretTurn")), 5, "the peer receiving the podium's state");
+
+        // a model from the armament catalog opens its card, and clicking the model shows it again
+        Type("PodiumSettingsWindow[0]._shareModeToggle off");
+        WaitFor(() => !podium.EnableNetworkSynchronization, 5, "sharing off");
+        Type("PodiumResourceView[2]._selectedToggle on");
+        WaitFor(() => spawn.childCount > 0 && spawn.GetComponentInChildren<CatalogModelHelper>() != null && !podium.IsModelLoading, 15, "the catalog model on the podium");
+        WaitForScreen("ArmamentPage[0] _nameTextField: T-1");
     }
 }
 

@@ -12,7 +12,7 @@ public class RequestFabric
         return UnityWebRequest.Get(remoteFilePath);
     }
 
-    private static string _apiMainURL               = "https://catalog-api.example/api/";
+    private static string _apiMainURL               = LanrolinApplication.CATALOG_API_LINK;
     private static string _cloudApiAccesToken       = "YOUR_CLOUD_API_TOKEN";
     private string _errorMessage                    = string.Empty;
 
