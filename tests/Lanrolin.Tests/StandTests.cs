@@ -71,6 +71,22 @@ public class GaleryTests
         Type($"StandScreenGalery[{index}].OnFullscreenClick");
         WaitFor(() => exhibition.UI.GetGaleryFullscreenWindow().IsOpened, 5, "the fullscreen window");
     }
+
+    [Fact]
+    public void E8_AnItemWhoseFileFailsToDownloadLeavesTheSplashScreen()
+    {
+        var exhibition = Enter("anna@expo.test", "anna123");
+        On(() => exhibition.LocalVisitor.transform.position = new Vector3(0, 0, 15));
+        WaitFor(() => exhibition.CurrentConcreteZone != null && exhibition.CurrentConcreteZone.Id == 12, 10, "entering Sky Systems");
+        var galery = On(() => exhibition.CurrentLocation.Stands[1].Galeries[0]);
+        var splash = galery.Part("_splashScreen");
+        Assert.False(On(() => splash.activeSelf));
+
+        Type($"StandScreenGalery[{IndexOf(galery)}].OnOpenSettingsMenuClick");
+        Type("GaleryResourceView[1]._selectedToggle on");
+
+        WaitFor(() => splash.activeSelf && !galery.IsResourceLoading, 10, "the splash screen after the failed download");
+    }
 }
 
 public class PodiumTests
