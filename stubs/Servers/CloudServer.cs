@@ -205,6 +205,14 @@ namespace StandInServers
                     return Logged(login_, endpoint, form.GetValueOrDefault("id", ""));
                 case "pushcontent":
                     return PushContent(login_, form);
+                case "addusercontact":
+                    var contacts = (JArray)user["contacts"];
+                    string contactId = form.GetValueOrDefault("user_id", "");
+                    if (!contacts.Any(c => (string)c["user_id"] == contactId))
+                        contacts.Add(new JObject { ["user_id"] = contactId, ["label"] = form.GetValueOrDefault("label", ""), ["comment"] = form.GetValueOrDefault("comment", "") });
+                    return Logged(login_, endpoint, contactId);
+                case "usercontacts":
+                    return Ok(user["contacts"]);
                 default:
                     return Fail($"Unknown method {endpoint}");
             }

@@ -144,8 +144,11 @@ public static class PlayerSession
     /// <summary>The typed <c>wait</c>: frames run for that long.</summary>
     public static void Wait(double seconds) => On(() => { Host.Run(seconds); return true; });
 
-    public static void WaitForScreen(string text, double seconds = 15) =>
-        WaitFor(() => TypedInput.Screen().Contains(text), seconds, $"'{text}' on the screen");
+    public static void WaitForScreen(string text, double seconds = 15)
+    {
+        bool shown = On(() => Host.RunUntil(() => TypedInput.Screen().Contains(text), seconds));
+        Assert.True(shown, $"'{text}' was not on the screen within {seconds} s; the screen:\n{Screen()}");
+    }
 
     public static T Find<T>(int index = 0) where T : Component => On(() => TypedInput.Find(typeof(T)).Cast<T>().ElementAtOrDefault(index));
 

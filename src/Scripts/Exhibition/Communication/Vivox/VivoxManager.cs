@@ -444,6 +444,9 @@ public class VivoxManager : ICommunicationProvider
                     JoinToChannel(_groupChannelConfig.Id, _groupChannelConfig.IsMuted, null, _groupChannelConfig.SoundType);
                 }
             }
+
+            if (_onlyTextChannelsForConnect.Count > 0)
+                JoinToTextOnlyChannel(_onlyTextChannelsForConnect[0]);
         }
         else
         {

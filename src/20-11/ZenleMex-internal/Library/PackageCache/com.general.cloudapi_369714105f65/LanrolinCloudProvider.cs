@@ -364,6 +364,12 @@ public class LanrolinCloudProvider : MonoBehaviour
 
     public async Task<List<FavoriteUser>> UpdateFavoriteUsersList()
     {
+        string uri = LanrolinApplication.CLOUD_API_LINK + $"usercontacts/?access-token={_cloudApiAccesToken}";
+        var responceData = await GetApiRequest<FavoriteUsersResponce>(uri);
+        if (responceData != null && responceData.status)
+        {
+            FavoriteUsers = responceData.data;
+        }
         return FavoriteUsers;
     }
 
