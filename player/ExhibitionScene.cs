@@ -24,7 +24,7 @@ namespace LanrolinPlayer
             var ui = Add<ExhibitionUI>("UI", root.transform).Realize("_catalogArmamentPage");
             // the code never opens these two: their prefabs show them from the start
             ui.Get<UploadFileWindow>("_uploadFileWindowPrefab").Set("_isHideOnAwake", false);
-            ui.Get<VisitorProfileWindow>("_profileWindowPrefab").Set("_isHideOnAwake", false);
+            ui.Get<VisitorProfileWindow>("_profileWindowPrefab").Set("_isHideOnAwake", false).Hide("_adminControls");
             ui.Get<ArmamentPage>("_catalogArmamentPage").Get<RectTransform>("_twixTthRowsContainer").gameObject.AddComponent<CanvasGroup>();
             var sounds = Add<ExhibitionSoundEffectsController>("Sounds", root.transform);
 

@@ -80,11 +80,11 @@ namespace Telepathy
             catch (Exception) { }
             finally
             {
-                bool wasConnected = _connected;
+                // the end of a connection, whoever closed it, or of a failed attempt: both are told as Disconnected
                 _connected = false;
                 _connecting = false;
                 tcp.Close();
-                if (wasConnected || _tcp == null) _main.Enqueue((EventType.Disconnected, null));
+                _main.Enqueue((EventType.Disconnected, null));
             }
         }
 
