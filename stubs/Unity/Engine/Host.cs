@@ -91,26 +91,27 @@ namespace UnityStandIn
             return go;
         }
 
-        /// <summary>One frame: time, posted continuations, physics, Start, Update, coroutines, LateUpdate, end of frame, destroys.</summary>
+        /// <summary>One frame, in Unity's order: time, physics, Start, Update, coroutines, the posted continuations (Unity's
+        /// delayed tasks), LateUpdate, end of frame, destroys.</summary>
         public static void Step()
         {
             Time.Advance(Now);
-            Context.Pump();
             Physics.Step();
             foreach (MonoBehaviour b in Behaviours.ToList())
                 if (b != null && !b._started && b.isActiveAndEnabled) Lifecycle.Start(b);
             foreach (MonoBehaviour b in Behaviours.ToList())
                 if (b != null && b._started && b.isActiveAndEnabled) Messages.Send(b, "Update");
             Scheduler.Tick(false);
+            Context.Pump();
             foreach (MonoBehaviour b in Behaviours.ToList())
                 if (b != null && b._started && b.isActiveAndEnabled) Messages.Send(b, "LateUpdate");
             Scheduler.Tick(true);
+            // what was destroyed during the frame goes at its end, as in Unity
             foreach (var (target, time) in _destroyQueue.Where(d => d.time <= Time.time).ToList())
             {
                 _destroyQueue.Remove((target, time));
                 if (target != null) target.DestroyNow();
             }
-            Context.Pump();
         }
 
         /// <summary>Steps frames at the frame rate until the condition holds or the time runs out; tells whether it held.</summary>

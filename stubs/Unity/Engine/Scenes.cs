@@ -46,15 +46,22 @@ namespace UnityEngine.SceneManagement
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => LoadLater(() => LoadScene(sceneName, mode));
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => LoadLater(() => LoadScene(sceneBuildIndex, mode));
 
-        /// <summary>As in Unity, an asynchronous load happens in a later frame.</summary>
+        /// <summary>As in Unity, an asynchronous load happens in a later frame (after this frame's destroys).</summary>
         static AsyncOperation LoadLater(Action load)
         {
             var operation = new AsyncOperation();
-            Host.Context.Post(_ =>
+            int frame = Time.frameCount;
+            void Load(object _)
             {
+                if (Time.frameCount == frame)
+                {
+                    Host.Context.Post(Load, null);
+                    return;
+                }
                 load();
                 operation.Complete();
-            }, null);
+            }
+            Host.Context.Post(Load, null);
             return operation;
         }
 
