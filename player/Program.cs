@@ -44,7 +44,7 @@ namespace LanrolinPlayer
                 Host.Step();
                 Thread.Sleep(1000 / 60);
                 if (UnityEngine.Time.realtimeSinceStartup < waitUntil || !lines.TryTake(out string typed)) continue;
-                string command = typed.Trim();
+                string command = System.Text.RegularExpressions.Regex.Replace(typed, @"\s+#\s.*$", "").Trim();
                 if (command.Length == 0 || command.StartsWith("#")) continue;
                 if (command == "quit") UnityEngine.Application.Quit();
                 else if (command.StartsWith("wait")) waitUntil = UnityEngine.Time.realtimeSinceStartup + double.Parse(command.Substring(4).Trim(), System.Globalization.CultureInfo.InvariantCulture);
