@@ -26,6 +26,13 @@ namespace LanrolinPlayer
             ui.Get<UploadFileWindow>("_uploadFileWindowPrefab").Set("_isHideOnAwake", false);
             ui.Get<VisitorProfileWindow>("_profileWindowPrefab").Set("_isHideOnAwake", false).Hide("_adminControls");
             ui.Get<ArmamentPage>("_catalogArmamentPage").Get<RectTransform>("_twixTthRowsContainer").gameObject.AddComponent<CanvasGroup>();
+            var settings = ui.Get<SettingsWindow>("_settingsWindow");
+            settings.Get<TMPro.TMP_Dropdown>("_languageDropdown").AddOptions(new System.Collections.Generic.List<string> { "English", "Russian" });
+            foreach (string slider in new[] { "_mouseVerticalSensivitySlider", "_mouseHorizontalSensivitySlider" })
+            {
+                settings.Get<UnityEngine.UI.Slider>(slider).minValue = 0.1f;
+                settings.Get<UnityEngine.UI.Slider>(slider).maxValue = 3f;
+            }
             var sounds = Add<ExhibitionSoundEffectsController>("Sounds", root.transform);
 
             var camera = Object("Main Camera", root.transform);

@@ -1,0 +1,61 @@
+using System.IO;
+using I2.Loc;
+using LanrolinPlayer;
+using UnityEngine;
+using Xunit;
+using static PlayerSession;
+
+public class SettingsAndToolbarTests
+{
+    [Fact]
+    public void E18_ChangedSettingsAreAppliedSavedAndAppliedAgain()
+    {
+        var exhibition = Enter("anna@expo.test", "anna123");
+        try
+        {
+            Type("GeneralWindow[0]._settingsVisual on");
+            Type("SettingsWindow[0]._enviromentSoundVolumeSlider 0.4");
+            Type("SettingsWindow[0]._graphicQualityDropdown Low");
+            Type("SettingsWindow[0]._mouseHorizontalSensivitySlider 2");
+            Type("SettingsWindow[0]._languageDropdown Russian");
+
+            Assert.Equal(0.4f, On(() => AudioListener.volume), 3);
+            Assert.Equal(1, On(QualitySettings.GetQualityLevel));
+            Assert.Equal(2f, On(() => LanrolinApplication.Instance.InputProvider.Get<float>("_horizontalMouseSensivity")));
+            Assert.Equal("Russian", On(() => LocalizationManager.CurrentLanguage));
+            string saved = File.ReadAllText(Path.Combine(UnityStandIn.Host.DataFolder, "settings.json"));
+            Assert.Contains("\"graphic_quality\":\"Low\"", saved);
+            Assert.Contains("\"language\":\"Russian\"", saved);
+
+            // the next start applies what was saved
+            On(() => { AudioListener.volume = 1f; QualitySettings.SetQualityLevel(3); UserSettings.ApplyLoadedSettings(); return true; });
+            Assert.Equal(0.4f, On(() => AudioListener.volume), 3);
+            Assert.Equal(1, On(QualitySettings.GetQualityLevel));
+        }
+        finally
+        {
+            On(() => { UserSettings.Language = "English"; UserSettings.EnviromentVolume = 1f; UserSettings.GraphicQuality = "High"; UserSettings.MouseHorizontalSensivity = 1f; return true; });
+        }
+    }
+
+    [Fact]
+    public void E19_ToolbarTogglesOpenTheirWindowsAndAlertsShowTranslatedTexts()
+    {
+        var exhibition = Enter("anna@expo.test", "anna123");
+        foreach (var (toggle, window) in new[] { ("_chatVisual", "_chatWindow"), ("_visitorsListsVisual", "_visitorsListWindow"), ("_settingsVisual", "_settingsWindow"), ("_mapVisual", "_mapWindow"), ("_bagVisual", "_bagWindow"), ("_teleportVisual", "_teleportEventWindow"), ("_groupingVisual", "_groupingWindow") })
+        {
+            Type($"GeneralWindow[0].{toggle} on");
+            WaitFor(() => exhibition.UI.Get<UICanvasWindow>(window).IsOpened, 3, $"{window} opening");
+            Type($"GeneralWindow[0].{toggle} off");
+            WaitFor(() => !exhibition.UI.Get<UICanvasWindow>(window).IsOpened, 3, $"{window} closing");
+        }
+
+        Type("GeneralWindow[0]._mapVisual on");
+        Type("MapWindow[0].OnCloseCLick");
+        WaitFor(() => !exhibition.UI.Get<GeneralWindow>("_generalUiWindow").Get<LanrolinToggle>("_mapVisual").isOn, 3, "the toolbar following the window's own close");
+
+        On(() => exhibition.LocalVisitor.transform.position = new Vector3(-15, 0, 15));
+        WaitForScreen("AllertWindow[0] _textField: You are in the zone \n Armour Works");
+        WaitFor(() => !Screen().Contains("AllertWindow[0] _textField"), 6, "the alert going away");
+    }
+}
