@@ -33,7 +33,10 @@ namespace LanrolinPlayer
                 settings.Get<UnityEngine.UI.Slider>(slider).minValue = 0.1f;
                 settings.Get<UnityEngine.UI.Slider>(slider).maxValue = 3f;
             }
-            var sounds = Add<ExhibitionSoundEffectsController>("Sounds", root.transform);
+            var sounds = Add<ExhibitionSoundEffectsController>("Sounds", root.transform)
+                .Set("_defaultAmbientSound", AudioClip.Create("Ambient", 44100 * 60, 2, 44100, false))
+                .Set("_buttonHover", AudioClip.Create("ButtonHover", 4410, 1, 44100, false))
+                .Set("_buttonClick", AudioClip.Create("ButtonClick", 4410, 1, 44100, false));
 
             var camera = Object("Main Camera", root.transform);
             camera.tag = "MainCamera";

@@ -1,8 +1,10 @@
 using System.IO;
+using System.Linq;
 using I2.Loc;
 using LanrolinPlayer;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 using static PlayerSession;
 
 public class SettingsAndToolbarTests
@@ -42,6 +44,7 @@ public class SettingsAndToolbarTests
     public void E19_ToolbarTogglesOpenTheirWindowsAndAlertsShowTranslatedTexts()
     {
         var exhibition = Enter("anna@expo.test", "anna123");
+        Assert.True(On(() => Object.FindObjectsOfType<AudioSource>().Any(s => s.isPlaying && s.loop && s.clip.name == "Ambient")), "the ambient loop playing");
         foreach (var (toggle, window) in new[] { ("_chatVisual", "_chatWindow"), ("_visitorsListsVisual", "_visitorsListWindow"), ("_settingsVisual", "_settingsWindow"), ("_mapVisual", "_mapWindow"), ("_bagVisual", "_bagWindow"), ("_teleportVisual", "_teleportEventWindow"), ("_groupingVisual", "_groupingWindow") })
         {
             Type($"GeneralWindow[0].{toggle} on");
