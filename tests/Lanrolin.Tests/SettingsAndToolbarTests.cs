@@ -20,6 +20,7 @@ public class SettingsAndToolbarTests
             Type("SettingsWindow[0]._graphicQualityDropdown Low");
             Type("SettingsWindow[0]._mouseHorizontalSensivitySlider 2");
             Type("SettingsWindow[0]._languageDropdown Russian");
+            Type("SettingsWindow[0]._audioOutputDropdown Default Speakers");
 
             Assert.Equal(0.4f, On(() => AudioListener.volume), 3);
             Assert.Equal(1, On(QualitySettings.GetQualityLevel));
@@ -28,6 +29,8 @@ public class SettingsAndToolbarTests
             string saved = File.ReadAllText(Path.Combine(UnityStandIn.Host.DataFolder, "settings.json"));
             Assert.Contains("\"graphic_quality\":\"Low\"", saved);
             Assert.Contains("\"language\":\"Russian\"", saved);
+            Assert.Equal("Default Speakers", On(() => PlayerPrefs.GetString("output_device")));
+            Assert.Equal("Default Speakers", On(() => exhibition.CommunicationProvider.AvaliableOutputAudioDevices.ActiveDevice.Name));
 
             // the next start applies what was saved
             On(() => { AudioListener.volume = 1f; QualitySettings.SetQualityLevel(3); UserSettings.ApplyLoadedSettings(); return true; });
