@@ -33,6 +33,8 @@ namespace LanrolinPlayer
                 settings.Get<UnityEngine.UI.Slider>(slider).minValue = 0.1f;
                 settings.Get<UnityEngine.UI.Slider>(slider).maxValue = 3f;
             }
+            var emojiPanel = Object("EmojiPanel", ui.transform);
+            for (int i = 0; i < 5; i++) Add<EmojiButton>($"Emoji{i + 1}", emojiPanel.transform).Set("_emojiSpriteID", i);
             var sounds = Add<ExhibitionSoundEffectsController>("Sounds", root.transform)
                 .Set("_defaultAmbientSound", AudioClip.Create("Ambient", 44100 * 60, 2, 44100, false))
                 .Set("_buttonHover", AudioClip.Create("ButtonHover", 4410, 1, 44100, false))
