@@ -51,6 +51,11 @@ namespace LanrolinPlayer
                 location.Seats.Add(seat);
             }
 
+            var gift = Add<Gifter>("Gift", root);
+            gift.transform.position = new Vector3(3, 0, 3);
+            gift.gameObject.AddComponent<BoxCollider>().center = new Vector3(0, 0.5f, 0);
+            gift.Hide("_boom");
+
             var screen = Add<VSDK_GlobalScreen>("GlobalScreen", root);
             screen.transform.position = new Vector3(0, 5, 30);
             screen.ConflictObjects = new[] { Object("Poster", root) };

@@ -213,6 +213,12 @@ namespace StandInServers
                     return Logged(login_, endpoint, contactId);
                 case "usercontacts":
                     return Ok(user["contacts"]);
+                case "pickitem":
+                    string uid = form.GetValueOrDefault("uid", "");
+                    var inventory = (JArray)user["inventory"];
+                    if (!inventory.Any(i => (string)i["uid"] == uid))
+                        inventory.Add(new JObject { ["uid"] = uid, ["count"] = 1, ["name"] = uid, ["id"] = inventory.Count + 1 });
+                    return Logged(login_, endpoint, uid);
                 default:
                     return Fail($"Unknown method {endpoint}");
             }

@@ -4,6 +4,7 @@ using Tasks.Demo;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
+using LanrolinPlayer;
 using static PlayerSession;
 
 public class EmojiAndSeatTests
@@ -22,6 +23,14 @@ public class EmojiAndSeatTests
         Assert.Contains(peer.Received, m => BitConverter.ToInt32(m.data, 0) == (int)MessageType.ExpressEmoji && BitConverter.ToInt32(m.data, 8) == 2);
         peer.Send(MessageType.ExpressEmoji, peer.Id, 4);
         WaitFor(() => Shown(other)?.name == "Emoji5", 5, "the peer's emoji over its visitor");
+
+        // the bunny gift: picked up into the bag (stored by the cloud), shown and hidden to the others
+        Type("Gifter[0].OnLocalUserClick");
+        WaitFor(() => Cloud.Log.Any(e => e.user == "anna@expo.test" && e.action == "pickitem" && e.value == "rabbit"), 5, "the bunny stored by the cloud");
+        Assert.True(On(() => exhibition.UI.Get<BagWindow>("_bagWindow").IsOpened));
+        Type("BagWindow[0].OnBunnyToggleChanged false");
+        Type("BagWindow[0].OnBunnyToggleChanged true");
+        WaitFor(() => peer.Received.Count(m => BitConverter.ToInt32(m.data, 0) == (int)MessageType.BunnyActive && BitConverter.ToInt32(m.data, 4) == exhibition.Multiplayer.LocalMultiplayerID) == 2, 5, "the bunny shown to the peer");
 
         var seat = On(() => Object.FindObjectsOfType<SittingPlace>().First(s => s.SeatId == 0));
         peer.Send(MessageType.SeatStatus, peer.Id, 0, true);
