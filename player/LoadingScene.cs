@@ -45,7 +45,8 @@ namespace LanrolinPlayer
         {
             var go = Object("LanrolinApplication");
             var cloud = go.AddComponent<LanrolinCloudProvider>();
-            var input = go.AddComponent<PCInputActionsProvider>();
+            var input = go.AddComponent<PCInputActionsProvider>().Set("_mouseScrollSpeed", 30f)
+                .Set("_raycastMask", (LayerMask)~(LayerMask.GetMask("Ignore Raycast", "Player", "Areas")));
             go.AddComponent<LanrolinApplication>().Set("_cloudProvider", cloud).Set("_inputProvider", input);
         }
     }
