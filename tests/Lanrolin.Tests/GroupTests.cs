@@ -23,6 +23,22 @@ public class GroupTests
         WaitFor(() => exhibition.GroupManager.Group != null && exhibition.GroupManager.Group.IsLocalVisitorCreator, 5, "the group created");
         string chat = On(() => exhibition.GroupManager.Group.ChatName);
         WaitFor(() => Voice.Members(chat + "@mtu1xp.vivox.com").Contains(annaId), 15, "the group's voice channel joined");
+
+        // the guide adds a visitor of the world channel; the visitor joins the group's voice channel; all come to the guide
+        string glebId = Peer.Profile("Gleb", "Guide", "").CommunicationId;
+        using var voice = new VoicePeer(Voice.Port, glebId, "Gleb Guide");
+        string world = On(() => exhibition.CommunicationProvider.WorldExhibitionChannel.Channel.ToString());
+        voice.Join(world);
+        WaitFor(() => exhibition.CommunicationProvider.WorldExhibitionChannel.Participants.Count == 2, 10, "the visitor in the world channel");
+        Type("GroupingWindow[0].OnAddMoreUsersClick");
+        WaitForScreen("_displayName: Gleb Guide");
+        Type("GroupingWindow[0].AddUserPage_OnSelectAllClick");
+        Type("GroupingWindow[0].AddUserPage_OnAddClick");
+        WaitFor(() => guide.Received.Any(m => BitConverter.ToInt32(m.data, 0) == (int)MessageType.PersonalMessage && BitConverter.ToInt32(m.data, 8) == (int)PersonalMessageType.GroupStatus && BitConverter.ToBoolean(m.data, 12)), 10, "the visitor told it is in the group");
+        voice.Join(world.Replace("1.World", chat));
+        WaitFor(() => exhibition.GroupManager.Group.Visitors.Any(), 10, "the visitor in the group");
+        Type("GroupingWindow[0].OnTeleportAllToMeClick");
+        WaitFor(() => guide.Received.Any(m => BitConverter.ToInt32(m.data, 0) == (int)MessageType.PersonalMessage && BitConverter.ToInt32(m.data, 8) == (int)PersonalMessageType.TeleportToAdmin), 5, "the group called to the guide");
         On(() => { exhibition.GroupManager.CloseGroup(); return true; });
 
         // as a member: another guide's group takes the visitor in, sends it to an interest point, lets it go
