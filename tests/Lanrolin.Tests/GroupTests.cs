@@ -8,15 +8,29 @@ using static PlayerSession;
 public class GroupTests
 {
     [Fact]
-    public void E14_AGuideCreatesAGroupAndAMemberFollowsTheGuidesCommands()
+    public void E14_AMemberFollowsAGuidesGroupAndAGuideLeadsItsGroupToAPointAndAnotherEvent()
     {
         var exhibition = Enter("anna@expo.test", "anna123");
         using var guide = Meet(exhibition, "Gleb", "Guide");
         string annaId = On(() => LanrolinApplication.Instance.CloudProvider.LocalUserProfile.CommunicationId);
 
-        // as a guide at a stand: the group and its voice channel
+        // as a member at a stand: another guide's group takes the visitor in, sends it to an interest point, lets it go
         On(() => exhibition.LocalVisitor.transform.position = new Vector3(-15, 0, 15));
         WaitFor(() => Voice.Members("public.1.11@mtu1xp.vivox.com").Contains(annaId), 15, "the stand's voice channel joined");
+        var group = new VisitorsGroupHandler.VisitorsGroup("Tour B", "1.Group.gleb", false).Serialize();
+        int local = On(() => exhibition.Multiplayer.LocalMultiplayerID);
+        guide.Send(MessageType.PersonalMessage, local, PersonalMessageType.GroupStatus, true, group);
+        WaitFor(() => exhibition.GroupManager.Group != null && exhibition.GroupManager.Group.Name == "Tour B", 5, "entering the group");
+        WaitFor(() => Voice.Members("1.Group.gleb@mtu1xp.vivox.com").Contains(annaId), 15, "the group's voice channel joined");
+
+        guide.Send(MessageType.PersonalMessage, local, PersonalMessageType.TeleportToInterestPoint, 1, 0);
+        Vector3 place = On(() => exhibition.CurrentLocation.InterstPoints[1].VisitorsPoints[0].position);
+        WaitFor(() => (exhibition.LocalVisitor.transform.position - place).magnitude < 0.3f, 5, "the visitor at the interest point");
+
+        guide.Send(MessageType.PersonalMessage, local, PersonalMessageType.GroupStatus, false);
+        WaitFor(() => exhibition.GroupManager.Group == null, 5, "leaving the group");
+
+        // as a guide: the group and its voice channel
         Type("GeneralWindow[0]._groupingVisual on");
         Type("GroupingWindow[0]._groupNameInput Tour A");
         Type("GroupingWindow[0].OnCreateGroupClick");
@@ -39,20 +53,40 @@ public class GroupTests
         WaitFor(() => exhibition.GroupManager.Group.Visitors.Any(), 10, "the visitor in the group");
         Type("GroupingWindow[0].OnTeleportAllToMeClick");
         WaitFor(() => guide.Received.Any(m => BitConverter.ToInt32(m.data, 0) == (int)MessageType.PersonalMessage && BitConverter.ToInt32(m.data, 8) == (int)PersonalMessageType.TeleportToAdmin), 5, "the group called to the guide");
-        On(() => { exhibition.GroupManager.CloseGroup(); return true; });
 
-        // as a member: another guide's group takes the visitor in, sends it to an interest point, lets it go
-        var group = new VisitorsGroupHandler.VisitorsGroup("Tour B", "1.Group.gleb", false).Serialize();
-        int local = On(() => exhibition.Multiplayer.LocalMultiplayerID);
-        guide.Send(MessageType.PersonalMessage, local, PersonalMessageType.GroupStatus, true, group);
-        WaitFor(() => exhibition.GroupManager.Group != null && exhibition.GroupManager.Group.Name == "Tour B", 5, "entering the group");
-        WaitFor(() => Voice.Members("1.Group.gleb@mtu1xp.vivox.com").Contains(annaId), 15, "the group's voice channel joined");
+        // the guide sends the group to the interest point of the row it clicks, the second one
+        Type("InterestPointRow[1].OnClick");
+        Type("AllertWindow[0]._yesButton");
+        WaitFor(() => guide.Received.Any(m => BitConverter.ToInt32(m.data, 0) == (int)MessageType.PersonalMessage && BitConverter.ToInt32(m.data, 8) == (int)PersonalMessageType.TeleportToInterestPoint
+                                           && BitConverter.ToInt32(m.data, 12) == 1), 5, "the group sent to the second interest point");
 
-        guide.Send(MessageType.PersonalMessage, local, PersonalMessageType.TeleportToInterestPoint, 1, 0);
-        Vector3 place = On(() => exhibition.CurrentLocation.InterstPoints[1].VisitorsPoints[0].position);
-        WaitFor(() => (exhibition.LocalVisitor.transform.position - place).magnitude < 0.3f, 5, "the visitor at the interest point");
+        // the guide closes the group from the window: the visitor is let go
+        Type("GroupingWindow[0].OnDeleteGroupClick");
+        Type("AllertWindow[0]._yesButton");
+        WaitFor(() => guide.Received.Any(m => BitConverter.ToInt32(m.data, 0) == (int)MessageType.PersonalMessage && BitConverter.ToInt32(m.data, 8) == (int)PersonalMessageType.GroupStatus && !BitConverter.ToBoolean(m.data, 12)), 10, "the visitor let go");
+        Assert.Null(On(() => exhibition.GroupManager.Group));
 
-        guide.Send(MessageType.PersonalMessage, local, PersonalMessageType.GroupStatus, false);
-        WaitFor(() => exhibition.GroupManager.Group == null, 5, "leaving the group");
+        // a new group with the visitor
+        Type("GroupingWindow[0]._groupNameInput Tour C");
+        Type("GroupingWindow[0].OnCreateGroupClick");
+        WaitFor(() => exhibition.GroupManager.Group?.Name == "Tour C", 5, "the new group created");
+        WaitForScreen("_displayName: Gleb Guide");
+        Type("GroupingWindow[0].AddUserPage_OnSelectAllClick");
+        Type("GroupingWindow[0].AddUserPage_OnAddClick");
+        WaitFor(() => exhibition.GroupManager.Group.Visitors.Any(), 10, "the visitor in the new group");
+
+        // the guide moves the group to another event; the group stands again there and takes the visitor in when it arrives
+        Type("GroupingWindow[0].OnChangeLocationClick");
+        WaitForScreen("EventTeleportRow[1] _eventNameField: Closed Industry Day");
+        Type("EventTeleportRow[1].OnPlaceTeleportClick");
+        Type("AllertWindow[0]._yesButton");
+        WaitFor(() => guide.Received.Any(m => BitConverter.ToInt32(m.data, 0) == (int)MessageType.PersonalMessage && BitConverter.ToInt32(m.data, 8) == (int)PersonalMessageType.ChangeLocationWithGroup
+                                           && BitConverter.ToInt32(m.data, 12) == 2), 5, "the visitor told to move");
+        WaitFor(() => ExhibitionBehaviour.Instance != exhibition && ExhibitionBehaviour.Instance?.LocalVisitor != null && ExhibitionBehaviour.Instance.Exhibition.Data.Id == 2, 30, "the guide in the other event");
+        exhibition = On(() => ExhibitionBehaviour.Instance);
+        WaitFor(() => exhibition.GroupManager.Group?.Name == "Tour C", 10, "the group standing again");
+        using var arrived = new Peer(RuntimePort).Join("2", Peer.Profile("Gleb", "Guide", Cloud.BaseUrl + "avatars/man2.glb"));
+        WaitFor(() => arrived.Received.Any(m => BitConverter.ToInt32(m.data, 0) == (int)MessageType.PersonalMessage && BitConverter.ToInt32(m.data, 8) == (int)PersonalMessageType.GroupStatus && BitConverter.ToBoolean(m.data, 12)), 10, "the visitor taken into the group again");
+
     }
 }

@@ -581,7 +581,7 @@ public class GroupingWindow : UICanvasResizableWindow
 
                         Singleton<ExhibitionBehaviour>.Instance.SendTeleportToInterestPoint(
                             visitor.Profile.RemoteId,
-                            index-1,
+                            index,
                             n);
                     }
                 }
