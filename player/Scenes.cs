@@ -7,6 +7,11 @@ namespace LanrolinPlayer
     {
         public static void Register(bool catalog)
         {
+            if (catalog)
+            {
+                Host.RegisterScene(CatalogScene.Name, CatalogScene.Build);
+                return;
+            }
             Host.RegisterScene(LoadingScene.Name, LoadingScene.Build);
             Host.RegisterScene(ExhibitionScene.Name, ExhibitionScene.Build);
             Host.RegisterScene(LocationScene.Name, LocationScene.Build);

@@ -101,7 +101,7 @@ namespace LanrolinPlayer
         static object[] Arguments(ParameterInfo[] parameters, string argument)
         {
             if (parameters.Length == 0) return null;
-            if (parameters.Length == 1) return new[] { Parse(argument, parameters[0].ParameterType) };
+            if (parameters.Length == 1) return new[] { argument == null && parameters[0].HasDefaultValue ? parameters[0].DefaultValue : Parse(argument, parameters[0].ParameterType) };
             string[] parts = (argument ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries);
             return parameters.Select((p, i) => i < parts.Length ? Parse(parts[i], p.ParameterType) : p.HasDefaultValue ? p.DefaultValue : null).ToArray();
         }

@@ -121,9 +121,31 @@ public static class PlayerSession
             Object.DestroyImmediate(LanrolinApplication.Instance.gameObject);
         }
         Quitted = false;
+        Host.ClearScenes();
+        Scenes.Register(false);
         SceneManager.LoadScene(0);
         return Host.RunUntil(() => false, 0.2);
     });
+
+    /// <summary>The catalog app started (its own build); with fresh, as at its first start on this machine.</summary>
+    public static void StartCatalog(bool fresh) => On(() =>
+    {
+        if (fresh)
+        {
+            global::Catalog.ClearCache();
+            PlayerPrefs.DeleteKey("CatalogLanguage");
+        }
+        Host.ClearScenes();
+        Scenes.Register(true);
+        SceneManager.LoadScene(0);
+        return Host.RunUntil(() => false, 0.2);
+    });
+
+    public static void RestartCatalogServer()
+    {
+        Catalog = new CatalogServer(Path.Combine(AppContext.BaseDirectory, "data"), Catalog.Port);
+        Catalog.Start();
+    }
 
     /// <summary>A typed line, as the user types it; fails the test when the player does not understand it.</summary>
     public static string Type(string line)

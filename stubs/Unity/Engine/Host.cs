@@ -56,6 +56,8 @@ namespace UnityStandIn
         }
 
         public static void RegisterScene(string name, Action build) => _sceneBuilders.Add((name, build));
+        /// <summary>Another build: its scenes are registered anew.</summary>
+        public static void ClearScenes() => _sceneBuilders.Clear();
         public static void RegisterResource(string path, Func<Object> build) => _resourceBuilders[path] = build;
         internal static bool HasScene(string name) => _sceneBuilders.Any(s => s.name == name);
 

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 using UnityEngine;
 using UnityEngine.Events;
@@ -11,6 +13,8 @@ public class CatalogView : UIPage
 {
     [SerializeField] private ArmamentPage _armamentPage;
     [SerializeField] private UIPageCanvas _quamedorManufacturer;
+    [SerializeField] private UIPageCanvas _rowsPage;
+    [SerializeField] private CatalogRow _rowPrefab;
 
     public bool Quamedor { get; private set; } = false;
 
@@ -23,8 +27,9 @@ public class CatalogView : UIPage
     {
         _armamentPage.Hide();
         _quamedorManufacturer?.Hide();
+        _rowsPage.Hide();
     } 
-    public override void Show() { }
+    public override void Show() => ShowRows(ApplicationBehaviour.Instance.Catalog.GetCategoriesList().Select(c => (c.ID, c.Name, (Sprite)null)), row => ShowCategoryChildElements(row.ElementID));
 
     #region Common
 
@@ -78,6 +83,9 @@ public class CatalogView : UIPage
 
     public void ShowSubcategories(string parentCategoryID)
     {
+        _lastSelectedCategoryId = parentCategoryID;
+        var category = ApplicationBehaviour.Instance.Catalog.GetCategory(parentCategoryID);
+        ShowRows(category.ChildCategories.Select(c => (c.ID, c.Name, (Sprite)null)), row => ShowCategoryChildElements(row.ElementID));
     }
 
     public void ShowLastSelectCategorySubcategories() => ShowSubcategories(_lastSelectedCategoryId);
@@ -87,10 +95,15 @@ public class CatalogView : UIPage
 
     public void ShowArmamentVariantsByCategory(string categoryID)
     {
+        _lastSelectedCategoryId = categoryID;
+        var category = ApplicationBehaviour.Instance.Catalog.GetCategory(categoryID);
+        ShowRows(category.ChildArmaments.Select(a => (a.ID, a.Header, (Sprite)null)), row => ShowArmament(row.ElementID, ArmamentSelectFilter.ByCategory));
     }
 
     public void ShowArmamentVariantsBySearchRequest(string request) 
     {
+        var armaments = ApplicationBehaviour.Instance.Catalog.FindArmaments(request);
+        ShowRows(armaments.Select(a => (a.ID, a.Header, (Sprite)null)), row => ShowArmament(row.ElementID, ArmamentSelectFilter.Finder));
     }
 
     public void ShowArmamentVariantsByLastSelectedArmamentTypeSubcategory() => ShowArmamentVariantsByCategory(_lastSelectedCategoryId);
@@ -100,16 +113,23 @@ public class CatalogView : UIPage
     public void ShowManufacturers()
     {
         Hide();
+        var manufacturers = ApplicationBehaviour.Instance.Catalog.GetManufacturers();
+        ShowRows(manufacturers.Select(m => (m.ID, m.Name, m.Logo?.Binary?.DeserializeToSprite())), row => ShowManufacturer(row.ElementID));
     }
 
     public void ShowManufacturer(string manufacturerID, UnityAction lectoriyCallback = null)
     {
+        ShowArmamentVariantsByManufacturer(manufacturerID);
     }
 
     public void ShowLastSelectedManufacturer() => ShowManufacturer(_lastSelectedManufacturerId);
 
     public void ShowArmamentVariantsByManufacturer(string manufacturerID, bool fromExcursion = false)
     {
+        _lastSelectedManufacturerId = manufacturerID;
+        var manufacturer = ApplicationBehaviour.Instance.Catalog.GetManufacturer(manufacturerID);
+        var filter = fromExcursion ? ArmamentSelectFilter.ByExcursionManufacturer : ArmamentSelectFilter.ByManufacturer;
+        ShowRows(manufacturer.ChildArmaments.Select(a => (a.ID, a.Header, (Sprite)null)), row => ShowArmament(row.ElementID, filter));
     }
 
     public void ShowArmamentVariantsByLastSelectedManufacturer(bool fromExcursion = false) => ShowArmamentVariantsByManufacturer(_lastSelectedManufacturerId, fromExcursion);
@@ -158,6 +178,25 @@ public class CatalogView : UIPage
     }
 
     #endregion
+
+    /// <summary>Fills the rows page with a row per element; a row's click goes where the caller's flow goes next.</summary>
+    private void ShowRows(IEnumerable<(string id, string text, Sprite icon)> elements, Action<CatalogRow> onRowClick)
+    {
+        Hide();
+        foreach (Transform row in _rowsPage.transform)
+        {
+            Destroy(row.gameObject);
+        }
+        _rowsPage.transform.DetachChildren();
+
+        foreach (var element in elements)
+        {
+            CatalogRow row = Instantiate(_rowPrefab, _rowsPage.transform);
+            row.Initialize(element.id, element.text, element.icon);
+            row.RowClickEvent += onRowClick;
+        }
+        _rowsPage.Show();
+    }
 
     public void ForceBackToLastArmament()
     {

@@ -135,6 +135,10 @@ public class ApplicationBehaviour : MonoBehaviour
 
     public async void ShowModel(CatalogModel model, string armamentName, bool fromLectoriy = false)
     {
+        _curentModelArmamentName = armamentName;
+        UI.CatalogView.Hide();
+        _model3DScene.SetActive(true);
+        _curentModel = await model.InstantiateModel(_model3DScene.transform);
     }
 
     public void SwitchShowingModelModeTo(ShowingModelMode mode)

@@ -55,7 +55,7 @@ public class ArmamentPage : UICanvasResizableWindow
         }
 
 
-        var photosForDownload = armament.Photos.Where(photo => !photo.AlliveInCache()).ToList();
+        var photosForDownload = armament.Photos.Where(photo => photo.Binary == null).ToList();
         float downloadSize = 0;
         photosForDownload.ForEach(photo => downloadSize += photo.Size);
         if (downloadSize > 0)
@@ -71,6 +71,9 @@ public class ArmamentPage : UICanvasResizableWindow
         _navigateButton.onClick.AddListener(_galery.StopPlayingVideo);
         _navigateButton.onClick.AddListener(_galery.UnloadResources);
         _navigateButton.onClick.AddListener(() => { ApplicationBehaviour.Instance.UI.StartNavigation(); });
+
+        _showModelButton.onClick.RemoveAllListeners();
+        _showModelButton.onClick.AddListener(() => { ApplicationBehaviour.Instance.ShowModel(armament.Models[0], armament.Header); });
 
         _fullNameField.text = armament.Name;
         _manufacturerNameField.text = "";
