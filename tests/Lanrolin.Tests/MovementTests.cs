@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.Linq;
 using UnityEngine;
 using LanrolinPlayer;
 using Xunit;
@@ -6,7 +8,7 @@ using static PlayerSession;
 public class MovementTests
 {
     [Fact]
-    public void E6_KeysMoveTheVisitorAndTheWheelSwitchesTheWorldview()
+    public void E6_KeysAndTheMouseMoveTheVisitorTurnTheViewSwitchTheWorldviewAndClickTheObjectLookedAt()
     {
         var exhibition = Enter("anna@expo.test", "anna123");
         Vector3 start = On(() => exhibition.LocalVisitor.transform.position);
@@ -14,12 +16,54 @@ public class MovementTests
         Type("PCInputActionsProvider[0].OnHorizontalDirection performed 0,1");
         Wait(1);
         Type("PCInputActionsProvider[0].OnHorizontalDirection canceled 0,0");
-        Vector3 moved = On(() => exhibition.LocalVisitor.transform.position);
-        Assert.True((moved - start).magnitude > 0.5f, $"the visitor walked from {start} to {moved}");
+        Vector3 walked = On(() => exhibition.LocalVisitor.transform.position);
+        Assert.True((walked - start).magnitude > 0.5f, $"the visitor walked from {start} to {walked}");
 
+        // with the boost held it runs farther in the same time
+        Type("PCInputActionsProvider[0].OnBoost performed");
+        Type("PCInputActionsProvider[0].OnHorizontalDirection performed 0,1");
+        Wait(1);
+        Type("PCInputActionsProvider[0].OnHorizontalDirection canceled 0,0");
+        Type("PCInputActionsProvider[0].OnBoost canceled");
+        Vector3 ran = On(() => exhibition.LocalVisitor.transform.position);
+        Assert.True((ran - walked).magnitude > 2 * (walked - start).magnitude, $"walked {(walked - start).magnitude}, ran {(ran - walked).magnitude}");
+
+        Type("PCInputActionsProvider[0].OnJump performed");
+        Wait(0.2);
+        Assert.True(On(() => exhibition.LocalVisitor.transform.position.y) > 0.5f, "the visitor in the air");
+        WaitFor(() => exhibition.LocalVisitor.transform.position.y < 0.3f, 3, "the visitor landing");
+
+        // the wheel: in to first person
         var worldview = exhibition.Get<UserWorldviewBuilder>("_worldviewBuilder");
         for (int i = 0; i < 10; i++) Type("PCInputActionsProvider[0].OnZoom performed 0,1");
         Wait(0.5);
         Assert.Equal(EWorldviewType.FirstPerson, On(() => worldview.Get<WorldviewStrategy>("_currentWorldview").RepresentedWorldview));
+
+        // in first person the mouse turns the visitor and the camera with it while its button is held
+        Type("PCInputActionsProvider[0].OnLookInteractable started");
+        Type("PCInputActionsProvider[0].OnLookDelta performed 40,0");
+        Wait(0.3);
+        Type("PCInputActionsProvider[0].OnLookInteractable canceled");
+        Assert.Equal(40f, On(() => exhibition.LocalVisitor.transform.eulerAngles.y), 1);
+        Assert.Equal(40f, On(() => Camera.main.transform.eulerAngles.y), 1);
+
+        // in the hall: the seat the pointer is on shows its tooltip, a click sits the visitor down, walking stands it up
+        On(() => { exhibition.LocalVisitor.TeleportTo(exhibition.CurrentLocation.Stands[2].EnterTeleportPoint); return true; });
+        Wait(1);
+        var seat = On(() => Object.FindObjectsOfType<SittingPlace>().OrderBy(s => (s.transform.position - exhibition.LocalVisitor.transform.position).magnitude).First());
+        Vector3 point = On(() => Camera.main.WorldToScreenPoint(seat.transform.position + Vector3.up * 0.5f));
+        Type($"PCInputActionsProvider[0].OnLookPosition performed {point.x.ToString(CultureInfo.InvariantCulture)},{point.y.ToString(CultureInfo.InvariantCulture)}");
+        Assert.True(On(() => seat.Part("_tooltip").activeSelf), "the seat's tooltip");
+        Type("PCInputActionsProvider[0].OnClick canceled");
+        WaitFor(() => exhibition.LocalVisitor.IsSitting, 3, "the visitor sitting");
+        Assert.Equal(seat.transform.position.x, On(() => exhibition.LocalVisitor.transform.position.x), 1);
+        Type("PCInputActionsProvider[0].OnHorizontalDirection performed 0,1");
+        WaitFor(() => !exhibition.LocalVisitor.IsSitting, 3, "the visitor standing up");
+        Type("PCInputActionsProvider[0].OnHorizontalDirection canceled 0,0");
+
+        // the wheel out: photo mode
+        for (int i = 0; i < 40; i++) Type("PCInputActionsProvider[0].OnZoom performed 0,-1");
+        Wait(0.5);
+        Assert.Equal(EWorldviewType.PhotoMode, On(() => worldview.Get<WorldviewStrategy>("_currentWorldview").RepresentedWorldview));
     }
 }

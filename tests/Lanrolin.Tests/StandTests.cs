@@ -107,6 +107,19 @@ public class PodiumTests
         WaitFor(() => spawn.childCount == 1 && spawn.GetChild(0).name == "Tank" && !podium.IsModelLoading, 15, "the tank's model on the podium");
         WaitForScreen("AnimationRow[1] _animationNameField: Drive");
 
+        // the pointer on the model, dragging with the button held turns it (E6)
+        Type("PodiumSettingsWindow[0].OnCloseClick");
+        Wait(0.1);
+        var model = On(() => spawn.GetChild(0));
+        float yaw = On(() => model.eulerAngles.y);
+        Vector3 point = On(() => Camera.main.WorldToScreenPoint(model.GetComponent<Collider>().bounds.center));
+        Type($"PCInputActionsProvider[0].OnLookPosition performed {point.x.ToString(System.Globalization.CultureInfo.InvariantCulture)},{point.y.ToString(System.Globalization.CultureInfo.InvariantCulture)}");
+        Type("PCInputActionsProvider[0].OnLookInteractable started");
+        Type("PCInputActionsProvider[0].OnLookDelta performed 50,0");
+        Type("PCInputActionsProvider[0].OnLookInteractable canceled");
+        Wait(0.5);
+        Assert.True(Mathf.Abs(Mathf.DeltaAngle(yaw, On(() => model.eulerAngles.y))) > 5, "the model turned");
+
         Type("AnimationRow[1].OnClick");
         var animation = On(() => spawn.GetComponentInChildren<Animation>());
         WaitFor(() => animation.IsPlaying("Drive"), 5, "the Drive animation playing");

@@ -115,10 +115,14 @@ namespace UnityEngine
             return isGrounded ? CollisionFlags.Below : CollisionFlags.None;
         }
 
+        float _fallSpeed;
+
+        /// <summary>Moves at the speed's horizontal part, falling by gravity while not grounded.</summary>
         public bool SimpleMove(Vector3 speed)
         {
-            Move(new Vector3(speed.x, 0, speed.z) * Time.deltaTime);
-            return true;
+            _fallSpeed = isGrounded ? 0f : _fallSpeed + Physics.gravity.y * Time.deltaTime;
+            Move(new Vector3(speed.x, _fallSpeed, speed.z) * Time.deltaTime);
+            return isGrounded;
         }
     }
 

@@ -6,13 +6,28 @@ using UnityEngine;
 
 namespace Cinemachine
 {
-    public class CinemachineBrain : MonoBehaviour { }
+    /// <summary>Puts its camera where the live virtual camera (enabled, active, of the highest priority) stands.</summary>
+    public class CinemachineBrain : MonoBehaviour
+    {
+        void LateUpdate()
+        {
+            CinemachineVirtualCameraBase live = null;
+            foreach (var camera in FindObjectsOfType<CinemachineVirtualCameraBase>())
+                if (camera.isActiveAndEnabled && (live == null || camera.m_Priority >= live.m_Priority)) live = camera;
+            if (live == null) return;
+            live.UpdatePose();
+            transform.position = live.transform.position;
+            transform.rotation = live.transform.rotation;
+        }
+    }
 
     public abstract class CinemachineVirtualCameraBase : MonoBehaviour
     {
         public int m_Priority = 10;
         public virtual Transform Follow { get; set; }
         public virtual Transform LookAt { get; set; }
+        /// <summary>Follows its target, as its body places it.</summary>
+        internal virtual void UpdatePose() { }
         public virtual void ForceCameraPosition(Vector3 pos, Quaternion rot)
         {
             transform.position = pos;
@@ -36,6 +51,13 @@ namespace Cinemachine
         public override Transform Follow { get => m_Follow; set => m_Follow = value; }
         public override Transform LookAt { get => m_LookAt; set => m_LookAt = value; }
         public T GetCinemachineComponent<T>() where T : CinemachineComponentBase => GetComponentInChildren<T>(true);
+        internal override void UpdatePose()
+        {
+            if (m_Follow == null) return;
+            var body = GetCinemachineComponent<Cinemachine3rdPersonFollow>();
+            transform.rotation = m_Follow.rotation;
+            transform.position = m_Follow.position + (body == null ? Vector3.zero : m_Follow.rotation * (body.ShoulderOffset + Vector3.back * body.CameraDistance));
+        }
     }
 
     [Serializable]
@@ -75,6 +97,13 @@ namespace Cinemachine
         public AxisState m_YAxis = new AxisState { Value = 0.5f, m_MaxValue = 1f };
         public override Transform Follow { get => m_Follow; set => m_Follow = value; }
         public override Transform LookAt { get => m_LookAt; set => m_LookAt = value; }
+        /// <summary>On the middle orbit, turned by the X axis around what it follows, looking at its target.</summary>
+        internal override void UpdatePose()
+        {
+            if (m_Follow == null) return;
+            transform.position = m_Follow.position + Quaternion.Euler(0, m_XAxis.Value, 0) * m_Follow.rotation * new Vector3(0, m_Orbits[1].m_Height, -m_Orbits[1].m_Radius);
+            if (m_LookAt != null) transform.rotation = Quaternion.LookRotation(m_LookAt.position - transform.position);
+        }
     }
 }
 
