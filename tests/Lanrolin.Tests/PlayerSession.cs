@@ -56,7 +56,6 @@ public static class PlayerSession
             Host.Log = (type, message) => { if (type != LogType.Log) Console.WriteLine($"[{type}] {message}"); };
             Host.QuitAction = () => Quitted = true;
             Host.RegisterResource("LanrolinSettings", () => new TextAsset(settings));
-            Scenes.Register(false);
             VivoxUnity.VoiceService.Address = $"127.0.0.1:{Voice.Port}";
             ready.Set();
             foreach (Action work in _work.GetConsumingEnumerable()) work();
@@ -121,11 +120,17 @@ public static class PlayerSession
             Object.DestroyImmediate(LanrolinApplication.Instance.gameObject);
         }
         Quitted = false;
+        return LoadFirstScene(catalog: false);
+    });
+
+    /// <summary>The first scene of a build (the exhibition client's, or the catalog app's), as its player loads it.</summary>
+    static bool LoadFirstScene(bool catalog)
+    {
         Host.ClearScenes();
-        Scenes.Register(false);
+        Scenes.Register(catalog);
         SceneManager.LoadScene(0);
         return Host.RunUntil(() => false, 0.2);
-    });
+    }
 
     /// <summary>The catalog app started (its own build); with fresh, as at its first start on this machine.</summary>
     public static void StartCatalog(bool fresh) => On(() =>
@@ -135,10 +140,7 @@ public static class PlayerSession
             global::Catalog.ClearCache();
             PlayerPrefs.DeleteKey("CatalogLanguage");
         }
-        Host.ClearScenes();
-        Scenes.Register(true);
-        SceneManager.LoadScene(0);
-        return Host.RunUntil(() => false, 0.2);
+        return LoadFirstScene(catalog: true);
     });
 
     public static void RestartCatalogServer()
