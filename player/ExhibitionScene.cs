@@ -22,9 +22,17 @@ namespace LanrolinPlayer
             var client = Add<ApplicationClientBehaviour>("RuntimeClient", root.transform)
                 .Set("_networkPortTCP", LanrolinApplication.RUNTIME_MULTYPLAYER_SERVER_PORT);
             var ui = Add<ExhibitionUI>("UI", root.transform).Realize("_catalogArmamentPage");
-            // the code never opens these two: their prefabs show them from the start
+            // the code never opens these three: their prefabs show them from the start
             ui.Get<UploadFileWindow>("_uploadFileWindowPrefab").Set("_isHideOnAwake", false);
-            ui.Get<VisitorProfileWindow>("_profileWindowPrefab").Set("_isHideOnAwake", false).Hide("_adminControls");
+            var profile = ui.Get<VisitorProfileWindow>("_profileWindowPrefab").Set("_isHideOnAwake", false);
+            foreach (string field in new[] { "_muteForAllToggle", "_refreshButton" }) profile.Part(field).transform.SetParent(profile.Part("_adminControls").transform);
+            profile.Hide("_adminControls");
+            ui.Get<GeneralWindow>("_generalUiWindow").Set("_isHideOnAwake", false);
+            ui.Get<VisitorsListWindow>("_visitorsListWindow").Get<PartisipantView>("_partisipantViewPrefab").Hide("_profileImage", "_addRemoveToggle", "_teleportToMeButton");
+            var bag = ui.Get<BagWindow>("_bagWindow");
+            bag.Get<LanrolinToggle>("_bunnyToggle").onValueChanged.AddListener(bag.OnBunnyToggleChanged);
+            bag.Part("_bunnyToggle").transform.SetParent(bag.Part("_bunnyToggleGO").transform);
+            bag.Hide("_bunnyToggleGO");
             ui.Get<ArmamentPage>("_catalogArmamentPage").Get<RectTransform>("_twixTthRowsContainer").gameObject.AddComponent<CanvasGroup>();
             var settings = ui.Get<SettingsWindow>("_settingsWindow");
             settings.Get<TMPro.TMP_Dropdown>("_languageDropdown").AddOptions(new System.Collections.Generic.List<string> { "English", "Russian" });
@@ -65,6 +73,8 @@ namespace LanrolinPlayer
         {
             var strategy = Add<TStrategy>(type.ToString(), builder.transform);
             var camera = Add<TCamera>(type + "Camera", strategy.transform);
+            // its virtual camera is live only while its worldview is active
+            foreach (var vcam in camera.GetComponentsInChildren<CinemachineVirtualCameraBase>(true)) vcam.enabled = false;
             if (camera is VirtualCameraManager) Add<Cinemachine3rdPersonFollow>("Body", camera.transform);
             return strategy.Set("_worldview", type).Set("_cameraManager", camera);
         }

@@ -161,6 +161,7 @@ namespace LanrolinPlayer
                     Toggle toggle => toggle.isOn ? "(on)" : "(off)",
                     Slider slider => slider.value.ToString("0.##", CultureInfo.InvariantCulture),
                     TMP_Dropdown dropdown => dropdown.options.Count > 0 ? $"<{dropdown.options[dropdown.value].text}>" : "<>",
+                    Dropdown dropdown => dropdown.options.Count > 0 ? $"<{dropdown.options[dropdown.value].text}>" : "<>",
                     Image image when image.sprite != null => $"<image {image.sprite.rect.width}x{image.sprite.rect.height}>",
                     Image image when image.color == Color.red => "<no image>",
                     _ => null

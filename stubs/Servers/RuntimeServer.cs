@@ -1,6 +1,7 @@
 // Stand-in for the exhibition runtime server (TCP, the Telepathy fork's framing: [int32 big-endian length][byte pipe]
 // [payload]; pipe 1 carries the visitors' view messages). Rooms per exhibition, network ids, join results, visitors'
-// instances to each other, leaves, view sync relay, zone switches with the zone's content snapshot, content, emoji,
+// instances to each other, leaves, view sync relay, zone switches with the zone's content snapshot (and the zone a new
+// visitor stands in), content relayed to the zone's visitors, emoji,
 // bunny, seat, stand list and event teleport relays, personal messages to their target, mute status.
 using System;
 using System.Collections.Concurrent;
@@ -153,6 +154,7 @@ namespace StandInServers
                         Send(other, Join(Message.InstancePlayer, visitor.Id, visitor.Profile));
                         if (other.Profile != null) Send(visitor, Join(Message.InstancePlayer, other.Id, other.Profile));
                     }
+                    Send(visitor, ZoneSwitchReply(visitor)); // in the room: its zone, "Global" until it walks into one
                     break;
                 case Message.VisitorViewSynchronization when visitor.Room != null:
                     foreach (Visitor other in Room(visitor).Where(v => v != visitor))
@@ -168,7 +170,7 @@ namespace StandInServers
                 case Message.ZoneContentStateSynchronization when visitor.Room != null:
                     int zoneId = BitConverter.ToInt32(data, 4), layer = BitConverter.ToInt32(data, 8), content = BitConverter.ToInt32(data, 12);
                     Layer(visitor.Room, zoneId, layer)[content] = data.Skip(16).ToArray();
-                    foreach (Visitor member in Room(visitor)) Send(member, data);
+                    foreach (Visitor member in Room(visitor).Where(v => v.Zone == zoneId.ToString())) Send(member, data);
                     break;
                 case Message.ExpressEmoji:
                 case Message.BunnyActive:

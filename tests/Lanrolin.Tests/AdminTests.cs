@@ -55,6 +55,6 @@ public class AdminTests
         using var peer = Meet(exhibition, "Anna", "Petrova");
         Type($"Visitor[{IndexOf(On(() => exhibition.GetVisitorByNetworkId(peer.Id)))}].OnLocalUserClick");
         WaitForScreen("VisitorProfileWindow[0] _displayNameTextField: Anna Petrova");
-        Assert.False(On(() => Find<VisitorProfileWindow>().Part("_adminControls").activeSelf));
+        Assert.DoesNotContain("_muteForAllToggle", Screen());
     }
 }

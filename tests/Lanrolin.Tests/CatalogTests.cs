@@ -60,6 +60,7 @@ public class CatalogTests
         StartCatalog(fresh: true);
         WaitForScreen("CatalogRow[0] _rowStringField: Land systems", 30);
 
+        Assert.Contains("ApplicationUI[0] _languageDropdown: <English>", Screen());
         Type("ApplicationUI[0]._languageDropdown Русский");
         WaitForScreen("CatalogRow[0] _rowStringField: Наземные системы");
 

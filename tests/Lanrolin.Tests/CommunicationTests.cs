@@ -70,6 +70,7 @@ public class CommunicationTests
 
         Type("GeneralWindow[0]._visitorsListsVisual on");
         WaitForScreen("PartisipantView[0] _displayName: Vera Sokolova");
+        Assert.DoesNotContain("PartisipantView[0] _addRemoveToggle", Screen());
         Type("PartisipantView[0].OnShowProfileClick");
         WaitForScreen("VisitorProfileWindow[0] _companyTextField: Expo visitor");
         Assert.Contains("VisitorProfileWindow[0] _countryCityTextField: Perm", Screen());

@@ -28,9 +28,13 @@ public class EmojiAndSeatTests
         Type("Gifter[0].OnLocalUserClick");
         WaitFor(() => Cloud.Log.Any(e => e.user == "anna@expo.test" && e.action == "pickitem" && e.value == "rabbit"), 5, "the bunny stored by the cloud");
         Assert.True(On(() => exhibition.UI.Get<BagWindow>("_bagWindow").IsOpened));
-        Type("BagWindow[0].OnBunnyToggleChanged false");
-        Type("BagWindow[0].OnBunnyToggleChanged true");
+        WaitForScreen("BagWindow[0] _bunnyToggle: (on)");
+        Type("BagWindow[0]._bunnyToggle off");
+        WaitFor(() => GameObject.Find("Bunny(Clone)") == null, 5, "the bunny put away");
+        Type("BagWindow[0]._bunnyToggle on");
         WaitFor(() => peer.Received.Count(m => BitConverter.ToInt32(m.data, 0) == (int)MessageType.BunnyActive && BitConverter.ToInt32(m.data, 4) == exhibition.Multiplayer.LocalMultiplayerID) == 2, 5, "the bunny shown to the peer");
+        peer.Send(MessageType.BunnyActive, peer.Id, true);
+        WaitFor(() => Object.FindObjectsOfType<Transform>().Count(t => t.name == "Bunny(Clone)") == 2, 5, "the peer's bunny beside its visitor");
 
         var seat = On(() => Object.FindObjectsOfType<SittingPlace>().First(s => s.SeatId == 0));
         peer.Send(MessageType.SeatStatus, peer.Id, 0, true);

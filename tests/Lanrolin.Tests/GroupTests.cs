@@ -14,9 +14,9 @@ public class GroupTests
         using var guide = Meet(exhibition, "Gleb", "Guide");
         string annaId = On(() => LanrolinApplication.Instance.CloudProvider.LocalUserProfile.CommunicationId);
 
-        // as a member at a stand: another guide's group takes the visitor in, sends it to an interest point, lets it go
-        On(() => exhibition.LocalVisitor.transform.position = new Vector3(-15, 0, 15));
-        WaitFor(() => Voice.Members("public.1.11@mtu1xp.vivox.com").Contains(annaId), 15, "the stand's voice channel joined");
+        // as a member who has just entered (in the global zone): another guide's group takes the visitor in, sends it
+        // to an interest point
+        WaitFor(() => Voice.Members("public.1.Global@mtu1xp.vivox.com").Contains(annaId), 15, "the global zone's voice channel joined");
         var group = new VisitorsGroupHandler.VisitorsGroup("Tour B", "1.Group.gleb", false).Serialize();
         int local = On(() => exhibition.Multiplayer.LocalMultiplayerID);
         guide.Send(MessageType.PersonalMessage, local, PersonalMessageType.GroupStatus, true, group);
@@ -27,6 +27,14 @@ public class GroupTests
         Vector3 place = On(() => exhibition.CurrentLocation.InterstPoints[1].VisitorsPoints[0].position);
         WaitFor(() => (exhibition.LocalVisitor.transform.position - place).magnitude < 0.3f, 5, "the visitor at the interest point");
 
+        // the member leaves from its group window, is taken in again, and let go by the guide
+        Type("GeneralWindow[0]._groupingVisual on");
+        Type("GroupingWindow[0].OnExitFromGroupClick");
+        Type("AllertWindow[0]._yesButton");
+        WaitFor(() => exhibition.GroupManager.Group == null && !Voice.Members("1.Group.gleb@mtu1xp.vivox.com").Contains(annaId), 10, "leaving the group");
+        Type("GeneralWindow[0]._groupingVisual off"); // the window closed itself; the toolbar's toggle stays on
+        guide.Send(MessageType.PersonalMessage, local, PersonalMessageType.GroupStatus, true, group);
+        WaitFor(() => Voice.Members("1.Group.gleb@mtu1xp.vivox.com").Contains(annaId), 15, "the group's voice channel joined again");
         guide.Send(MessageType.PersonalMessage, local, PersonalMessageType.GroupStatus, false);
         WaitFor(() => exhibition.GroupManager.Group == null, 5, "leaving the group");
 
@@ -87,6 +95,12 @@ public class GroupTests
         WaitFor(() => exhibition.GroupManager.Group?.Name == "Tour C", 10, "the group standing again");
         using var arrived = new Peer(RuntimePort).Join("2", Peer.Profile("Gleb", "Guide", Cloud.BaseUrl + "avatars/man2.glb"));
         WaitFor(() => arrived.Received.Any(m => BitConverter.ToInt32(m.data, 0) == (int)MessageType.PersonalMessage && BitConverter.ToInt32(m.data, 8) == (int)PersonalMessageType.GroupStatus && BitConverter.ToBoolean(m.data, 12)), 10, "the visitor taken into the group again");
+        WaitFor(() => Voice.Members(exhibition.GroupManager.Group.ChatName + "@mtu1xp.vivox.com").Contains(annaId), 15, "the group's voice channel joined there");
+        Type("GeneralWindow[0]._groupingVisual on");
+        WaitForScreen("GroupingWindow[0] _groupNameText: Tour C");
+        Type("GroupingWindow[0].OnDeleteGroupClick");
+        Type("AllertWindow[0]._yesButton");
+        WaitFor(() => exhibition.GroupManager.Group == null, 5, "the group closed there");
 
     }
 }

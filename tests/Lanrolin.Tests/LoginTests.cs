@@ -24,14 +24,21 @@ public class LoginTests
         Restart();
         if (login.Length > 0) Type($"AuthorizationWindow[0]._loginInput {login}");
         Type($"AuthorizationWindow[0]._passwordInput {password}");
+        for (int attempt = 0; attempt < 2; attempt++)
+        {
+            Type("AuthorizationWindow[0].OnSubmitClick");
+            WaitForScreen($"ErrorWindow[0] _messageField: {message}");
+            Assert.Null(Find<MainWindow>());
+
+            Type("ErrorWindow[0]._buttonOK");
+            WaitFor(() => !Screen().Contains("ErrorWindow"), 5, "the error window closing");
+            Assert.Contains("AuthorizationWindow[0] _loginInput", Screen());
+        }
+
+        Type("AuthorizationWindow[0]._loginInput anna@expo.test");
+        Type("AuthorizationWindow[0]._passwordInput anna123");
         Type("AuthorizationWindow[0].OnSubmitClick");
-
-        WaitForScreen($"ErrorWindow[0] _messageField: {message}");
-        Assert.Null(Find<MainWindow>());
-
-        Type("ErrorWindow[0]._buttonOK");
-        WaitFor(() => !Screen().Contains("ErrorWindow"), 5, "the error window closing");
-        Assert.Contains("AuthorizationWindow[0] _loginInput", Screen());
+        WaitForScreen("ExhibitionView[0] _nameField: Armament Expo 2026");
     }
 
     [Fact]

@@ -33,6 +33,13 @@ public class MovementTests
         Assert.True(On(() => exhibition.LocalVisitor.transform.position.y) > 0.5f, "the visitor in the air");
         WaitFor(() => exhibition.LocalVisitor.transform.position.y < 0.3f, 3, "the visitor landing");
 
+        // forward into Sky Systems' zone, backward out of it
+        Type("PCInputActionsProvider[0].OnHorizontalDirection performed 0,1");
+        WaitFor(() => exhibition.CurrentConcreteZone?.Id == 12, 10, "walking into Sky Systems");
+        Type("PCInputActionsProvider[0].OnHorizontalDirection performed 0,-1");
+        WaitFor(() => exhibition.CurrentConcreteZone == null, 10, "walking backward out of it");
+        Type("PCInputActionsProvider[0].OnHorizontalDirection canceled 0,0");
+
         // the wheel: in to first person
         var worldview = exhibition.Get<UserWorldviewBuilder>("_worldviewBuilder");
         for (int i = 0; i < 10; i++) Type("PCInputActionsProvider[0].OnZoom performed 0,1");
@@ -40,12 +47,13 @@ public class MovementTests
         Assert.Equal(EWorldviewType.FirstPerson, On(() => worldview.Get<WorldviewStrategy>("_currentWorldview").RepresentedWorldview));
 
         // in first person the mouse turns the visitor and the camera with it while its button is held
+        float yaw = On(() => exhibition.LocalVisitor.transform.eulerAngles.y);
         Type("PCInputActionsProvider[0].OnLookInteractable started");
         Type("PCInputActionsProvider[0].OnLookDelta performed 40,0");
         Wait(0.3);
         Type("PCInputActionsProvider[0].OnLookInteractable canceled");
-        Assert.Equal(40f, On(() => exhibition.LocalVisitor.transform.eulerAngles.y), 1);
-        Assert.Equal(40f, On(() => Camera.main.transform.eulerAngles.y), 1);
+        Assert.Equal(40f, On(() => Mathf.DeltaAngle(yaw, exhibition.LocalVisitor.transform.eulerAngles.y)), 1);
+        Assert.Equal(40f, On(() => Mathf.DeltaAngle(yaw, Camera.main.transform.eulerAngles.y)), 1);
 
         // in the hall: the seat the pointer is on shows its tooltip, a click sits the visitor down, walking stands it up
         On(() => { exhibition.LocalVisitor.TeleportTo(exhibition.CurrentLocation.Stands[2].EnterTeleportPoint); return true; });
@@ -65,5 +73,25 @@ public class MovementTests
         for (int i = 0; i < 40; i++) Type("PCInputActionsProvider[0].OnZoom performed 0,-1");
         Wait(0.5);
         Assert.Equal(EWorldviewType.PhotoMode, On(() => worldview.Get<WorldviewStrategy>("_currentWorldview").RepresentedWorldview));
+    }
+
+    [Fact]
+    public void E6_AnOperatorEntersWithTheFlyCameraAndFlies()
+    {
+        var exhibition = Enter("oleg@expo.test", "oleg123");
+        var worldview = exhibition.Get<UserWorldviewBuilder>("_worldviewBuilder");
+        Assert.Equal(EWorldviewType.Operator, On(() => worldview.Get<WorldviewStrategy>("_currentWorldview").RepresentedWorldview));
+        Vector3 start = On(() => exhibition.LocalVisitor.transform.position);
+
+        Type("PCInputActionsProvider[0].OnVerticalDirection performed 1");
+        Wait(1);
+        Type("PCInputActionsProvider[0].OnVerticalDirection canceled 0");
+        Vector3 risen = On(() => exhibition.LocalVisitor.transform.position);
+        Assert.True(risen.y - start.y > 1f, $"the operator rose from {start} to {risen}");
+        Type("PCInputActionsProvider[0].OnHorizontalDirection performed 0,1");
+        Wait(1);
+        Type("PCInputActionsProvider[0].OnHorizontalDirection canceled 0,0");
+        Vector3 flown = On(() => exhibition.LocalVisitor.transform.position);
+        Assert.True((flown - risen).magnitude > 1f && Mathf.Abs(flown.y - risen.y) < 0.1f, $"the operator flew from {risen} to {flown}");
     }
 }

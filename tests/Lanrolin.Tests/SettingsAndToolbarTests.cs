@@ -20,7 +20,8 @@ public class SettingsAndToolbarTests
             Type("SettingsWindow[0]._graphicQualityDropdown Low");
             Type("SettingsWindow[0]._mouseHorizontalSensivitySlider 2");
             Type("SettingsWindow[0]._languageDropdown Russian");
-            Type("SettingsWindow[0]._audioOutputDropdown Default Speakers");
+            Type("SettingsWindow[0]._audioInputDropdown Headset Microphone");
+            Type("SettingsWindow[0]._audioOutputDropdown Headphones");
 
             Assert.Equal(0.4f, On(() => AudioListener.volume), 3);
             Assert.Equal(1, On(QualitySettings.GetQualityLevel));
@@ -29,17 +30,22 @@ public class SettingsAndToolbarTests
             string saved = File.ReadAllText(Path.Combine(UnityStandIn.Host.DataFolder, "settings.json"));
             Assert.Contains("\"graphic_quality\":\"Low\"", saved);
             Assert.Contains("\"language\":\"Russian\"", saved);
-            Assert.Equal("Default Speakers", On(() => PlayerPrefs.GetString("output_device")));
-            Assert.Equal("Default Speakers", On(() => exhibition.CommunicationProvider.AvaliableOutputAudioDevices.ActiveDevice.Name));
+            Assert.Equal("Headphones", On(() => PlayerPrefs.GetString("output_device")));
+            var devices = exhibition.CommunicationProvider;
+            WaitFor(() => devices.AvaliableOutputAudioDevices.ActiveDevice.Name == "Headphones" && devices.AvaliableInputAudioDevices.ActiveDevice.Name == "Headset Microphone", 5, "the chosen devices active");
 
-            // the next start applies what was saved
-            On(() => { AudioListener.volume = 1f; QualitySettings.SetQualityLevel(3); UserSettings.ApplyLoadedSettings(); return true; });
+            // the next start (its default devices active) applies what was saved
+            On(() => { AudioListener.volume = 1f; QualitySettings.SetQualityLevel(3); devices.SetAudioInputDevice(0); devices.SetAudioOutputDevice(0); return true; });
+            WaitFor(() => devices.AvaliableOutputAudioDevices.ActiveDevice.Name == "Default Speakers", 5, "the default device again");
+            On(() => { UserSettings.ApplyLoadedSettings(); return true; });
             Assert.Equal(0.4f, On(() => AudioListener.volume), 3);
             Assert.Equal(1, On(QualitySettings.GetQualityLevel));
+            WaitFor(() => devices.AvaliableOutputAudioDevices.ActiveDevice.Name == "Headphones" && devices.AvaliableInputAudioDevices.ActiveDevice.Name == "Headset Microphone", 5, "the saved devices active again");
         }
         finally
         {
-            On(() => { UserSettings.Language = "English"; UserSettings.EnviromentVolume = 1f; UserSettings.GraphicQuality = "High"; UserSettings.MouseHorizontalSensivity = 1f; return true; });
+            On(() => { UserSettings.Language = "English"; UserSettings.EnviromentVolume = 1f; UserSettings.GraphicQuality = "High"; UserSettings.MouseHorizontalSensivity = 1f;
+                          UserSettings.AudioInput = "Default Microphone"; UserSettings.AudioOutput = "Default Speakers"; return true; });
         }
     }
 
@@ -48,6 +54,7 @@ public class SettingsAndToolbarTests
     {
         var exhibition = Enter("anna@expo.test", "anna123");
         Assert.True(On(() => Object.FindObjectsOfType<AudioSource>().Any(s => s.isPlaying && s.loop && s.clip.name == "Ambient")), "the ambient loop playing");
+        Assert.Contains("GeneralWindow[0] _mapVisual: (off)", Screen());
         foreach (var (toggle, window) in new[] { ("_chatVisual", "_chatWindow"), ("_visitorsListsVisual", "_visitorsListWindow"), ("_settingsVisual", "_settingsWindow"), ("_mapVisual", "_mapWindow"), ("_bagVisual", "_bagWindow"), ("_teleportVisual", "_teleportEventWindow"), ("_groupingVisual", "_groupingWindow") })
         {
             Type($"GeneralWindow[0].{toggle} on");

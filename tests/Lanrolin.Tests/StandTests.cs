@@ -17,6 +17,7 @@ public class StandTests
         var exhibition = Enter("anna@expo.test", "anna123");
         using var peer = Meet(exhibition);
         // a visitor already in the stand shared its gallery's third item (the brochure) at page 2
+        peer.Send(MessageType.SwitchArea, true, "11");
         peer.Send(MessageType.ZoneContentStateSynchronization, 11, 0, 111, 2, true, 1);
         peer.WaitFor(MessageType.ZoneContentStateSynchronization);
 
@@ -43,6 +44,8 @@ public class GaleryTests
     {
         var exhibition = Enter("anna@expo.test", "anna123");
         using var peer = Meet(exhibition);
+        using var outside = Meet(exhibition, "Oleg", "Outside");
+        peer.Send(MessageType.SwitchArea, true, "11");
         On(() => exhibition.LocalVisitor.transform.position = new Vector3(-15, 0, 15));
         WaitFor(() => exhibition.CurrentConcreteZone != null, 10, "entering the stand");
         var galery = On(() => exhibition.CurrentLocation.Stands[0].Galeries[0]);
@@ -67,6 +70,7 @@ public class GaleryTests
                                           && BitConverter.ToInt32(m.data, 12) == 111 && BitConverter.ToInt32(m.data, 16) == 2
                                           && BitConverter.ToBoolean(m.data, 20) && m.data.Length >= 25 && BitConverter.ToInt32(m.data, 21) == nextPage), 5, "the peer receiving the shared page");
         Assert.Equal(3, On(() => pdf.PageCount));
+        Assert.DoesNotContain(outside.Received, m => BitConverter.ToInt32(m.data, 0) == (int)MessageType.ZoneContentStateSynchronization);
 
         Type($"StandScreenGalery[{index}].OnFullscreenClick");
         WaitFor(() => exhibition.UI.GetGaleryFullscreenWindow().IsOpened, 5, "the fullscreen window");
@@ -96,6 +100,7 @@ public class PodiumTests
     {
         var exhibition = Enter("anna@expo.test", "anna123");
         using var peer = Meet(exhibition);
+        peer.Send(MessageType.SwitchArea, true, "11");
         On(() => exhibition.LocalVisitor.transform.position = new Vector3(-15, 0, 15));
         WaitFor(() => exhibition.CurrentConcreteZone != null, 10, "entering the stand");
         var podium = On(() => exhibition.CurrentLocation.Stands[0].Get<ModelPodium[]>("_podiums")[0]);

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using UnityEngine;
 using VivoxUnity;
 
@@ -78,11 +79,19 @@ public class VisitorsGroupHandler
         LeaveGroup();
     }
 
-    public void ExitFromGroup()
+    public async void ExitFromGroup()
     {
         if (Group == null)
         {
             return;
+        }
+
+        // the group's window reads the group while the channel's members go: it is cleared once the channel is left
+        var communication = Singleton<ExhibitionBehaviour>.Instance.CommunicationProvider;
+        communication.LeaveConcreteZoneChannel();
+        while (communication.CurrentConcreteZoneChannel != null)
+        {
+            await Task.Delay(100);
         }
 
         LeaveGroup();

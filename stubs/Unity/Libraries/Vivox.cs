@@ -1,6 +1,6 @@
 // Stand-in for the VivoxUnity SDK (voice and text chat): logins, channels and their participants (keyed by
 // AccountId.ToString()), channel text delivered to every session in the channel (the sender's too), directed messages
-// to the recipient's login session, speaking and mute flags, one default input and one default output device.
+// to the recipient's login session, speaking and mute flags, two input and two output devices (the first active).
 // No sound is carried. Events are raised on the main thread, as the SDK does. Sessions meet in the voice and text
 // service stand-in (VoiceService is its client side).
 using System;
@@ -208,8 +208,8 @@ namespace VivoxUnity
     public class Client
     {
         public bool Initialized { get; private set; }
-        public IAudioDevices AudioInputDevices { get; } = new AudioDevices("Default Microphone");
-        public IAudioDevices AudioOutputDevices { get; } = new AudioDevices("Default Speakers");
+        public IAudioDevices AudioInputDevices { get; } = new AudioDevices("Default Microphone", "Headset Microphone");
+        public IAudioDevices AudioOutputDevices { get; } = new AudioDevices("Default Speakers", "Headphones");
         readonly Dictionary<AccountId, LoginSession> _sessions = new Dictionary<AccountId, LoginSession>();
 
         public void Initialize(VivoxConfig config = null) => Initialized = true;
@@ -283,18 +283,24 @@ namespace VivoxUnity
             if (_items.ContainsKey(key)) return;
             _items[key] = value;
             _order.Add(key);
-            AfterKeyAdded?.Invoke(this, new KeyEventArg<TKey>(key));
+            Raise(() => AfterKeyAdded?.Invoke(this, new KeyEventArg<TKey>(key)));
         }
         public void Remove(TKey key)
         {
             if (!_items.ContainsKey(key)) return;
-            BeforeKeyRemoved?.Invoke(this, new KeyEventArg<TKey>(key));
+            Raise(() => BeforeKeyRemoved?.Invoke(this, new KeyEventArg<TKey>(key)));
             _items.Remove(key);
             _order.Remove(key);
         }
         public void Updated(TKey key, string propertyName)
         {
-            if (_items.TryGetValue(key, out TValue value)) AfterValueUpdated?.Invoke(this, new ValueEventArg<TKey, TValue>(key, value, propertyName));
+            if (_items.TryGetValue(key, out TValue value)) Raise(() => AfterValueUpdated?.Invoke(this, new ValueEventArg<TKey, TValue>(key, value, propertyName)));
+        }
+        /// <summary>A handler's exception is logged and the change goes on, as in the SDK's event pump.</summary>
+        static void Raise(Action raise)
+        {
+            try { raise(); }
+            catch (Exception e) { UnityEngine.Debug.LogException(e); }
         }
         public void Clear() { foreach (TKey key in _order.ToList()) Remove(key); }
         public IEnumerator<TValue> GetEnumerator() => _order.Select(k => _items[k]).ToList().GetEnumerator();
@@ -311,11 +317,10 @@ namespace VivoxUnity
     internal sealed class AudioDevices : IAudioDevices
     {
         readonly Map<string, IAudioDevice> _devices = new Map<string, IAudioDevice>();
-        public AudioDevices(string defaultDevice)
+        public AudioDevices(params string[] names)
         {
-            var device = new AudioDevice(defaultDevice);
-            _devices.Add(device.Key, device);
-            ActiveDevice = device;
+            foreach (string name in names) _devices.Add(name, new AudioDevice(name));
+            ActiveDevice = _devices[names[0]];
         }
         public IReadOnlyDictionary<string, IAudioDevice> AvailableDevices => _devices;
         public IAudioDevice ActiveDevice { get; private set; }

@@ -69,7 +69,7 @@ namespace Cinemachine
         public struct Recentering
         {
             public bool m_enabled;
-            public bool Requested { get; private set; }
+            public bool Requested { get; internal set; }
             public void RecenterNow() => Requested = true;
         }
 
@@ -97,11 +97,19 @@ namespace Cinemachine
         public AxisState m_YAxis = new AxisState { Value = 0.5f, m_MaxValue = 1f };
         public override Transform Follow { get => m_Follow; set => m_Follow = value; }
         public override Transform LookAt { get => m_LookAt; set => m_LookAt = value; }
-        /// <summary>On the middle orbit, turned by the X axis around what it follows, looking at its target.</summary>
+        /// <summary>
+        /// On the middle orbit at the X axis's heading around what it follows (in the world's frame: the target's turning
+        /// does not turn it; a recentering puts it behind the target), looking at its target.
+        /// </summary>
         internal override void UpdatePose()
         {
             if (m_Follow == null) return;
-            transform.position = m_Follow.position + Quaternion.Euler(0, m_XAxis.Value, 0) * m_Follow.rotation * new Vector3(0, m_Orbits[1].m_Height, -m_Orbits[1].m_Radius);
+            if (m_XAxis.m_Recentering.Requested)
+            {
+                m_XAxis.Value = m_Follow.eulerAngles.y;
+                m_XAxis.m_Recentering.Requested = false;
+            }
+            transform.position = m_Follow.position + Quaternion.Euler(0, m_XAxis.Value, 0) * new Vector3(0, m_Orbits[1].m_Height, -m_Orbits[1].m_Radius);
             if (m_LookAt != null) transform.rotation = Quaternion.LookRotation(m_LookAt.position - transform.position);
         }
     }

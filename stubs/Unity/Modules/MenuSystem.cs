@@ -7,7 +7,7 @@ namespace UnityEngine.UI.Extensions
 {
     public abstract class Menu : MonoBehaviour
     {
-        public bool DestroyWhenClosed;
+        public bool DestroyWhenClosed = true;
         public bool DisableMenusUnderneath = true;
         public virtual void OnBackPressed() => MenuManager.Instance?.CloseTopMenu();
     }

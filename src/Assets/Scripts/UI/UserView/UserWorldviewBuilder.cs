@@ -68,7 +68,7 @@ public class UserWorldviewBuilder : InputActionsHandler
                 _currentZoom = _centerZoomMaxValue + _centerZoomMaxValue * .05f;
             }
         }
-        else
+        else if (_currentWorldview.RepresentedWorldview != EWorldviewType.Operator)
         {
             throw new Exception(String.Format("Unhandled zoom for worldview type: {0}", _currentWorldview));
         }
