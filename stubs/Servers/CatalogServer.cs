@@ -54,7 +54,9 @@ namespace StandInServers
                 case "getcatalog":
                     return Ok(new JObject { ["version"] = 1, ["creation_date"] = 0, ["catalog"] = new JArray(Categories.Where(c => (int)c["parent_category_id"] == 0).Select(Tree)) });
                 case "getcategory":
-                    if (Row("categories", id) is not JObject category) return Fail("Category not found");
+                    // 0, the root categories' parent, is the catalog's root: the category that holds them
+                    JObject category = id == 0 ? new JObject { ["id"] = 0, ["parent_category_id"] = 0 } : Row("categories", id);
+                    if (category == null) return Fail("Category not found");
                     var answer = InLanguage(Without(category, "icon"), language);
                     answer["icon_content"] = category["icon"] is JToken icon ? new JArray(Content((int)icon)) : new JArray();
                     answer["child_categories"] = new JArray(Categories.Where(c => (int)c["parent_category_id"] == id).Select(c => c["id"]));

@@ -233,7 +233,11 @@ namespace StandInServers
                 : stand[kind].Cast<JObject>().FirstOrDefault(g => (string)g["slot"] == form.GetValueOrDefault("slot"));
             if (slot == null) return Fail("No such stand slot");
             var media = new JObject { ["name"] = form.GetValueOrDefault("name", ""), ["description"] = form.GetValueOrDefault("description", "") };
-            if (form.TryGetValue("file", out string file))
+            // a video link (UploadFileWindow.OnSubmitUrlClick) comes as an .mp4 file holding the link: the link is the item's URL
+            if (form.TryGetValue("file", out string file) && Uri.TryCreate(Encoding.UTF8.GetString(Convert.FromBase64String(file)).Trim(), UriKind.Absolute, out Uri link)
+                && (link.Scheme == Uri.UriSchemeHttp || link.Scheme == Uri.UriSchemeHttps))
+                media["url"] = link.AbsoluteUri;
+            else if (file != null)
             {
                 string extension = form.GetValueOrDefault("file.filename", "");
                 string stored = Path.Combine("uploads", Guid.NewGuid().ToString("N") + (extension.StartsWith(".") ? extension : Path.GetExtension(extension)));
