@@ -104,10 +104,15 @@ public static class PlayerSession
     /// <summary>The first scene again, as at the player's start.</summary>
     public static void Restart() => On(() =>
     {
+        EndLastRun();
+        return LoadFirstScene(catalog: false);
+    });
+
+    /// <summary>A new start: what the last test left (connections, the voice login, the kept objects) goes, as with the player's process.</summary>
+    static void EndLastRun()
+    {
         // a player that quitted ran out its last frames (a disconnect's alert waits 4 s before leaving)
         if (Quitted) Host.Run(4.5);
-        // a new start: what the last test left (connections, the voice login, the kept objects) goes, as with the
-        // player's process
         foreach (var exhibition in Object.FindObjectsOfType<ExhibitionBehaviour>())
         {
             exhibition.Multiplayer.Disconnect();
@@ -120,8 +125,7 @@ public static class PlayerSession
             Object.DestroyImmediate(LanrolinApplication.Instance.gameObject);
         }
         Quitted = false;
-        return LoadFirstScene(catalog: false);
-    });
+    }
 
     /// <summary>The first scene of a build (the exhibition client's, or the catalog app's), as its player loads it.</summary>
     static bool LoadFirstScene(bool catalog)
@@ -135,6 +139,7 @@ public static class PlayerSession
     /// <summary>The catalog app started (its own build); with fresh, as at its first start on this machine.</summary>
     public static void StartCatalog(bool fresh) => On(() =>
     {
+        EndLastRun();
         if (fresh)
         {
             global::Catalog.ClearCache();
