@@ -20,7 +20,7 @@ namespace LanrolinPlayer
                 emitter.gameObject.AddComponent<ParticleSystemRenderer>();
                 return emitter.gameObject;
             });
-            Host.RegisterResource("Bunny", () => Host.NewPrefab("Bunny"));
+            Host.RegisterResource("Bunny", () => Host.NewPrefab("Bunny")); // its model is missing art: a blank placeholder
             Host.RegisterResource("ExhibitionContent/StandScreenGalery", StandScreenGalery);
             Host.RegisterResource("ExhibitionContent/PodiumContent", PodiumContent);
             Host.RegisterResource("ExhibitionContent/GlobalScreen", () => Prefab<GlobalScreenView>("GlobalScreen").gameObject);
