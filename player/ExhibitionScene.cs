@@ -23,7 +23,9 @@ namespace LanrolinPlayer
                 .Set("_networkPortTCP", LanrolinApplication.RUNTIME_MULTYPLAYER_SERVER_PORT);
             var ui = Add<ExhibitionUI>("UI", root.transform).Realize("_catalogArmamentPage");
             // the code never opens these three: their prefabs show them from the start
-            ui.Get<UploadFileWindow>("_uploadFileWindowPrefab").Set("_isHideOnAwake", false);
+            var upload = ui.Get<UploadFileWindow>("_uploadFileWindowPrefab").Set("_isHideOnAwake", false);
+            upload.Part("_urlInputField").transform.SetParent(upload.Part("_enterUrlPanel").transform);
+            upload.Hide("_enterUrlPanel");
             var profile = ui.Get<VisitorProfileWindow>("_profileWindowPrefab").Set("_isHideOnAwake", false);
             foreach (string field in new[] { "_muteForAllToggle", "_refreshButton" }) profile.Part(field).transform.SetParent(profile.Part("_adminControls").transform);
             profile.Hide("_adminControls");

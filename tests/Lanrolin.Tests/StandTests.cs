@@ -180,7 +180,27 @@ public class UploadTests
         WaitForScreen("UploadFileWindow[0] _logField: File uploaded");
         Assert.Equal("The drone at the show", On(() => exhibition.CurrentLocation.Stands[0].Data.Screens[0].Media.Last().description));
 
-        // a catalog item, chosen by browsing the window's tree: the root, a category, its subcategory, an armament
+        // a video link: its URL is the item's, and the item plays (its duration shows)
+        Type("UploadFileWindow[0].OnSelectUrlClick");
+        Type($"UploadFileWindow[0]._urlInputField {Cloud.BaseUrl}media/promo.mp4");
+        Type("UploadFileWindow[0].OnSubmitUrlClick");
+        Type("UploadFileWindow[0].OnUploadFileClick");
+        WaitFor(() => exhibition.CurrentLocation.Stands[0].Data.Screens[0].Media.Count == before + 2, 10, "the stand reloading with the link");
+        Assert.Equal(Cloud.BaseUrl + "media/promo.mp4", On(() => exhibition.CurrentLocation.Stands[0].Data.Screens[0].Media.Last().url));
+        galery = On(() => exhibition.CurrentLocation.Stands[0].Galeries[0]);
+        Type($"StandScreenGalery[{IndexOf(galery)}].OnOpenSettingsMenuClick");
+        WaitForScreen("_resourceNameField: video_link#");
+        string row = Screen().Split('\n').First(l => l.Contains("_resourceNameField: video_link#"));
+        Type(row.Substring(0, row.IndexOf(']') + 1) + "._selectedToggle on");
+        WaitFor(() => galery.CurrentResource is VideoResource && !galery.IsResourceLoading, 10, "the linked video loaded");
+        Type($"StandGaleryVideoPlayer[{IndexOf(galery.Get<StandGaleryVideoPlayer>("_videoPlayer"))}].OnPlayClick");
+        WaitForScreen(" / 00:12");
+
+        // an armament of the catalog, through the podium's upload window: the tree's root, a category, its subcategory, an armament
+        Type("UploadFileWindow[0].OnCloseClick");
+        WaitFor(() => !TypedInput.Find(typeof(UploadFileWindow)).Any(), 5, "the gallery's upload window closed");
+        var podium = On(() => exhibition.CurrentLocation.Stands[0].Get<ModelPodium[]>("_podiums")[0]);
+        Type($"ModelPodium[{IndexOf(podium)}].OnUploadFileClick");
         Type("UploadFileWindow[0].OnSelectCatalogItemClick");
         WaitForScreen("CatalogRow[0] _rowStringField: Land systems");
         Type("CatalogRow[0].OnRowClick");
@@ -192,22 +212,8 @@ public class UploadTests
         WaitForScreen("UploadFileWindow[0] _fileNameInput: [T-1 main battle tank]");
         Type("UploadFileWindow[0].OnUploadFileClick");
         WaitFor(() => Cloud.Log.Any(e => e.action == "pushcontent" && e.value == " T-1 main battle tank"), 10, "the catalog item stored by the cloud");
-        WaitFor(() => exhibition.CurrentLocation.Stands[0].Data.Screens[0].Media.Count == before + 2, 10, "the stand reloading with the item");
-
-        // a video link: its URL is the item's, and the item plays (its duration shows)
-        Type("UploadFileWindow[0].OnSelectUrlClick");
-        Type($"UploadFileWindow[0]._urlInputField {Cloud.BaseUrl}media/promo.mp4");
-        Type("UploadFileWindow[0].OnSubmitUrlClick");
-        Type("UploadFileWindow[0].OnUploadFileClick");
-        WaitFor(() => exhibition.CurrentLocation.Stands[0].Data.Screens[0].Media.Count == before + 3, 10, "the stand reloading with the link");
-        Assert.Equal(Cloud.BaseUrl + "media/promo.mp4", On(() => exhibition.CurrentLocation.Stands[0].Data.Screens[0].Media.Last().url));
-        galery = On(() => exhibition.CurrentLocation.Stands[0].Galeries[0]);
-        Type($"StandScreenGalery[{IndexOf(galery)}].OnOpenSettingsMenuClick");
-        WaitForScreen("_resourceNameField: video_link#");
-        string row = Screen().Split('\n').First(l => l.Contains("_resourceNameField: video_link#"));
-        Type(row.Substring(0, row.IndexOf(']') + 1) + "._selectedToggle on");
-        WaitFor(() => galery.CurrentResource is VideoResource && !galery.IsResourceLoading, 10, "the linked video loaded");
-        Type($"StandGaleryVideoPlayer[{IndexOf(galery.Get<StandGaleryVideoPlayer>("_videoPlayer"))}].OnPlayClick");
-        WaitForScreen(" / 00:12");
+        WaitFor(() => exhibition.CurrentLocation.Stands[0].Data.Podiums[0].Media.Any(m => m.name == "T-1 main battle tank"), 10, "the stand reloading with the item");
+        Type($"ModelPodium[{IndexOf(podium)}].OnOpenSettingsMenuClick");
+        WaitForScreen("_resourceNameField: T-1 main battle tank");
     }
 }
