@@ -47,7 +47,8 @@ namespace LanrolinPlayer
                 string command = System.Text.RegularExpressions.Regex.Replace(typed, @"\s+#\s.*$", "").Trim();
                 if (command.Length == 0 || command.StartsWith("#")) continue;
                 if (command == "quit") UnityEngine.Application.Quit();
-                else if (command.StartsWith("wait")) waitUntil = UnityEngine.Time.realtimeSinceStartup + double.Parse(command.Substring(4).Trim(), System.Globalization.CultureInfo.InvariantCulture);
+                else if (command.StartsWith("wait") && double.TryParse(command.Substring(4), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double seconds))
+                    waitUntil = UnityEngine.Time.realtimeSinceStartup + seconds;
                 else if (command == "screen") Console.Write(TypedInput.Screen());
                 else if (command.StartsWith("choose ")) Host.FileDialogPaths = new[] { command.Substring(7).Trim() };
                 else Console.WriteLine(TypedInput.Execute(command));

@@ -173,7 +173,7 @@ namespace LanrolinPlayer
 
         static string Name(Component component)
         {
-            int index = Find(component.GetType()).Where(c => c.GetType() == component.GetType()).ToList().IndexOf(component);
+            int index = Find(component.GetType()).ToList().IndexOf(component);
             return $"{component.GetType().Name}[{index}]";
         }
     }

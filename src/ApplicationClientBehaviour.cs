@@ -118,6 +118,7 @@ public class ApplicationClientBehaviour : MonoBehaviour
     }
     public async Task<bool> JoinExhibition(string exhibitionName)
     {
+        _joinExhibitionResult = null;
         List<byte> tcpData = new List<byte>();
         tcpData.AddRange(BitConverter.GetBytes((int)MessageType.EnterExhibition));
         tcpData.AddRange(Encoding.UTF8.GetBytes(exhibitionName));
@@ -318,12 +319,15 @@ public class ApplicationClientBehaviour : MonoBehaviour
         data.AddRange(BitConverter.GetBytes(remoteId));
         SendNetworkMessage(data.ToArray());
 
-        while (_getVisitorMutedRequests[remoteId] == -1)
+        int timer = 0;
+        while (_getVisitorMutedRequests[remoteId] == -1 && timer < _connectionTimeOutMs)
         {
             await Task.Delay(100);
+            timer += 100;
         }
 
-        onCompleted?.Invoke(_getVisitorMutedRequests[remoteId] > 0);
+        if (_getVisitorMutedRequests[remoteId] != -1)
+            onCompleted?.Invoke(_getVisitorMutedRequests[remoteId] > 0);
         _getVisitorMutedRequests.Remove(remoteId);
     }
 

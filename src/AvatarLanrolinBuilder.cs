@@ -77,6 +77,7 @@ public class AvatarLanrolinBuilder
     private int _networkId = -1;
 
     private bool _isAvatarLoaded = false;
+    private int _avatarLoadAttempts;
 
     public AvatarLanrolinBuilder(UserProfile profile, int networkId)
     {
@@ -114,7 +115,10 @@ public class AvatarLanrolinBuilder
         _avatarLoader.OnFailed += (s, e) =>
         {
             Debug.LogError("Avatar loading error: " + e.Url + ". Error type: " + e.Type + " \n " + e.Message);
-            StartLoadingAvatar();
+            if (++_avatarLoadAttempts < 3)
+                StartLoadingAvatar();
+            else
+                _isAvatarLoaded = true; // the visitor keeps its preloader body
         };
 
         _avatarBuildersQueue.Enqueue(this);
@@ -146,7 +150,7 @@ public class AvatarLanrolinBuilder
         }
         else
         {
-            throw new System.Exception("LanrolinAvatarBuilder: Unexpected gender " + e.Metadata.OutfitGender);
+            e.Avatar = GameObject.Instantiate(Resources.Load<GameObject>("AvatarPreloaderWoman"));
         }
         _loadedVisitorGameObject = e.Avatar;
     }

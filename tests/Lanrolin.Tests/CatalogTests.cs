@@ -45,6 +45,7 @@ public class CatalogTests
             StartCatalog(fresh: true);
             WaitFor(() => Find<ProgressView>() != null && Find<ProgressView>().Get<Text>("_textField").color == Color.red, 10, "the error shown");
             Wait(1);
+            Assert.Contains("Cannot connect to destination host", On(() => Find<ProgressView>().Get<Text>("_textField").text));
             Assert.False(On(() => global::Catalog.HasCached()));
             Assert.NotNull(Find<ProgressView>());
         }
@@ -117,6 +118,15 @@ public class CatalogTests
 
         Type("ArmamentPage[0]._showModelButton");
         WaitFor(() => GameObject.Find("Model3DScene")?.transform.childCount == 1, 10, "the model on the stage");
+        Type("ApplicationBehaviour[0].SwitchShowingModelModeTo AR");
+        Type("ApplicationBehaviour[0].StopShowModel");
+        WaitForScreen("ArmamentPage[0] _nameTextField: T-1 main battle tank");
+
+        // a model closed in AR, the next one enters AR again
+        Type("ArmamentPage[0]._showModelButton");
+        WaitFor(() => GameObject.Find("Model3DScene")?.transform.childCount == 1, 10, "the model on the stage again");
+        Type("ApplicationBehaviour[0].SwitchShowingModelModeTo AR");
+        Assert.Null(On(() => GameObject.Find("Model3DScene")));
         Type("ApplicationBehaviour[0].StopShowModel");
         WaitForScreen("ArmamentPage[0] _nameTextField: T-1 main battle tank");
 
@@ -131,5 +141,19 @@ public class CatalogTests
         Go("ApplicationBehaviour[0].FindArmaments tank");
         Go("CatalogRow[0].OnRowClick");
         WaitForScreen("Galery[0] _imageScreen: <image");
+
+        // a card whose photo fails to download still opens
+        string photo = Path.Combine(System.AppContext.BaseDirectory, "data", "media", "photo_drone.png");
+        File.Move(photo, photo + ".away");
+        try
+        {
+            Go("ApplicationBehaviour[0].FindArmaments drone");
+            Go("CatalogRow[3].OnRowClick"); // after the open card's spec rows
+            WaitForScreen("ArmamentPage[0] _nameTextField: D-1 reconnaissance drone", 10);
+        }
+        finally
+        {
+            File.Move(photo + ".away", photo);
+        }
     }
 }

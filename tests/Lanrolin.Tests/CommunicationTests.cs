@@ -14,12 +14,24 @@ public class CommunicationTests
     [Fact]
     public void E11_QuestionsInTheHallDirectMessagesAndTheMicrophone()
     {
-        var exhibition = Enter("anna@expo.test", "anna123");
-        using var peer = Meet(exhibition);
         string veraId = Peer.Profile("Vera", "Sokolova", "").CommunicationId;
-        using var voice = new VoicePeer(Voice.Port, veraId, "Vera Sokolova");
+        VoicePeer voice = null;
+        // a direct message that comes before the visitor enters the exhibition
+        var exhibition = Enter("anna@expo.test", "anna123", beforeEntering: () =>
+        {
+            voice = new VoicePeer(Voice.Port, veraId, "Vera Sokolova");
+            string anna = On(() => LanrolinApplication.Instance.CloudProvider.LocalUserProfile.CommunicationId);
+            voice.Send(new JObject { ["op"] = "direct", ["to"] = AccountOf(anna, "Anna Kovaleva"), ["message"] = "Are you coming to the expo?" });
+            Wait(1);
+        });
+        using var voiceSession = voice;
+        using var peer = Meet(exhibition);
         string world = On(() => exhibition.CommunicationProvider.WorldExhibitionChannel.Channel.ToString());
         voice.Join(world);
+        // a visitor's text with the admins' prefix is no system alert
+        voice.Send(new JObject { ["op"] = "text", ["channel"] = world, ["message"] = "::admin::The expo closes now" });
+        Wait(1);
+        Assert.DoesNotContain("The expo closes now", Screen());
 
         // questions in the conference hall's text channel, both ways
         On(() => exhibition.LocalVisitor.transform.position = new Vector3(15, 0, 15));
@@ -39,6 +51,7 @@ public class CommunicationTests
         voice.Send(new JObject { ["op"] = "direct", ["to"] = AccountOf(annaId, "Anna Kovaleva"), ["message"] = "Hi Anna, see you at the stand" });
         WaitFor(() => exhibition.UI.Get<ChatWindow>("_chatWindow").IsOpened, 10, "the chat window opening");
         WaitForScreen("_messageField: Hi Anna, see you at the stand");
+        Assert.Contains("_messageField: Are you coming to the expo?", Screen());
         Type("ChatWindow[0]._messageInput On my way");
         Type("ChatWindow[0].OnSendClick");
         WaitFor(() => voice.Received.Any(m => (string)m["op"] == "direct" && (string)m["message"] == "On my way"), 5, "the answer reaching the peer");
@@ -58,6 +71,14 @@ public class CommunicationTests
     public void E12_TheVisitorsListAProfileAndAFavourite()
     {
         var exhibition = Enter("anna@expo.test", "anna123");
+        using var voice = new VoicePeer(Voice.Port, StringCompressor.CompresssMD5("vera"), "Vera Sokolova");
+        voice.Join(On(() => exhibition.CommunicationProvider.WorldExhibitionChannel.Channel.ToString()));
+
+        // the list waits for a voice participant's visitor only while it is open
+        Type("GeneralWindow[0]._visitorsListsVisual on");
+        WaitFor(() => exhibition.CommunicationProvider.WorldExhibitionChannel.Participants.Count == 2, 10, "the participant in the world channel");
+        Wait(0.5);
+        Type("GeneralWindow[0]._visitorsListsVisual off");
         using var peer = new Peer(RuntimePort).Join("1", new UserProfile
         {
             user_id = "103", first_name = "Vera", last_name = "Sokolova", organization = "Expo visitor", city = "Perm",
@@ -65,11 +86,12 @@ public class CommunicationTests
             CommunicationId = StringCompressor.CompresssMD5("vera")
         });
         WaitFor(() => exhibition.GetVisitorByNetworkId(peer.Id) != null, 15, "the peer's visitor");
-        using var voice = new VoicePeer(Voice.Port, StringCompressor.CompresssMD5("vera"), "Vera Sokolova");
-        voice.Join(On(() => exhibition.CommunicationProvider.WorldExhibitionChannel.Channel.ToString()));
+        Wait(0.5);
 
         Type("GeneralWindow[0]._visitorsListsVisual on");
         WaitForScreen("PartisipantView[0] _displayName: Vera Sokolova");
+        Wait(0.5);
+        Assert.DoesNotContain("PartisipantView[1]", Screen());
         Assert.DoesNotContain("PartisipantView[0] _addRemoveToggle", Screen());
         Type("PartisipantView[0].OnShowProfileClick");
         WaitForScreen("VisitorProfileWindow[0] _companyTextField: Expo visitor");

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using StandInServers;
 using Tasks.Demo;
@@ -55,6 +56,14 @@ public class ExhibitionTests
         voice.Dispose();
         WaitFor(() => exhibition.GetVisitorByNetworkId(peer.Id) == null, 10, "the peer's visitor leaving");
         WaitFor(() => exhibition.CommunicationProvider.WorldExhibitionChannel.Participants.Count == 1, 10, "the peer leaving the world channel");
+
+        // a visitor whose avatar tells no gender arrives too
+        string folder = Path.Combine(Path.GetTempPath(), "lanrolin-avatar-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "data", "avatars", "man2.glb"), Path.Combine(folder, "robot.glb"));
+        File.WriteAllText(Path.Combine(folder, "robot.json"), "{\"bodyType\": \"fullbody\"}");
+        using var robot = new Peer(RuntimePort).Join("1", Peer.Profile("Rob", "Bot", new Uri(Path.Combine(folder, "robot.glb")).AbsoluteUri));
+        WaitFor(() => exhibition.GetVisitorByNetworkId(robot.Id) != null, 15, "the visitor without a gender appearing");
     }
 
     [Fact]

@@ -1,5 +1,9 @@
+using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using UnityEngine;
+using UnityStandIn;
 using Xunit;
 using static PlayerSession;
 
@@ -14,6 +18,50 @@ public class LoginTests
         Assert.Equal(3, On(() => LanrolinApplication.Instance.CloudProvider.AvaliableExhibitions.Count));
         Assert.Equal("Anna Kovaleva", On(() => LanrolinApplication.Instance.CloudProvider.LocalUserProfile.DisplayName));
         Assert.Equal(32, On(() => LanrolinApplication.Instance.CloudProvider.LocalUserProfile.CommunicationId.Length));
+    }
+
+    [Fact]
+    public void E1_ACloudThatDoesNotAnswerAfterTheTokenRefusesWithAMessage()
+    {
+        Restart();
+        Cloud.Stop();
+        try
+        {
+            var (success, message) = On(() =>
+            {
+                var initializing = LanrolinApplication.Instance.CloudProvider.TryInitialize("a-saved-token");
+                Host.RunUntil(() => initializing.IsCompleted, 10);
+                return initializing.Result;
+            });
+            Assert.False(success);
+            Assert.Equal("No responce from the server", message);
+            Assert.False(On(() =>
+            {
+                var listing = LanrolinApplication.Instance.CloudProvider.TryGetExhibitions();
+                Host.RunUntil(() => listing.IsCompleted, 10);
+                return listing.Result;
+            }));
+        }
+        finally
+        {
+            RestartCloud();
+        }
+    }
+
+    [Fact]
+    public void TheStart_AWaitWithoutSecondsIsNotUnderstoodAndThePlayerGoesOn()
+    {
+        string data = Path.Combine(Path.GetTempPath(), "lanrolin-player-" + Guid.NewGuid().ToString("N"));
+        var start = new ProcessStartInfo("dotnet", $"{Path.Combine(AppContext.BaseDirectory, "Player.dll")} --data {data}")
+            { RedirectStandardInput = true, RedirectStandardOutput = true };
+        using var player = Process.Start(start);
+        player.StandardInput.Write("wait\nwait 0.5\nquit\n");
+        player.StandardInput.Close();
+        string output = player.StandardOutput.ReadToEnd();
+
+        Assert.True(player.WaitForExit(20000));
+        Assert.Equal(0, player.ExitCode);
+        Assert.Contains("! not understood: wait", output);
     }
 
     [Theory]

@@ -30,8 +30,14 @@ public class MapAndTeleportTests
         var exhibition = Enter("anna@expo.test", "anna123");
         using var peer = Meet(exhibition);
 
+        // closed while the events load and opened again: one row for each event
+        Type("GeneralWindow[0]._teleportVisual on");
+        Type("GeneralWindow[0]._teleportVisual off");
+        Wait(1);
         Type("GeneralWindow[0]._teleportVisual on");
         WaitForScreen("EventTeleportRow[1] _eventNameField: Closed Industry Day");
+        Wait(1);
+        Assert.DoesNotContain("EventTeleportRow[3]", Screen());
         Type("EventTeleportRow[1].OnPlaceTeleportClick");
         WaitFor(() => peer.Received.Any(m => BitConverter.ToInt32(m.data, 0) == (int)MessageType.EventTeleportChanges
                                           && BitConverter.ToBoolean(m.data, 8) && BitConverter.ToInt32(m.data, 9) == 2), 5, "the portal reaching the peer");

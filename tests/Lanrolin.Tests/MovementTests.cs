@@ -62,6 +62,10 @@ public class MovementTests
         Vector3 point = On(() => Camera.main.WorldToScreenPoint(seat.transform.position + Vector3.up * 0.5f));
         Type($"PCInputActionsProvider[0].OnLookPosition performed {point.x.ToString(CultureInfo.InvariantCulture)},{point.y.ToString(CultureInfo.InvariantCulture)}");
         Assert.True(On(() => seat.Part("_tooltip").activeSelf), "the seat's tooltip");
+        Type($"PCInputActionsProvider[0].OnLookPosition performed {point.x.ToString(CultureInfo.InvariantCulture)},100000");
+        Assert.False(On(() => seat.Part("_tooltip").activeSelf), "the seat's tooltip gone with the pointer");
+        Type($"PCInputActionsProvider[0].OnLookPosition performed {point.x.ToString(CultureInfo.InvariantCulture)},{point.y.ToString(CultureInfo.InvariantCulture)}");
+        Assert.True(On(() => seat.Part("_tooltip").activeSelf), "the seat's tooltip again");
         Type("PCInputActionsProvider[0].OnClick canceled");
         WaitFor(() => exhibition.LocalVisitor.IsSitting, 3, "the visitor sitting");
         Assert.Equal(seat.transform.position.x, On(() => exhibition.LocalVisitor.transform.position.x), 1);

@@ -148,6 +148,12 @@ public static class PlayerSession
         return LoadFirstScene(catalog: true);
     });
 
+    public static void RestartCloud()
+    {
+        Cloud = new CloudServer(Path.Combine(AppContext.BaseDirectory, "data"), Cloud.Port);
+        Cloud.Start();
+    }
+
     public static void RestartCatalogServer()
     {
         Catalog = new CatalogServer(Path.Combine(AppContext.BaseDirectory, "data"), Catalog.Port);
@@ -182,10 +188,11 @@ public static class PlayerSession
     public static T Find<T>(int index = 0) where T : Component => On(() => TypedInput.Find(typeof(T)).Cast<T>().ElementAtOrDefault(index));
 
     /// <summary>Logs in and enters the exhibition of that card, waiting until the visitor stands in it.</summary>
-    public static ExhibitionBehaviour Enter(string login, string password, int card = 0)
+    public static ExhibitionBehaviour Enter(string login, string password, int card = 0, Action beforeEntering = null)
     {
         LogIn(login, password);
         WaitForScreen($"ExhibitionView[{card}] _nameField");
+        beforeEntering?.Invoke();
         Type($"ExhibitionView[{card}].OnEnterClick");
         WaitFor(() => ExhibitionBehaviour.Instance != null && ExhibitionBehaviour.Instance.LocalVisitor != null
                       && !ExhibitionBehaviour.Instance.UI.Get<ExhibitionLoadingWindow>("_exhibitionLoadingWindow").IsOpened, 30, "entering the exhibition");

@@ -11,7 +11,7 @@ public class ProfileBroadcastTests
         {
             user_id = "17", first_name = "Анна", last_name = "Petrova", avatar_data = "file:///data/avatars/woman1.glb",
             currentExhibitionAccessRole = (int)ExhibitionAccessRole.Speaker, CommunicationId = StringCompressor.CompresssMD5("token-17"),
-            HasBunny = true, telegram = "https://t.me/anna"
+            HasBunny = true, telegram = "https://t.me/anna", sip_username = "anna", sip_password = "sip-secret", sip_account_id = "77"
         };
 
         // as ApplicationClientBehaviour reads an InstancePlayer message's UTF-8 payload
@@ -26,5 +26,8 @@ public class ProfileBroadcastTests
         Assert.Equal(32, received.CommunicationId.Length);
         Assert.True(received.HasBunny);
         Assert.Equal(profile.telegram, received.telegram);
+        Assert.Null(received.sip_username);
+        Assert.Null(received.sip_password);
+        Assert.Null(received.sip_account_id);
     }
 }

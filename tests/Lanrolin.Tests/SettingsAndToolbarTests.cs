@@ -70,5 +70,12 @@ public class SettingsAndToolbarTests
         On(() => exhibition.LocalVisitor.transform.position = new Vector3(-15, 0, 15));
         WaitForScreen("AllertWindow[0] _textField: You are in the zone \n Armour Works");
         WaitFor(() => !Screen().Contains("AllertWindow[0] _textField"), 6, "the alert going away");
+
+        // an alert shown while another one waits stays for its own time
+        On(() => { exhibition.UI.ShowAllert("First alert", 1f); return true; });
+        Wait(0.6);
+        On(() => { exhibition.UI.ShowAllert("Second alert", 3f); return true; });
+        Wait(1.8);
+        Assert.Contains("AllertWindow[0] _textField: Second alert", Screen());
     }
 }

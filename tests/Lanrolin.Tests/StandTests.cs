@@ -30,6 +30,12 @@ public class StandTests
         WaitFor(() => galery.CurrentResource is PDFResource && galery.EnableNetworkSynchronization, 10, "the shared brochure");
         WaitFor(() => galery.Get<StandGaleryPDFPlayer>("_pdfPlayer").PageIndex == 1, 10, "the shared page");
 
+        // the stand's meeting room has its own voice channel; walking out of it goes back to the stand's
+        On(() => exhibition.LocalVisitor.transform.position = ArmourWorks + new Vector3(3, 0, 3));
+        WaitFor(() => Voice.Members("public.1.11.MeetingRoom@mtu1xp.vivox.com").Contains(communicationId), 10, "joining the meeting room's voice channel");
+        On(() => exhibition.LocalVisitor.transform.position = ArmourWorks);
+        WaitFor(() => Voice.Members("public.1.11@mtu1xp.vivox.com").Contains(communicationId), 10, "back in the stand's voice channel");
+
         On(() => exhibition.LocalVisitor.transform.position = Vector3.zero);
         WaitFor(() => exhibition.CurrentConcreteZone == null, 10, "leaving for the global zone");
         WaitFor(() => Voice.Members("public.1.Global@mtu1xp.vivox.com").Contains(communicationId), 10, "joining the global voice channel");

@@ -100,7 +100,7 @@ public class Catalog
             var products = new Dictionary<int, Product>();
             var contents = new Dictionary<int, ContentData>();
 
-            progressHandler?.SetProgressObjectName($"Download catalog. Part {languageId}/{langIds.Count}");
+            progressHandler?.SetProgressObjectName($"Download catalog. Part {langIds.IndexOf(languageId) + 1}/{langIds.Count}");
 
             // Get collection of categories with IDs
             var catalogResp = await RequestExecuter.RunApiRequest<RootCatalogResponse>(requestFacric.GetCatalogRequest(), progressHandler);
@@ -125,6 +125,8 @@ public class Catalog
 
             CatalogCategory root = new CatalogCategory();
             result._root = root;
+            result._armaments.Clear();
+            result.Manufacturers.Clear();
             catalogPages.Add(root.ID, root);
 
             foreach (var catKVP in categories)

@@ -74,6 +74,7 @@ public class Avatar3DSceneBehaviour : MonoBehaviour
 
         AvatarLoader loader = new AvatarLoader();
         loader.OnCompleted += AvatarLoader_OnCompleted;
+        loader.OnFailed += AvatarLoader_OnFailed;
 
         if (!string.IsNullOrEmpty(currentAvatar) && !_menAvatars.Contains(currentAvatar) && !_womenAvatars.Contains(currentAvatar))
         {
@@ -151,6 +152,18 @@ public class Avatar3DSceneBehaviour : MonoBehaviour
         }
     }
 
+    private void AvatarLoader_OnFailed(object sender, FailureEventArgs e)
+    {
+        _menAvatars.Remove(e.Url);
+        _womenAvatars.Remove(e.Url);
+
+        _needLoadCount--;
+        if (_needLoadCount == 0)
+        {
+            _internalAfterLoadingAllAvatarsAction?.Invoke();
+        }
+    }
+
     private void SortAvatars()
     {
         List<Transform> menTransforms = new List<Transform>();
@@ -161,7 +174,9 @@ public class Avatar3DSceneBehaviour : MonoBehaviour
 
         for (int i = 0; i < menTransforms.Count; i++)
         {
-            menTransforms.Find(t => (int)Mathf.Abs(t.localPosition.x) == i).SetSiblingIndex(i);
+            Transform model = menTransforms.Find(t => t.name == _menAvatars[i]);
+            model.SetSiblingIndex(i);
+            model.localPosition = new Vector3(-i, model.localPosition.y, model.localPosition.z);
         }
 
         List<Transform> womenTransforms = new List<Transform>();
@@ -172,7 +187,9 @@ public class Avatar3DSceneBehaviour : MonoBehaviour
 
         for (int i = 0; i < womenTransforms.Count; i++)
         {
-            womenTransforms.Find(t => (int)Mathf.Abs(t.localPosition.x) == i).SetSiblingIndex(i);
+            Transform model = womenTransforms.Find(t => t.name == _womenAvatars[i]);
+            model.SetSiblingIndex(i);
+            model.localPosition = new Vector3(-i, model.localPosition.y, model.localPosition.z);
         }
     }
 

@@ -91,6 +91,11 @@ public class ExhibitionDefaultInputStrategy : MonoBehaviour, IPointerHoverUiHand
                 }
             }
         }
+        else if (_currentLookObject != null)
+        {
+            _currentLookObject.OnLocalUserEndLook();
+            _currentLookObject = null;
+        }
     }
 
     public void OnClick(InputAction.CallbackContext context)

@@ -346,6 +346,16 @@ namespace UnityEngine
         public int sortingOrder;
         public Camera worldCamera;
         public float scaleFactor = 1f;
+        public Canvas rootCanvas
+        {
+            get
+            {
+                Canvas root = this;
+                for (Transform t = transform.parent; t != null; t = t.parent)
+                    if (t.GetComponent<Canvas>() != null) root = t.GetComponent<Canvas>();
+                return root;
+            }
+        }
     }
 
     public class CanvasGroup : Behaviour

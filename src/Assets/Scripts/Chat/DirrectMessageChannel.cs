@@ -34,7 +34,7 @@ public class DirrectMessageChannel
 	{
 		var messageData = new TextMessage(sender, text);
 		_messageLog.Add(messageData);
-		MessageReceivedEvent(messageData);
+		MessageReceivedEvent?.Invoke(messageData);
 	}
 	
 	public List<TextMessage> GetLastMessages(int concurentMessagesCount)
@@ -57,6 +57,7 @@ public class DirrectMessageChannel
 			catch (Exception e)
 			{
 				Debug.LogError(e);
+				return;
 			}
 
 			OnChannelMessageReceived(_self, text);

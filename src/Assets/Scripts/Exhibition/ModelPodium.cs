@@ -61,6 +61,8 @@ public class ModelPodium : NetworkContent
 
             resource.SelectStatusChanged += Resource_SelectStatusChanged;
         }
+        if (_currentResourceNumber >= _resources.Count)
+            _currentResourceNumber = _potencialResourceNumber = -1;
         _parentZone.OnLocalVisitorColliderEvent.RemoveListener(Zone_OnLocalVisitorEnter);
         _parentZone.OnLocalVisitorColliderEvent.AddListener(Zone_OnLocalVisitorEnter);
 
@@ -462,7 +464,9 @@ public class ModelPodium : NetworkContent
             _parentStand.OnModelLoaded();
             if (_enableNetworkSynchronization && resourceIndex != _potencialResourceNumber)
             {
+                _currentResourceNumber = resourceIndex;
                 await ChangeResource(_potencialResourceNumber);
+                return;
             }
 
             _currentResourceNumber = _potencialResourceNumber = resourceIndex;
@@ -506,7 +510,9 @@ public class ModelPodium : NetworkContent
 
         if (_enableNetworkSynchronization && resourceIndex != _potencialResourceNumber)
         {
+            _currentResourceNumber = resourceIndex;
             await ChangeResource(_potencialResourceNumber);
+            return;
         }
 
         _currentResourceNumber = _potencialResourceNumber = resourceIndex;
@@ -518,7 +524,7 @@ public class ModelPodium : NetworkContent
 
         var go = await (_resources[_currentResourceNumber] as ModelResource).GetPlayable() as GameObject;
 
-        var animationComponent = go.GetComponentInChildren<Animation>();
+        var animationComponent = go?.GetComponentInChildren<Animation>();
         if (animationComponent != null && animationComponent.GetClipCount() > 0)
         {
             _animationInfo = new AnimationInfo()

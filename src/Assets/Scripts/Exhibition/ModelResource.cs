@@ -30,6 +30,7 @@ public class ModelResource : MediaResource
 
         if (!IsLoaded)
         {
+            _hasError = false;
             string uri = URI;
 
             if (CatalogArmamentInfo == null && IsLoadingArmamentInfo)

@@ -50,6 +50,10 @@ public class VisitorsListWindow : UICanvasResizableWindow
         _communicationProvider.ConnectedToWorldEvent -= OnConnectedToWorld;
         _communicationProvider.ConnectedToConcreteZoneEvent -= OnConnectedToConcreteZone;
         _communicationProvider.LeaveConcreteZoneEvent -= OnLeaveConcreteZone;
+        if (_worldChannel != null)
+            BindChannelSessionHandlers(false, _worldChannel);
+        if (_concreteZoneChannel != null)
+            BindChannelSessionHandlers(false, _concreteZoneChannel);
 
         AfterOpen -= VisitorsListWindow_AfterOpen;
         AfterClose -= VisitorsListWindow_AfterClose;
@@ -277,11 +281,14 @@ public class VisitorsListWindow : UICanvasResizableWindow
 
     private async void PrintParticipantInternal(IParticipant participant)
     {
+        var tab = _currentActiveTab;
         Visitor participantVisitorView = null;
         while (participantVisitorView == null)
         {
             participantVisitorView = ExhibitionBehaviour.Instance.GetVisitorByCommunicationId(participant.Account.Name);
             await Task.Delay(100);
+            if (this == null || !IsOpened || _currentActiveTab != tab || !participant.ParentChannelSession.Participants.ContainsKey(participant.Key))
+                return;
         }
 
         PartisipantView partisipantView = Instantiate(_partisipantViewPrefab, _partisipantContainer);

@@ -31,6 +31,7 @@ public class Visitor : MonoBehaviour, IClickableObject, ICameraTargetOwner, ISit
     private SittingPlace _currentSittingPlace;
     private Transform _transform;
     private IVoiceSubzone _currentSubzone;
+    private int _visibilityChanges;
     private Zone _currentZone;
     public Zone CurrentZone { get { return _currentZone; } }
 
@@ -119,10 +120,11 @@ public class Visitor : MonoBehaviour, IClickableObject, ICameraTargetOwner, ISit
         const int animationFrameCount = 30;
         float frameCount = 0f;
         float deltaTime = 1f / animationFrameCount;
+        Vector3 startOffset = _cameraTarget.localPosition;
 
         while(frameCount < animationFrameCount)
         {
-            _cameraTarget.localPosition = Vector3.Lerp(_cameraTarget.localPosition, targetOffset, deltaTime);
+            _cameraTarget.localPosition = Vector3.Lerp(startOffset, targetOffset, (frameCount + 1f) * deltaTime);
 
             frameCount += 1f;
             yield return new WaitForEndOfFrame();
@@ -222,7 +224,10 @@ public class Visitor : MonoBehaviour, IClickableObject, ICameraTargetOwner, ISit
 
     public async void SetVisiblity(bool isVisible, int delayMs = 0)
     {
+        int visibilityChange = ++_visibilityChanges;
         await Task.Delay(delayMs);
+        if (visibilityChange != _visibilityChanges)
+            return;
 
         var rendereres = GetComponentsInChildren<SkinnedMeshRenderer>(); ;
         foreach (var renderer in rendereres)
@@ -326,7 +331,7 @@ public class Visitor : MonoBehaviour, IClickableObject, ICameraTargetOwner, ISit
         {
             Singleton<ExhibitionBehaviour>.Instance.CommunicationProvider.JoinToChannel(_currentSubzone.ParentZone.VoiceZoneName, false);
         }
-        else if(_currentZone != null)
+        if(_currentZone != null)
         {
             Singleton<ExhibitionBehaviour>.Instance.OnLocalVisitorSwitchZoneState(_currentZone.Id.ToString(), false);
             _currentZone.LocalVisitorColliderExecuteEvent(false);
@@ -401,6 +406,15 @@ public class Visitor : MonoBehaviour, IClickableObject, ICameraTargetOwner, ISit
             if (_currentZone == zone)
             {
                 _currentZone = null;
+            }
+        }
+        else
+        {
+            var subzone = other.GetComponent<IVoiceSubzone>();
+            if (subzone != null && subzone == _currentSubzone)
+            {
+                Singleton<ExhibitionBehaviour>.Instance.CommunicationProvider.JoinToChannel(_currentSubzone.ParentZone.VoiceZoneName, false);
+                _currentSubzone = null;
             }
         }
 

@@ -106,6 +106,8 @@ public class Zone : MonoBehaviour
     private async void SetActiveZone(bool value, float delay = 0)
     {
         await UniTask.Delay(TimeSpan.FromSeconds(delay));
+        if (this == null)
+            return;
         GetComponent<Collider>().enabled = value;
     }
 

@@ -190,7 +190,9 @@ public class UploadFileWindow : UICanvasResizableWindow
     }
     public async void OnSelectCatalogElement()
     {
-        var product = await MirovikCatalogHolder.GetProduct(int.Parse(_inputIdField.text));
+        if (!int.TryParse(_inputIdField.text, out int armamentId))
+            return;
+        var product = await MirovikCatalogHolder.GetProduct(armamentId);
         if (product == null)
             return;
 

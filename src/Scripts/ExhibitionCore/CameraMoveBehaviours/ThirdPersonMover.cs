@@ -22,6 +22,7 @@ public class ThirdPersonCameraMover : MonoBehaviour, ICameraMoveBehaviour
     
     private void Start()
     {
+        _defaultInput = FindObjectOfType<ExhibitionDefaultInputStrategy>();
     }
 
     public void UpdateCameraTransform()  

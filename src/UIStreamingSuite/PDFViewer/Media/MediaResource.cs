@@ -73,8 +73,14 @@ public abstract class MediaResource : INetworkFile, IDisposable
         Type = EMediaResourceType.Model;
         if(resource.catalogId != -1){
             IsLoadingArmamentInfo = true;
-            CatalogArmamentInfo = await LoadCatalogInfo(resource.catalogId);
-            IsLoadingArmamentInfo = false;
+            try
+            {
+                CatalogArmamentInfo = await LoadCatalogInfo(resource.catalogId);
+            }
+            finally
+            {
+                IsLoadingArmamentInfo = false;
+            }
         }
     }
 
@@ -137,7 +143,7 @@ public abstract class MediaResource : INetworkFile, IDisposable
 
         request = LanrolinApplication.Instance.CloudProvider.ConfigureGetRequestHTTPS(URI);
         await request.SendWebRequest();
-        if(string.IsNullOrEmpty(request.downloadHandler.error)){
+        if(string.IsNullOrEmpty(request.error)){
             RawData = request.downloadHandler.data; 
         }else
             throw new ApplicationException($"Error while loading file: {URI}");  
@@ -149,7 +155,7 @@ public abstract class MediaResource : INetworkFile, IDisposable
 
         request = LanrolinApplication.Instance.CloudProvider.GetRequestHTTP(uri);
         await request.SendWebRequest();
-        if(string.IsNullOrEmpty(request.downloadHandler.error)){
+        if(string.IsNullOrEmpty(request.error)){
             RawData = request.downloadHandler.data; 
             return;
         }

@@ -204,6 +204,7 @@ public class ApplicationBehaviour : MonoBehaviour
         }
 
         SetActiveAR(false);
+        CurrentShowingModelMode = ShowingModelMode.Simple;
         if (fromLectoriy == false)
         {
             UI.OpenCatalog();

@@ -7,6 +7,7 @@ public class Gifter : MonoBehaviour, IClickableObject
     [SerializeField] AudioSource _boomAudio;
 
     private static event System.Action OnBunnyPickedUp;
+    private bool _isOpening;
 
     private void Start()
     {
@@ -18,6 +19,11 @@ public class Gifter : MonoBehaviour, IClickableObject
         OnBunnyPickedUp += Gifter_OnBunnyPickedUp;
     }
 
+    private void OnDestroy()
+    {
+        OnBunnyPickedUp -= Gifter_OnBunnyPickedUp;
+    }
+
     private void Gifter_OnBunnyPickedUp()
     {
         Destroy(gameObject);
@@ -25,6 +31,9 @@ public class Gifter : MonoBehaviour, IClickableObject
 
     public void OnLocalUserClick()
     {
+        if (_isOpening)
+            return;
+        _isOpening = true;
         StartCoroutine(OpenGift());
     }
 

@@ -47,7 +47,7 @@ public class LanrolinArmamentOpener : MonoBehaviour
 
         CatalogArmament armament = new CatalogArmament(productInfo, null, "null", images, videos, models);
 
-        await _armamentPage.Initialize(null,null,ArmamentSelectFilter.Finder,null,armament);
+        await _armamentPage.Initialize(ApplicationBehaviour.Instance.UI.CatalogView,null,ArmamentSelectFilter.Finder,null,armament);
         _armamentPage.Show();
     }
 

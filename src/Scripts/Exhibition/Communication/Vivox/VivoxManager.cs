@@ -194,9 +194,9 @@ public class VivoxManager : ICommunicationProvider
 
         if (_onlyTextChannels.Count > 0)
         {
-            for(var i = 0; i < _onlyTextChannels.Count; i++)
+            foreach (var textOnlyChannel in _onlyTextChannels.ToList())
             {
-                LeaveChannel(_onlyTextChannels[i].Channel);
+                LeaveChannel(textOnlyChannel.Channel);
                 await Task.Delay(100);
             }
             _onlyTextChannels.Clear();
@@ -290,7 +290,7 @@ public class VivoxManager : ICommunicationProvider
             if (channelSession.TextState == ConnectionState.Disconnected)
             {
                 channelSession.PropertyChanged -= WorldChannelSessionStatePropertyChanged;
-                _worldExhibitionChannel.MessageLog.AfterItemAdded -= OnAdminMessageReceived;
+                channelSession.MessageLog.AfterItemAdded -= OnAdminMessageReceived;
                 _worldExhibitionChannel = null;
                 _vivoxLoginSession.DeleteChannelSession(channelSession.Channel);
             }
@@ -596,7 +596,9 @@ public class VivoxManager : ICommunicationProvider
 
     private void OnDirrectMesssageReceived(object sender, QueueItemAddedEventArgs<IDirectedTextMessage> args)
     {        
-        var senderAccount = _worldExhibitionChannel.Participants[args.Value.Sender.ToString()].Account;
+        var senderAccount = _worldExhibitionChannel != null && _worldExhibitionChannel.Participants.ContainsKey(args.Value.Sender.ToString())
+            ? _worldExhibitionChannel.Participants[args.Value.Sender.ToString()].Account
+            : args.Value.Sender;
         
         if (DirrectChanels.TryGetValue(senderAccount, out var channel))
         {
@@ -731,7 +733,11 @@ public class VivoxManager : ICommunicationProvider
     private void OnAdminMessageReceived(object sender, QueueItemAddedEventArgs<IChannelTextMessage> queueItemAddedEventArgs)
     {
         var message = queueItemAddedEventArgs.Value.Message;
-        if (message.StartsWith("::admin::"))
+        string senderId = queueItemAddedEventArgs.Value.Sender.Name;
+        UserProfile senderProfile = senderId == _vivoxAccount.Name
+            ? Singleton<LanrolinApplication>.Instance.CloudProvider.LocalUserProfile
+            : Singleton<ExhibitionBehaviour>.Instance.GetVisitorByCommunicationId(senderId)?.Profile;
+        if (message.StartsWith("::admin::") && senderProfile != null && senderProfile.HasAdminRole)
         {
             Singleton<ExhibitionBehaviour>.Instance.UI.ShowAllert(message.Remove(0,9), 10);
         }

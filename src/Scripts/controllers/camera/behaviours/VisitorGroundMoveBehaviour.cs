@@ -111,7 +111,7 @@ public class VisitorGroundMoveBehaviour : CameraTargetOwnerMoveBehaviour
     {
         Quaternion resultRotation = _targetTransform.rotation * deltaRotation;
         _targetTransform.rotation = Quaternion.Slerp(_targetTransform.rotation, resultRotation, _rotationAnglePerSecond * Time.deltaTime);
-        _lastAnimatorAngleTarget = deltaRotation.eulerAngles.y;
+        _lastAnimatorAngleTarget = Mathf.DeltaAngle(0f, deltaRotation.eulerAngles.y);
         _currentAnimatorAngle = Mathf.SmoothDamp(_currentAnimatorAngle, _lastAnimatorAngleTarget, ref _currentAnimatorAngleVelosity, 0.2f);
 
         if (_currentAnimatorAngle != 0 && _lastAnimatorAngleTarget == 0 && _currentAnimatorAngle > -0.01f && _currentAnimatorAngle < 0.01f)

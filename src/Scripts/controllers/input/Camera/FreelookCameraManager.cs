@@ -106,8 +106,8 @@ public class FreeLookCameraManager : CameraManager, AxisState.IInputAxisProvider
         {
             for (int i = 0; i < _freelookCameraProperties.m_Orbits.Length; i++)
             {
-                _freelookCameraProperties.m_Orbits[i].m_Height = Mathf.Lerp(_freelookCameraProperties.m_Orbits[i].m_Height, _originalOrbits[i].m_Height * zoomPercent, deltaTime);
-                _freelookCameraProperties.m_Orbits[i].m_Radius = Mathf.Lerp(_freelookCameraProperties.m_Orbits[i].m_Radius, _originalOrbits[i].m_Radius * zoomPercent, deltaTime);
+                _freelookCameraProperties.m_Orbits[i].m_Height = Mathf.Lerp(originalHeights[i], _originalOrbits[i].m_Height * zoomPercent, (frameCount + 1) * deltaTime);
+                _freelookCameraProperties.m_Orbits[i].m_Radius = Mathf.Lerp(originalRadius[i], _originalOrbits[i].m_Radius * zoomPercent, (frameCount + 1) * deltaTime);
             }
 
             frameCount++;

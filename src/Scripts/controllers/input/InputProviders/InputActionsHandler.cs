@@ -13,10 +13,10 @@ public abstract class InputActionsHandler : MonoBehaviour
             var combined = new EInputActionType[HandlableInputActions.Length + handleActionTypes.Length];
             var count = 0;
 
-            Buffer.BlockCopy(HandlableInputActions, 0, combined, count, HandlableInputActions.Length);
+            Array.Copy(HandlableInputActions, 0, combined, count, HandlableInputActions.Length);
             count += HandlableInputActions.Length;
 
-            Buffer.BlockCopy(handleActionTypes, 0, combined, count, handleActionTypes.Length);
+            Array.Copy(handleActionTypes, 0, combined, count, handleActionTypes.Length);
 
             HandlableInputActions = combined;
         }

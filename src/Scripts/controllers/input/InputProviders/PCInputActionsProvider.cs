@@ -136,6 +136,11 @@ public sealed class PCInputActionsProvider : InputActionsProvider, IPointerHover
                     }
                 }
             }
+            else if (_currentLookObject != null)
+            {
+                _currentLookObject.OnLocalUserEndLook();
+                _currentLookObject = null;
+            }
         }
     }
 

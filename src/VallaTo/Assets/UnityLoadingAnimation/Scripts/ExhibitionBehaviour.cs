@@ -245,7 +245,7 @@ public class ExhibitionBehaviour : Singleton<ExhibitionBehaviour>
 
                     if (networkJoinResult)
                     {
-                        InstantiateLocalVisitor(location);
+                        await InstantiateLocalVisitor(location);
 
                         while (LocalVisitor == null)
                             await Task.Delay(100);
@@ -305,7 +305,7 @@ public class ExhibitionBehaviour : Singleton<ExhibitionBehaviour>
     
     public void CreateGroupTransfer()
     {
-        if (GroupManager.Group != null && !GroupManager.Group.IsLocalVisitorCreator)
+        if (GroupManager.Group == null || !GroupManager.Group.IsLocalVisitorCreator)
             return;
         
         var transferObject = new GameObject("GroupTransfer").AddComponent<BetweenLocationGroupTransfer>();
@@ -531,7 +531,7 @@ public class ExhibitionBehaviour : Singleton<ExhibitionBehaviour>
         }
     }
 
-    public async void InstantiateLocalVisitor(Location sceneLocation)
+    public async Task InstantiateLocalVisitor(Location sceneLocation)
     {
         Debug.Log($"Access role: {Singleton<LanrolinApplication>.Instance.CloudProvider.LocalUserProfile.AccessRole}");
         if(Singleton<LanrolinApplication>.Instance.CloudProvider.LocalUserProfile.AccessRole == ExhibitionAccessRole.Operator)
@@ -933,10 +933,13 @@ public class ExhibitionBehaviour : Singleton<ExhibitionBehaviour>
             
             await eventData.LoadPreview();
             
-            var visitorTransform = _otherVisitorsByNetworkId[remoteId].transform;
+            if (!_otherVisitorsByNetworkId.TryGetValue(remoteId, out Visitor remoteVisitor))
+                return;
+            var visitorTransform = remoteVisitor.transform;
             var mainPosition = visitorTransform.position + visitorTransform.forward * 2f;
             var teleportView = CreateEventTeleportView(eventData,mainPosition);
             
+            RemoveEventTeleportView(remoteId);
             _remoteTeleports.Add(remoteId,teleportView.gameObject);
         }
     }

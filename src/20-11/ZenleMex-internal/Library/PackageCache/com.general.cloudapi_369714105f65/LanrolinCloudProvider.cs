@@ -117,13 +117,13 @@ public class LanrolinCloudProvider : MonoBehaviour
     {
         string uri = LanrolinApplication.CLOUD_API_LINK + $"profile/?access-token={_cloudApiAccesToken}";
         var responceData = await GetApiRequest<ProfileResponce>(uri);
-        if (responceData.status)
+        if (responceData != null && responceData.status)
         {
             _userProfile = responceData.data;
             _userProfile.Initialize(_cloudApiAccesToken);
             return true;
         }
-        _errorMessage = responceData.message;
+        _errorMessage = responceData?.message ?? "No responce from the server";
         return false;
     }
 
@@ -133,7 +133,7 @@ public class LanrolinCloudProvider : MonoBehaviour
 
         string uri = LanrolinApplication.CLOUD_API_LINK + $"exhibitions/?access-token={_cloudApiAccesToken}";
         var responceData = await GetApiRequest<DemoUserExhibitionsResponce>(uri);
-        if (responceData.status)
+        if (responceData != null && responceData.status)
         {
             foreach (var exID in responceData.data)
             {
@@ -154,7 +154,7 @@ public class LanrolinCloudProvider : MonoBehaviour
 
             return true;
         }
-        _errorMessage = responceData.message;
+        _errorMessage = responceData?.message ?? "No responce from the server";
         return false;
     }
 
@@ -194,13 +194,13 @@ public class LanrolinCloudProvider : MonoBehaviour
                                                                                  _cloudApiAccesToken,
                                                                                  id);
         var responceData = await GetApiRequest<ExhibitionInfoResponce>(uri);
-        if (responceData.status)
+        if (responceData != null && responceData.status)
         {
             return responceData.data;
         }
         else
         {
-            _errorMessage = responceData.message;
+            _errorMessage = responceData?.message ?? "No responce from the server";
             return null;
         }
     }
@@ -211,13 +211,13 @@ public class LanrolinCloudProvider : MonoBehaviour
                                                                                  _cloudApiAccesToken,
                                                                                  locId);
         var responceData = await GetApiRequest<LocationInfoResponce>(uri);
-        if (responceData.status)
+        if (responceData != null && responceData.status)
         {
             return responceData.data;
         }
         else
         {
-            _errorMessage = responceData.message;
+            _errorMessage = responceData?.message ?? "No responce from the server";
             return null;
         }
     }
@@ -228,7 +228,7 @@ public class LanrolinCloudProvider : MonoBehaviour
                                                                                  _cloudApiAccesToken,
                                                                                  locId);
         var responceData = await GetApiRequest<LocationSpotsResponce>(uri);
-        if (responceData.status)
+        if (responceData != null && responceData.status)
         {
             foreach (var spotID in responceData.data)
             {
@@ -238,7 +238,7 @@ public class LanrolinCloudProvider : MonoBehaviour
         }
         else
         {
-            _errorMessage = responceData.message;
+            _errorMessage = responceData?.message ?? "No responce from the server";
             return false;
         }
     }
@@ -249,13 +249,13 @@ public class LanrolinCloudProvider : MonoBehaviour
                                                                                  _cloudApiAccesToken,
                                                                                  spotId);
         var responceData = await GetApiRequest<SpotDataResponce>(uri);
-        if (responceData.status)
+        if (responceData != null && responceData.status)
         {
             return responceData.data;
         }
         else
         {
-            _errorMessage = responceData.message;
+            _errorMessage = responceData?.message ?? "No responce from the server";
             return null;
         }
     }
@@ -266,14 +266,14 @@ public class LanrolinCloudProvider : MonoBehaviour
                                                                                  _cloudApiAccesToken,
                                                                                  spot);
         var responceData = await GetApiRequest<SpotStandsResponce>(uri);
-        if (responceData.status)
+        if (responceData != null && responceData.status)
         {
             foundedStands.AddRange(responceData.data);
             return true;
         }
         else
         {
-            _errorMessage = responceData.message;
+            _errorMessage = responceData?.message ?? "No responce from the server";
             return false;
         }
     }
@@ -284,13 +284,13 @@ public class LanrolinCloudProvider : MonoBehaviour
                                                                                  _cloudApiAccesToken,
                                                                                  standId);
         var responceData = await GetApiRequest<StandDataResponce>(uri);
-        if (responceData.status)
+        if (responceData != null && responceData.status)
         {
             return responceData.data;
         }
         else
         {
-            _errorMessage = responceData.message;
+            _errorMessage = responceData?.message ?? "No responce from the server";
             return null;
         }
     }
@@ -301,7 +301,7 @@ public class LanrolinCloudProvider : MonoBehaviour
                                                                                  _cloudApiAccesToken,
                                                                                  standId);
         var responceData = await GetApiRequest<MediaGaleryListResponce>(uri);
-        if (responceData.status)
+        if (responceData != null && responceData.status)
         {
             return responceData.data;
         }
@@ -317,7 +317,7 @@ public class LanrolinCloudProvider : MonoBehaviour
                                                                                  _cloudApiAccesToken,
                                                                                  galeryId);
         var responceData = await GetApiRequest<MediaGaleryDataResponce>(uri);
-        if (responceData.status)
+        if (responceData != null && responceData.status)
         {
             return responceData.data;
         }
@@ -333,7 +333,7 @@ public class LanrolinCloudProvider : MonoBehaviour
                                                                                  _cloudApiAccesToken,
                                                                                  standId);
         var responceData = await GetApiRequest<PodiumsListResponce>(uri);
-        if (responceData.status)
+        if (responceData != null && responceData.status)
         {
             return responceData.data;
         }
@@ -349,7 +349,7 @@ public class LanrolinCloudProvider : MonoBehaviour
                                                                                  _cloudApiAccesToken,
                                                                                  podiumId);
         var responceData = await GetApiRequest<PodiumDataResponce>(uri);
-        if (responceData.status)
+        if (responceData != null && responceData.status)
         {
             return responceData.data;
         }
@@ -430,7 +430,7 @@ public class LanrolinCloudProvider : MonoBehaviour
     {
         string uri = LanrolinApplication.CLOUD_API_LINK + $"inventory/?access-token={_cloudApiAccesToken}";
         var responceData = await GetApiRequest<InventoryResponce>(uri);
-        if (responceData.status)
+        if (responceData != null && responceData.status)
         {
             if (responceData.data.Count > 0)
             {
@@ -461,7 +461,6 @@ public class LanrolinCloudProvider : MonoBehaviour
 
     async Task<T> GetApiRequest<T>(string uri) where T : class
     {
-        _errorMessage = string.Empty;
         using (var webRequest = UnityWebRequest.Get(uri))
         {
             webRequest.certificateHandler = new AcceptAllCertificatesSignedWithASpecificPublicKey();
@@ -484,7 +483,6 @@ public class LanrolinCloudProvider : MonoBehaviour
 
     async Task<bool> PostApiRequest(string uri, WWWForm form, System.Action<float> progressHandler = null, System.Action<string> onCompleted = null)
     {
-        _errorMessage = string.Empty;
         using (var webRequest = UnityWebRequest.Post(uri, form))
         {
             webRequest.certificateHandler = new AcceptAllCertificatesSignedWithASpecificPublicKey();

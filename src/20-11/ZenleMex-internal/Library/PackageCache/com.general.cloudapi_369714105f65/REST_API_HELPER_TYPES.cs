@@ -93,7 +93,10 @@ public class UserProfile
 
     public string SerializeForOtherVisitors()
     {
-        return StringCompressor.CompressString(JsonConvert.SerializeObject(this)); 
+        var shared = Newtonsoft.Json.Linq.JObject.FromObject(this);
+        foreach (string secret in new[] { nameof(sip_username), nameof(sip_password), nameof(sip_account_id) })
+            shared.Remove(secret);
+        return StringCompressor.CompressString(shared.ToString(Formatting.None)); 
     }
 }
 

@@ -92,6 +92,11 @@ public class GeneralWindow : UICanvasWindow
         _parentUI.BagVisibleChanged -= OnBagWindowOpenedChanged;
         _parentUI.ConferenceHallQuestionsChatVisibleChanged -= OnConferenceHallQuestionsChatWindowOpenedChanged;
         _parentUI.ConferenceHallSpeakerWindowVisibleChanged -= OnConferenceHallSpeakerWindowOpenedChanged;
+        _parentUI.TeleportEventVisualChanged -= OnTeleportEventWindowOpenedChanged;
+        _parentUI.GroupingVisualChanged -= OnGroupingWindowOpenedChanged;
+
+        if (Singleton<ExhibitionBehaviour>.Instance != null)
+            Singleton<ExhibitionBehaviour>.Instance.ActiveZoneChangedEvent -= OnActiveChatChanged;
     }
 
     public void SetActiveConferenceHallControlsGroup(bool value, bool asSpeaker)

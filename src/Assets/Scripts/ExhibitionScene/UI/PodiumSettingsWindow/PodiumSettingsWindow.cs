@@ -43,6 +43,8 @@ public class PodiumSettingsWindow : UICanvasResizableWindow
     {
         base.OnDestroy();
         _parentPodium.ResourceChangedEvent -= Resource_Changed;
+        if (_currentAnimations != null)
+            _currentAnimations.StateChangedEvent -= _currentAnimations_StateChangedEvent;
     }
 
     private void Resource_Changed(MediaResource resource, AnimationExtension animations)
@@ -53,6 +55,8 @@ public class PodiumSettingsWindow : UICanvasResizableWindow
         }
 
         _animationsContainer.DetachChildren();
+        if (_currentAnimations != null)
+            _currentAnimations.StateChangedEvent -= _currentAnimations_StateChangedEvent;
         _currentAnimations = null;
         _playSwitchToggle.SetIsOnWithoutNotify(false);
         if (animations == null)
@@ -98,7 +102,7 @@ public class PodiumSettingsWindow : UICanvasResizableWindow
 
     public void StandScreenGalery_OnSynchronizationChanged(bool value)
     {
-        _shareModeToggle.isOn = value;
+        _shareModeToggle.SetIsOnWithoutNotify(value);
     }
 
     public void InitializeUIRuleFilter(bool admin)

@@ -24,6 +24,7 @@ public static class RequestExecuter
         if (async.webRequest.error != null)
         {
             progressHandler?.SetError(async.webRequest.error);
+            request.Dispose();
             return null;
         }
 
@@ -37,6 +38,7 @@ public static class RequestExecuter
         catch(Exception ex)
         {
             Debug.LogException(ex);
+            progressHandler?.SetError(ex.Message);
         }
         finally
         {
@@ -75,6 +77,7 @@ public static class RequestExecuter
         while (repeatRequest)
         {
             await new WaitForSecondsRealtime(0.1f);
+            repeatRequest = false;
         }
 
         return result;

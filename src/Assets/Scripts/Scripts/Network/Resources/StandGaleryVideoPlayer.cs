@@ -164,7 +164,7 @@ public class StandGaleryVideoPlayer : SimpleWindow , IPointerHoverUiHandler
         offset += sizeof(float);
 
         string playVideoTimeSTR = Encoding.UTF8.GetString(buffer, offset, lenght - offset);
-        DateTime playVideoTime = DateTime.ParseExact(playVideoTimeSTR, "G", CultureInfo.InvariantCulture);
+        DateTime playVideoTime = DateTime.ParseExact(playVideoTimeSTR, "O", CultureInfo.InvariantCulture);
 
         while (_isVideoLoading)
         {
@@ -211,7 +211,7 @@ public class StandGaleryVideoPlayer : SimpleWindow , IPointerHoverUiHandler
 
         data.AddRange(BitConverter.GetBytes(this._lastOnVideoActionTimeSinceStartVideoMs));
 
-        string dataStr = _playVideoTime.ToString("G", CultureInfo.InvariantCulture);
+        string dataStr = _playVideoTime.ToString("O", CultureInfo.InvariantCulture);
         byte[] dataByte = Encoding.UTF8.GetBytes(dataStr);
         data.AddRange(dataByte);
         return data.ToArray();

@@ -212,12 +212,16 @@ public class StandScreenGalery : NetworkContent
         catch (Exception e)
         {
             Debug.LogException(e);
-            SetActiveSplashAndLoadingScreen(true, false);
+            if (_currentResourceNumber == resourceIndex)
+                SetActiveSplashAndLoadingScreen(true, false);
         }
         finally
         {
-            _loadingScreen.SetActive(false);
-            IsResourceLoading = false;
+            if (_currentResourceNumber == resourceIndex)
+            {
+                _loadingScreen.SetActive(false);
+                IsResourceLoading = false;
+            }
         }
     }
 

@@ -17,8 +17,8 @@ public class ProgressView : MonoBehaviour, IProgressView
 
     public void SetProgressObjectName(string name)
     {
-        Debug.Log(_textField.text = $"{_currentOperationType} \n {_currentProgressObjectName}");
         _currentProgressObjectName = name;
+        Debug.Log(_textField.text = $"{_currentOperationType} \n {_currentProgressObjectName}");
         _currentProgressValue = 0;
     }
 
@@ -30,7 +30,8 @@ public class ProgressView : MonoBehaviour, IProgressView
     public void SetError(string error)
     {
         _textField.color = Color.red;
-        Debug.LogError(_textField.text = $"{_currentOperationType} \n {_currentProgressObjectName} \n {error}");
+        _currentProgressObjectName = $"{_currentProgressObjectName} \n {error}";
+        Debug.LogError(_textField.text = $"{_currentOperationType} \n {_currentProgressObjectName}");
     }
 
     public void Show()

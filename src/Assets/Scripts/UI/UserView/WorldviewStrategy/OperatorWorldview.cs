@@ -31,7 +31,7 @@ public class OperatorWorldview : FirstPersonWorldview
 
     public override void ApplyLookChange(Vector2 value)
     {
-        var tempVerticalAngle = this._verticalAngle + value.y * (this._invertY ? -1 : 1);
+        var tempVerticalAngle = this._accumulatedVerticalAngleDelta + value.y * (this._invertY ? -1 : 1);
         this._accumulatedVerticalAngleDelta = ClampAngle(tempVerticalAngle, -360, 360);
         var accumulatedHorizontalTempTestAle = this._accumulatedHorizontalAngleDelta + value.x;
         this._accumulatedHorizontalAngleDelta = ClampAngle(accumulatedHorizontalTempTestAle, -360, 360);

@@ -33,8 +33,7 @@ public abstract class UICanvasResizableWindow : UICanvasWindow,
     {
         base.Start();
 
-        Transform parentTransform = GetComponent<Canvas>().transform;
-        _scaleFactor = parentTransform.localScale.x;
+        _scaleFactor = GetComponent<Canvas>().rootCanvas.scaleFactor;
     }
 
     public void OnBeginDrag(PointerEventData eventData)
@@ -45,7 +44,7 @@ public abstract class UICanvasResizableWindow : UICanvasWindow,
     {
         if (eventData.button == PointerEventData.InputButton.Left)
         {
-            Vector2 scaledPosition = _rectTransform.anchoredPosition += eventData.delta * _scaleFactor;
+            Vector2 scaledPosition = _rectTransform.anchoredPosition += eventData.delta / _scaleFactor;
 
             if (scaledPosition.x < -_xExtents)
             {

@@ -46,6 +46,7 @@ public class GroupingWindow : UICanvasResizableWindow
     private ICommunicationProvider _communicationProvider;
 
     private IChannelSession _concreteZoneChannel;
+    private int _printsCleared;
 
     private List<VSDK_InterestPoint> _interstPoints;
     public void Initialize(ExhibitionUI parent, ICommunicationProvider communicationProvider)
@@ -148,8 +149,11 @@ public class GroupingWindow : UICanvasResizableWindow
             () => { 
 
                 // Unbind to avoid infinity loop
-                _concreteZoneChannel.Participants.AfterKeyAdded -= GroupChannelParticipants_AfterKeyAdded;
-                _concreteZoneChannel.Participants.BeforeKeyRemoved -= GroupChannelParticipants_BeforeKeyRemoved;
+                if (_concreteZoneChannel != null)
+                {
+                    _concreteZoneChannel.Participants.AfterKeyAdded -= GroupChannelParticipants_AfterKeyAdded;
+                    _concreteZoneChannel.Participants.BeforeKeyRemoved -= GroupChannelParticipants_BeforeKeyRemoved;
+                }
 
                 Singleton<ExhibitionBehaviour>.Instance.GroupManager.CloseGroup();
 
@@ -249,14 +253,17 @@ public class GroupingWindow : UICanvasResizableWindow
             if (participantView.IsAddToGroupToggleEnabled)
             {
                 Visitor visitor = null;
-                while (visitor == null)
+                int timer = 0;
+                while (visitor == null && timer < 3000)
                 {
                     visitor = Singleton<ExhibitionBehaviour>
                       .Instance.GetVisitorByCommunicationId(participantView.Participant.Account.Name);
                     await Task.Delay(100);
+                    timer += 100;
                 }
 
-                OnVisitorGroupStatusChanged(visitor, true);
+                if (visitor != null)
+                    OnVisitorGroupStatusChanged(visitor, true);
                  visitor = null;
 
             }
@@ -387,6 +394,7 @@ public class GroupingWindow : UICanvasResizableWindow
 
     private void ClearWall()
     {
+        _printsCleared++;
         for (int i = 0; i < _partisipantContainer.childCount; i++)
         {
             Destroy(_partisipantContainer.GetChild(i).gameObject);
@@ -435,6 +443,7 @@ public class GroupingWindow : UICanvasResizableWindow
     {
         Debug.Log("PrintParticipant");
         int timer = 0;
+        int printsCleared = _printsCleared;
         
         Visitor visitor = null;
 
@@ -447,6 +456,9 @@ public class GroupingWindow : UICanvasResizableWindow
         }
 
         bool isSelf = false;
+
+        if (printsCleared != _printsCleared)
+            return;
 
         if (visitor == null)
         {
@@ -496,6 +508,7 @@ public class GroupingWindow : UICanvasResizableWindow
     private async void PrintParticipantForAdd(IParticipant participant, Action<int> visitorInGroupCounChange)
     {
         int timer = 0;
+        int printsCleared = _printsCleared;
 
         Visitor visitor = null;
 
@@ -507,7 +520,7 @@ public class GroupingWindow : UICanvasResizableWindow
             timer += 100;
         }
 
-        if (visitor == null)
+        if (visitor == null || printsCleared != _printsCleared)
         {
             return;
         }

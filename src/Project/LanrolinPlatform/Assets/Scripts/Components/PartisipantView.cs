@@ -105,6 +105,8 @@ public class PartisipantView : MonoBehaviour
                 this._visitor = Singleton<ExhibitionBehaviour>
                         .Instance.GetVisitorByCommunicationId(_participant.Account.Name);
                 await Task.Delay(100);
+                if (this == null)
+                    return;
             }
 
             _teleportToMeButton.onClick.AddListener(() =>
@@ -192,6 +194,11 @@ public class PartisipantView : MonoBehaviour
 
     private async void OnMuteForAllInGroupChangeClick(bool muted)
     {
+        while (_visitor == null && this != null)
+            await Task.Delay(100);
+        if (_visitor == null)
+            return;
+
         if (muted)
         {
             Singleton<ExhibitionBehaviour>.Instance.SendMuteForAll(_visitor.Profile.RemoteId);

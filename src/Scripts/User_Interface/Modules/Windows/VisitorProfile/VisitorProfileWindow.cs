@@ -128,7 +128,7 @@ public class VisitorProfileWindow : UICanvasResizableWindow
 
             Initialize(_profile, _onDestroy);
         },
-        () => { });
+        () => { _favoriteToggle.SetIsOnWithoutNotify(false); });
     }
     public void OnCloseClick()
     {

@@ -55,8 +55,9 @@ public class ConferenceQuestionsWindow : UICanvasResizableWindow
 
         if (channel.Channel.Name == Singleton<ExhibitionBehaviour>.Instance.CurrentConcreteZone.VoiceZoneName + ".Questions")
         {
-            _channel = channel;
-            BindChannelSessionHandlers(true, channel);
+            BindChannelSessionHandlers(false, _channel);
+            _channel = connected ? channel : null;
+            BindChannelSessionHandlers(true, _channel);
         }
     }
 

@@ -75,9 +75,11 @@ public class ExhibitionSoundEffectsController : MonoBehaviour
         {
             yield return www_audio.SendWebRequest();
 
-            if (www_audio.result == UnityWebRequest.Result.ConnectionError)
+            if (www_audio.result != UnityWebRequest.Result.Success)
             {
                 Debug.Log(www_audio.error);
+                if (_ambientClips.Count == 0)
+                    _ambientClips.Add(_defaultAmbientSound);
             }
             else
             {

@@ -41,6 +41,7 @@ public class StandView : MonoBehaviour
     private int _maxLoadModelPerTime = 1;
     private Queue<Action> _loadModelRequests = new Queue<Action>();
     private Thread _checkModelQueueThread;
+    private volatile bool _isDestroyed;
     
     private void Awake()
     {
@@ -64,14 +65,22 @@ public class StandView : MonoBehaviour
         _checkModelQueueThread.Abort();
     }
 
+    private void OnDestroy()
+    {
+        _isDestroyed = true;
+    }
+
     private void CheckModelsLoadQueueProcess()
     {
-        while (true)
+        while (!_isDestroyed)
         {
-            if (_loadModelRequests.Count > 0 && _currentLoadingModelsCount < _maxLoadModelPerTime)
+            lock (_loadModelRequests)
             {
-                _currentLoadingModelsCount++;
-                _loadModelRequests.Dequeue()?.Invoke();
+                if (_loadModelRequests.Count > 0 && _currentLoadingModelsCount < _maxLoadModelPerTime)
+                {
+                    _currentLoadingModelsCount++;
+                    _loadModelRequests.Dequeue()?.Invoke();
+                }
             }
             Thread.Sleep(100);
         }
@@ -173,12 +182,14 @@ public class StandView : MonoBehaviour
 
     public void RequestLoadModelAccept(Action onAcceptCallback)
     {
-        _loadModelRequests.Enqueue(onAcceptCallback);
+        lock (_loadModelRequests)
+            _loadModelRequests.Enqueue(onAcceptCallback);
     }
 
     public void OnModelLoaded()
     {
-        _currentLoadingModelsCount--;
+        lock (_loadModelRequests)
+            _currentLoadingModelsCount--;
     }
 
     public void OnTeleportToMeetingRoomClick()
@@ -505,6 +516,6 @@ public class InteriorType
 {
     public string TypeName;
     public GameObject TypeObjectsRoot;
-    public StandScreenGalery[] Galeries;
-    public ModelPodium[] Podiums;
+    public StandScreenGalery[] Galeries = new StandScreenGalery[0];
+    public ModelPodium[] Podiums = new ModelPodium[0];
 }

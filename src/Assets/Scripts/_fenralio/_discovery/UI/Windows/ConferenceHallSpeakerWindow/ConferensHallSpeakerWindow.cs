@@ -94,9 +94,15 @@ public class ConferensHallSpeakerWindow : UICanvasResizableWindow
 
     private void DisableAllGaleryes()
     {
+        if (_galeries == null)
+        {
+            return;
+        }
+
         foreach (StandScreenGalery galery in _galeries)
         {
-            galery.EnableGaleryViewsOnAnotherScreen(false);
+            if (galery != null)
+                galery.EnableGaleryViewsOnAnotherScreen(false);
         }
     }
 }

@@ -7,15 +7,19 @@ public class EventTeleportWindow : UICanvasResizableWindow {
     [SerializeField] private GameObject _loadingPanel;
 
     private ExhibitionUI _parentUI;
+    private int _openings;
 
     public void Initialize(ExhibitionUI parent) {
         _parentUI = parent;
     }
 
     public override async Task OpenWindow(float duration = 0) {
+        int opening = ++_openings;
         _loadingPanel.SetActive(true);
         await base.OpenWindow(duration);
         await Singleton<LanrolinApplication>.Instance.CloudProvider.TryGetExhibitions();
+        if (opening != _openings)
+            return;
         foreach (ExhibitionData eventData in Singleton<LanrolinApplication>.Instance.CloudProvider.AvaliableExhibitions) {
             EventTeleportRow row = Instantiate(_eventRowPrefab, _eventRowsContainer);
             row.Initialize(eventData, OnCreateTeleportClick);
@@ -24,9 +28,12 @@ public class EventTeleportWindow : UICanvasResizableWindow {
     }
 
     public async Task OpenWindowWithCustomCallback(System.Action<ExhibitionData> onClick, float duration = 0) {
+        int opening = ++_openings;
         _loadingPanel.SetActive(true);
         await base.OpenWindow(duration);
         await Singleton<LanrolinApplication>.Instance.CloudProvider.TryGetExhibitions();
+        if (opening != _openings)
+            return;
         foreach (ExhibitionData eventData in Singleton<LanrolinApplication>.Instance.CloudProvider.AvaliableExhibitions) {
             EventTeleportRow row = Instantiate(_eventRowPrefab, _eventRowsContainer);
             row.Initialize(eventData, onClick);
@@ -35,6 +42,7 @@ public class EventTeleportWindow : UICanvasResizableWindow {
     }
 
     public override async Task CloseWindow(float duration = 0) {
+        _openings++;
         await base.CloseWindow(duration);
 
         for (int i = 0; i < _eventRowsContainer.childCount; i++) {

@@ -10,6 +10,8 @@ public class AllertWindow : UICanvasWindow
     [SerializeField] private Button _yesButton;
     [SerializeField] private Button _noButton;
 
+    private int _shownCount;
+
     public async void ShowAllert(string info, float duration = 1)
     {
         if (IsOpened)
@@ -17,10 +19,12 @@ public class AllertWindow : UICanvasWindow
             CloseWindow(0);
         }
         _textField.text = info;
+        int shown = ++_shownCount;
         
         await OpenWindow(0.5f);
         await Task.Delay((int)(duration * 1000));
-        await CloseWindow(0.5f);
+        if (shown == _shownCount)
+            await CloseWindow(0.5f);
     }
 
     public void ShowQuestion(string info, System.Action yesAnswer, System.Action noAnswer)
@@ -38,6 +42,7 @@ public class AllertWindow : UICanvasWindow
         
         _bottomMenu.SetActive(true);
         _textField.text = info;
+        _shownCount++;
 
         _yesButton.onClick.RemoveAllListeners();
         _yesButton.onClick.AddListener(() => yesAnswer.Invoke());
