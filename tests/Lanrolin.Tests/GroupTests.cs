@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using LanrolinPlayer;
 using Tasks.Demo;
 using UnityEngine;
 using Xunit;
@@ -52,10 +53,20 @@ public class GroupTests
         string world = On(() => exhibition.CommunicationProvider.WorldExhibitionChannel.Channel.ToString());
         voice.Join(world);
         WaitFor(() => exhibition.CommunicationProvider.WorldExhibitionChannel.Participants.Count == 2, 10, "the visitor in the world channel");
+        // a second visitor, selected too, leaves the exhibition before the guide presses Add
+        var leaving = Meet(exhibition, "Lev", "Leaving");
+        using var leavingVoice = new VoicePeer(Voice.Port, Peer.Profile("Lev", "Leaving", "").CommunicationId, "Lev Leaving");
+        leavingVoice.Join(world);
+        WaitFor(() => exhibition.CommunicationProvider.WorldExhibitionChannel.Participants.Count == 3, 10, "the second visitor in the world channel");
         Type("GroupingWindow[0].OnAddMoreUsersClick");
         WaitForScreen("_displayName: Gleb Guide");
+        WaitForScreen("_displayName: Lev Leaving");
         Type("GroupingWindow[0].AddUserPage_OnSelectAllClick");
+        leaving.Dispose();
+        WaitFor(() => exhibition.GetVisitorByNetworkId(leaving.Id) == null, 10, "the second visitor gone");
         Type("GroupingWindow[0].AddUserPage_OnAddClick");
+        WaitFor(() => Find<GroupingWindow>().Part("_controlGroupPage").activeSelf, 10, "the group's control page");
+        leavingVoice.Dispose();
         WaitFor(() => guide.Received.Any(m => BitConverter.ToInt32(m.data, 0) == (int)MessageType.PersonalMessage && BitConverter.ToInt32(m.data, 8) == (int)PersonalMessageType.GroupStatus && BitConverter.ToBoolean(m.data, 12)), 10, "the visitor told it is in the group");
         voice.Join(world.Replace("1.World", chat));
         WaitFor(() => exhibition.GroupManager.Group.Visitors.Any(), 10, "the visitor in the group");

@@ -13,6 +13,13 @@ public class MovementTests
         var exhibition = Enter("anna@expo.test", "anna123");
         Vector3 start = On(() => exhibition.LocalVisitor.transform.position);
 
+        // the free look's zoom reaches the distance asked for
+        var freeLook = On(() => Object.FindObjectsOfType<FreeLookCameraManager>().Single());
+        float radius = On(() => freeLook.GetComponent<Cinemachine.CinemachineFreeLook>().m_Orbits[1].m_Radius);
+        On(() => { freeLook.ApplyZoom(radius * 2); return true; });
+        Wait(1);
+        Assert.Equal(radius * 2, On(() => freeLook.GetComponent<Cinemachine.CinemachineFreeLook>().m_Orbits[1].m_Radius), 3);
+
         Type("PCInputActionsProvider[0].OnHorizontalDirection performed 0,1");
         Wait(1);
         Type("PCInputActionsProvider[0].OnHorizontalDirection canceled 0,0");
@@ -54,6 +61,14 @@ public class MovementTests
         Type("PCInputActionsProvider[0].OnLookInteractable canceled");
         Assert.Equal(40f, On(() => Mathf.DeltaAngle(yaw, exhibition.LocalVisitor.transform.eulerAngles.y)), 1);
         Assert.Equal(40f, On(() => Mathf.DeltaAngle(yaw, Camera.main.transform.eulerAngles.y)), 1);
+        // a small turn to the left turns the body's animation left
+        Wait(1);
+        Type("PCInputActionsProvider[0].OnLookInteractable started");
+        Type("PCInputActionsProvider[0].OnLookDelta performed -3,0");
+        Wait(0.05);
+        Type("PCInputActionsProvider[0].OnLookInteractable canceled");
+        float angle = On(() => exhibition.LocalVisitor._animator.GetFloat("RotateAngle"));
+        Assert.True(angle < 0f, $"the turn animated to the left: {angle}");
 
         // in the hall: the seat the pointer is on shows its tooltip, a click sits the visitor down, walking stands it up
         On(() => { exhibition.LocalVisitor.TeleportTo(exhibition.CurrentLocation.Stands[2].EnterTeleportPoint); return true; });
