@@ -70,6 +70,12 @@ public class GroupTests
         WaitFor(() => guide.Received.Any(m => BitConverter.ToInt32(m.data, 0) == (int)MessageType.PersonalMessage && BitConverter.ToInt32(m.data, 8) == (int)PersonalMessageType.GroupStatus && BitConverter.ToBoolean(m.data, 12)), 10, "the visitor told it is in the group");
         voice.Join(world.Replace("1.World", chat));
         WaitFor(() => exhibition.GroupManager.Group.Visitors.Any(), 10, "the visitor in the group");
+        // its channel left and joined again within a moment: the list printed twice over shows the member once
+        voice.Send(new Newtonsoft.Json.Linq.JObject { ["op"] = "leave", ["channel"] = world.Replace("1.World", chat) });
+        voice.Join(world.Replace("1.World", chat));
+        Wait(4);
+        Assert.Single(Screen().Split('\n'), line => line.EndsWith("_displayName: Gleb Guide"));
+        WaitFor(() => exhibition.GroupManager.Group.Visitors.Any(), 10, "the visitor in the group again");
         Type("GroupingWindow[0].OnTeleportAllToMeClick");
         WaitFor(() => guide.Received.Any(m => BitConverter.ToInt32(m.data, 0) == (int)MessageType.PersonalMessage && BitConverter.ToInt32(m.data, 8) == (int)PersonalMessageType.TeleportToAdmin), 5, "the group called to the guide");
 

@@ -153,6 +153,30 @@ public class PodiumTests
         WaitFor(() => spawn.childCount > 0 && spawn.GetComponentInChildren<CatalogModelHelper>() != null && !podium.IsModelLoading, 15, "the catalog model on the podium");
         WaitForScreen("ArmamentPage[0] _nameTextField: T-1");
     }
+
+    [Fact]
+    public void E9_ACatalogModelWhoseArmamentCantBeReadLeavesThePodiumToItsOtherModels()
+    {
+        try
+        {
+            var exhibition = Enter("anna@expo.test", "anna123", beforeEntering: () => PlayerSession.Catalog.Stop());
+            On(() => exhibition.LocalVisitor.transform.position = new Vector3(-15, 0, 15));
+            WaitFor(() => exhibition.CurrentConcreteZone != null, 10, "entering the stand");
+            var podium = On(() => exhibition.CurrentLocation.Stands[0].Get<ModelPodium[]>("_podiums")[0]);
+            Type($"ModelPodium[{IndexOf(podium)}].OnOpenSettingsMenuClick");
+            WaitForScreen("_resourceNameField: Drone");
+
+            Type("PodiumResourceView[2]._selectedToggle on");
+            Wait(2);
+            Type("PodiumResourceView[0]._selectedToggle on");
+            Transform spawn = podium.Get<Transform>("_spawnPoint");
+            WaitFor(() => spawn.childCount > 0 && spawn.GetChild(spawn.childCount - 1).name == "Tank" && !podium.IsModelLoading, 15, "the tank's model on the podium");
+        }
+        finally
+        {
+            RestartCatalogServer();
+        }
+    }
 }
 
 public class UploadTests
