@@ -64,6 +64,13 @@ public class ExhibitionTests
         File.WriteAllText(Path.Combine(folder, "robot.json"), "{\"bodyType\": \"fullbody\"}");
         using var robot = new Peer(RuntimePort).Join("1", Peer.Profile("Rob", "Bot", new Uri(Path.Combine(folder, "robot.glb")).AbsoluteUri));
         WaitFor(() => exhibition.GetVisitorByNetworkId(robot.Id) != null, 15, "the visitor without a gender appearing");
+
+        // a visitor whose avatar model can't be had keeps its preloader, and the next visitor's model still loads
+        File.WriteAllText(Path.Combine(folder, "ghost.json"), "{\"outfitGender\": \"masculine\"}");
+        using var ghost = new Peer(RuntimePort).Join("1", Peer.Profile("Gus", "Ghost", new Uri(Path.Combine(folder, "ghost.glb")).AbsoluteUri));
+        WaitFor(() => exhibition.GetVisitorByNetworkId(ghost.Id) != null, 15, "the visitor without a model appearing");
+        using var next = new Peer(RuntimePort).Join("1", Peer.Profile("Nina", "Next", Cloud.BaseUrl + "avatars/woman1.glb"));
+        WaitFor(() => exhibition.GetVisitorByNetworkId(next.Id)?.GetComponentInChildren<SkinnedMeshRenderer>().sharedMesh?.name == "woman1", 15, "the next visitor's model");
     }
 
     [Fact]

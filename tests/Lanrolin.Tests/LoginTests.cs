@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using LanrolinPlayer;
 using UnityEngine;
 using UnityStandIn;
 using Xunit;
@@ -108,6 +109,13 @@ public class LoginTests
     {
         LogIn("boris@expo.test", "boris123");
         WaitForScreen("Demo Hall");
+        // an avatar of the editor's list that fails to load is left out of the choice
+        On(() =>
+        {
+            var editor = UnityEngine.Object.FindObjectsOfType<LoadingSceneMenuManager>().Single().Get<Avatar3DSceneBehaviour>("_avatarEditor");
+            editor.Get<System.Collections.Generic.List<string>>("_womenAvatars").Insert(0, Cloud.BaseUrl + "avatars/missing.glb");
+            return true;
+        });
 
         Type("ExhibitionView[0].OnEnterClick");
         WaitFor(() => Find<Avatar3DSceneBehaviour>() != null && GameObject.Find("RootW") != null && GameObject.Find("RootW").transform.childCount == 2, 15, "the avatars loading");
