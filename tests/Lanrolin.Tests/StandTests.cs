@@ -166,11 +166,13 @@ public class PodiumTests
             Type($"ModelPodium[{IndexOf(podium)}].OnOpenSettingsMenuClick");
             WaitForScreen("_resourceNameField: Drone");
 
-            Type("PodiumResourceView[2]._selectedToggle on");
-            Wait(2);
             Type("PodiumResourceView[0]._selectedToggle on");
-            Transform spawn = podium.Get<Transform>("_spawnPoint");
-            WaitFor(() => spawn.childCount > 0 && spawn.GetChild(spawn.childCount - 1).name == "Tank" && !podium.IsModelLoading, 15, "the tank's model on the podium");
+            WaitForScreen("AnimationRow[1] _animationNameField: Drive");
+            Type("PodiumResourceView[2]._selectedToggle on");
+            Wait(3);
+            Assert.DoesNotContain("AnimationRow[", Screen());
+            Type("PodiumResourceView[0]._selectedToggle on");
+            WaitForScreen("AnimationRow[1] _animationNameField: Drive");
         }
         finally
         {
