@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using LanrolinPlayer;
 using Tasks.Demo;
 using UnityEngine;
 using Xunit;
@@ -51,7 +52,8 @@ public class MapAndTeleportTests
 
         On(() => exhibition.LocalVisitor.transform.position = portal.transform.position);
         WaitFor(() => ExhibitionBehaviour.Instance != null && ExhibitionBehaviour.Instance != exhibition && ExhibitionBehaviour.Instance.LocalVisitor != null
-                      && ExhibitionBehaviour.Instance.Exhibition.Data.Id == 2, 30, "the visitor in the other event");
+                      && ExhibitionBehaviour.Instance.Exhibition.Data.Id == 2
+                      && !ExhibitionBehaviour.Instance.UI.Get<ExhibitionLoadingWindow>("_exhibitionLoadingWindow").IsOpened, 30, "the visitor in the other event");
         Assert.Contains(Runtime.Visitors, v => v.Room == "2");
     }
 }
