@@ -101,18 +101,24 @@ public class GaleryTests
 
 public class PodiumTests
 {
+    /// <summary>Walks into Armour Works and opens its podium's settings window.</summary>
+    static ModelPodium OpenTheStandsPodium(ExhibitionBehaviour exhibition)
+    {
+        On(() => exhibition.LocalVisitor.transform.position = new Vector3(-15, 0, 15));
+        WaitFor(() => exhibition.CurrentConcreteZone != null, 10, "entering the stand");
+        var podium = On(() => exhibition.CurrentLocation.Stands[0].Get<ModelPodium[]>("_podiums")[0]);
+        Type($"ModelPodium[{IndexOf(podium)}].OnOpenSettingsMenuClick");
+        WaitForScreen("_resourceNameField: Drone");
+        return podium;
+    }
+
     [Fact]
     public void E9_APodiumLoadsTheSelectedModelPlaysItsAnimationsAndSharesThem()
     {
         var exhibition = Enter("anna@expo.test", "anna123");
         using var peer = Meet(exhibition);
         peer.Send(MessageType.SwitchArea, true, "11");
-        On(() => exhibition.LocalVisitor.transform.position = new Vector3(-15, 0, 15));
-        WaitFor(() => exhibition.CurrentConcreteZone != null, 10, "entering the stand");
-        var podium = On(() => exhibition.CurrentLocation.Stands[0].Get<ModelPodium[]>("_podiums")[0]);
-
-        Type($"ModelPodium[{IndexOf(podium)}].OnOpenSettingsMenuClick");
-        WaitForScreen("_resourceNameField: Drone");
+        var podium = OpenTheStandsPodium(exhibition);
         Type("PodiumResourceView[0]._selectedToggle on");
         Transform spawn = podium.Get<Transform>("_spawnPoint");
         WaitFor(() => spawn.childCount == 1 && spawn.GetChild(0).name == "Tank" && !podium.IsModelLoading, 15, "the tank's model on the podium");
@@ -159,13 +165,7 @@ public class PodiumTests
     {
         try
         {
-            var exhibition = Enter("anna@expo.test", "anna123", beforeEntering: () => PlayerSession.Catalog.Stop());
-            On(() => exhibition.LocalVisitor.transform.position = new Vector3(-15, 0, 15));
-            WaitFor(() => exhibition.CurrentConcreteZone != null, 10, "entering the stand");
-            var podium = On(() => exhibition.CurrentLocation.Stands[0].Get<ModelPodium[]>("_podiums")[0]);
-            Type($"ModelPodium[{IndexOf(podium)}].OnOpenSettingsMenuClick");
-            WaitForScreen("_resourceNameField: Drone");
-
+            OpenTheStandsPodium(Enter("anna@expo.test", "anna123", beforeEntering: () => PlayerSession.Catalog.Stop()));
             Type("PodiumResourceView[0]._selectedToggle on");
             WaitForScreen("AnimationRow[1] _animationNameField: Drive");
             Type("PodiumResourceView[2]._selectedToggle on");
