@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using LanrolinPlayer;
 using UnityEngine;
-using UnityStandIn;
 using Xunit;
 using static PlayerSession;
 
@@ -28,20 +27,10 @@ public class LoginTests
         Cloud.Stop();
         try
         {
-            var (success, message) = On(() =>
-            {
-                var initializing = LanrolinApplication.Instance.CloudProvider.TryInitialize("a-saved-token");
-                Host.RunUntil(() => initializing.IsCompleted, 10);
-                return initializing.Result;
-            });
+            var (success, message) = Await(() => LanrolinApplication.Instance.CloudProvider.TryInitialize("a-saved-token"));
             Assert.False(success);
             Assert.Equal("No responce from the server", message);
-            Assert.False(On(() =>
-            {
-                var listing = LanrolinApplication.Instance.CloudProvider.TryGetExhibitions();
-                Host.RunUntil(() => listing.IsCompleted, 10);
-                return listing.Result;
-            }));
+            Assert.False(Await(() => LanrolinApplication.Instance.CloudProvider.TryGetExhibitions()));
         }
         finally
         {

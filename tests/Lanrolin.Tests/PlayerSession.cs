@@ -101,6 +101,14 @@ public static class PlayerSession
         return result;
     }
 
+    /// <summary>Starts the program's task on the frame thread and lets frames run until it ends.</summary>
+    public static T Await<T>(Func<System.Threading.Tasks.Task<T>> start, double seconds = 10) => On(() =>
+    {
+        var task = start();
+        Host.RunUntil(() => task.IsCompleted, seconds);
+        return task.Result;
+    });
+
     /// <summary>The first scene again, as at the player's start.</summary>
     public static void Restart() => On(() =>
     {
