@@ -135,7 +135,7 @@ public class ApplicationClientBehaviour : MonoBehaviour
             }
         }
 
-        return _joinExhibitionResult.IsSuccces;
+        return _joinExhibitionResult.IsSuccess;
     }
 
     public void SendNetworkMessage(byte[] data)
@@ -525,10 +525,10 @@ public class ApplicationClientBehaviour : MonoBehaviour
 
 public class JoinExhibitionResult
 {
-    public bool IsSuccces { get; }
+    public bool IsSuccess { get; }
 
-    public JoinExhibitionResult(bool succes)
+    public JoinExhibitionResult(bool success)
     {
-        IsSuccces = succes;
+        IsSuccess = success;
     }
 }

@@ -7,7 +7,7 @@ using System.Text;
 public static class StringCompressor
 {
     /// <summary>The MD5 of the text as lowercase hex.</summary>
-    public static string CompresssMD5(string text)
+    public static string CompressMD5(string text)
     {
         using var md5 = MD5.Create();
         var hash = md5.ComputeHash(Encoding.UTF8.GetBytes(text ?? string.Empty));

@@ -51,14 +51,9 @@ public class LanrolinCloudProvider : MonoBehaviour
         _userProfile = null;
         _cloudApiAccesToken = cloudToken;
 
-        var hasAccess = true;
-        if (hasAccess)
-        {
-            if (!await TryGetProfile())
-                hasAccess = false;
+        var hasAccess = await TryGetProfile();
 
-            await UpdateFavoriteUsersList();
-        }
+        await UpdateFavoriteUsersList();
 
         return (hasAccess, _errorMessage);
     }
@@ -434,8 +429,8 @@ public class LanrolinCloudProvider : MonoBehaviour
         {
             if (responceData.data.Count > 0)
             {
-                var hasBunny = responceData.data.Find(item => item.uid == "rabbit");
-                if (hasBunny != null)
+                var bunny = responceData.data.Find(item => item.uid == "rabbit");
+                if (bunny != null)
                 {
                     return true;
                 }

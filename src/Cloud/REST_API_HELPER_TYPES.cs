@@ -80,7 +80,7 @@ public class UserProfile
 
     public async void Initialize(string localUserUniqKey)
     {
-        CommunicationId = StringCompressor.CompresssMD5(localUserUniqKey);
+        CommunicationId = StringCompressor.CompressMD5(localUserUniqKey);
         
         HasBunny = await LanrolinApplication.Instance.CloudProvider.HasBunny();
     }

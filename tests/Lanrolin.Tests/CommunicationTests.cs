@@ -71,7 +71,7 @@ public class CommunicationTests
     public void E12_TheVisitorsListAProfileAndAFavourite()
     {
         var exhibition = Enter("anna@expo.test", "anna123");
-        using var voice = new VoicePeer(Voice.Port, StringCompressor.CompresssMD5("vera"), "Vera Sokolova");
+        using var voice = new VoicePeer(Voice.Port, StringCompressor.CompressMD5("vera"), "Vera Sokolova");
         voice.Join(On(() => exhibition.CommunicationProvider.WorldExhibitionChannel.Channel.ToString()));
 
         // the list waits for a voice participant's visitor only while it is open
@@ -83,7 +83,7 @@ public class CommunicationTests
         {
             user_id = "103", first_name = "Vera", last_name = "Sokolova", organization = "Expo visitor", city = "Perm",
             telegram = "https://t.me/vera", avatar_data = Cloud.BaseUrl + "avatars/man2.glb",
-            CommunicationId = StringCompressor.CompresssMD5("vera")
+            CommunicationId = StringCompressor.CompressMD5("vera")
         });
         WaitFor(() => exhibition.GetVisitorByNetworkId(peer.Id) != null, 15, "the peer's visitor");
         Wait(0.5);

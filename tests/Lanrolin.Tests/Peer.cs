@@ -93,7 +93,7 @@ public sealed class Peer : IDisposable
     public static UserProfile Profile(string first, string last, string avatar, ExhibitionAccessRole role = ExhibitionAccessRole.Visitor) => new UserProfile
     {
         user_id = first, first_name = first, last_name = last, avatar_data = avatar, currentExhibitionAccessRole = (int)role,
-        CommunicationId = StringCompressor.CompresssMD5(first + last)
+        CommunicationId = StringCompressor.CompressMD5(first + last)
     };
 
     public void Dispose() => _tcp.Close();

@@ -10,7 +10,7 @@ public class ProfileBroadcastTests
         var profile = new UserProfile
         {
             user_id = "17", first_name = "Анна", last_name = "Petrova", avatar_data = "file:///data/avatars/woman1.glb",
-            currentExhibitionAccessRole = (int)ExhibitionAccessRole.Speaker, CommunicationId = StringCompressor.CompresssMD5("token-17"),
+            currentExhibitionAccessRole = (int)ExhibitionAccessRole.Speaker, CommunicationId = StringCompressor.CompressMD5("token-17"),
             HasBunny = true, telegram = "https://t.me/anna", sip_username = "anna", sip_password = "sip-secret", sip_account_id = "77"
         };
 

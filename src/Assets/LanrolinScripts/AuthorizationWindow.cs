@@ -16,7 +16,7 @@ public class AuthorizationWindow : SimpleMenu<AuthorizationWindow>
         _sceneBehaviour.TryAuthorization(_loginInput.text, _passwordInput.text);
     }
 
-    public void SetScceneBehaviour(LoadingSceneBehaviour behaviour)
+    public void SetSceneBehaviour(LoadingSceneBehaviour behaviour)
     {
         _sceneBehaviour = behaviour;
     }

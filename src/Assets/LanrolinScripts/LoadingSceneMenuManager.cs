@@ -14,7 +14,7 @@ public class LoadingSceneMenuManager : MenuManager
         _avatarEditor.OnAvatarSubmit.AddListener(OnAvatarSubmit);
         _avatarEditor.gameObject.SetActive(false);
         AuthorizationWindow.Show();
-        AuthorizationWindow.Instance.SetScceneBehaviour(_sceneBehaviour);
+        AuthorizationWindow.Instance.SetSceneBehaviour(_sceneBehaviour);
     }
 
     public void OpenMainWindow(bool closeOtherMenus)

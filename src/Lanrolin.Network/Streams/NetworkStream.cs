@@ -21,7 +21,7 @@ namespace Lanrolin.Network
         public byte[] ReceiveNext()
         {
             byte length = (byte)_internalStream.ReadByte();
-            byte[] buffer = new byte[(int)length];
+            byte[] buffer = new byte[length];
             _internalStream.Read(buffer, 0, length);
             return buffer;
         }
