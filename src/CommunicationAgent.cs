@@ -12,10 +12,10 @@ public class CommunicationAgent
 
     public string CommunicationId { get => m_Account.Name; }
 
-    public void Initialize(VivoxManager provider, AccountId particpantAcccount)
+    public void Initialize(VivoxManager provider, AccountId participantAccount)
     {
-        m_Account = particpantAcccount;
+        m_Account = participantAccount;
         _provider = provider;
-        IsLocal = particpantAcccount.Name == Singleton<LanrolinApplication>.Instance.CloudProvider.LocalUserProfile.CommunicationId;
+        IsLocal = participantAccount.Name == Singleton<LanrolinApplication>.Instance.CloudProvider.LocalUserProfile.CommunicationId;
     }
 }

@@ -264,7 +264,6 @@ public class GroupingWindow : UICanvasResizableWindow
 
                 if (visitor != null)
                     OnVisitorGroupStatusChanged(visitor, true);
-                 visitor = null;
 
             }
         }
@@ -284,10 +283,10 @@ public class GroupingWindow : UICanvasResizableWindow
         PrintVisitors(true);
     }
 
-    private void OpenControlPage(bool isLoсalVisitorGroup)
+    private void OpenControlPage(bool isLocalVisitorGroup)
     {
         CloseAllPages();
-        if (isLoсalVisitorGroup)
+        if (isLocalVisitorGroup)
         {
             _adminControls.SetActive(true);
             _userControls.SetActive(false);
@@ -505,7 +504,7 @@ public class GroupingWindow : UICanvasResizableWindow
     {
     }
 
-    private async void PrintParticipantForAdd(IParticipant participant, Action<int> visitorInGroupCounChange)
+    private async void PrintParticipantForAdd(IParticipant participant, Action<int> visitorInGroupCountChange)
     {
         int timer = 0;
         int printsCleared = _printsCleared;
@@ -527,7 +526,7 @@ public class GroupingWindow : UICanvasResizableWindow
 
         if (_concreteZoneChannel.Participants.ContainsKey(participant.Key))
         {
-            visitorInGroupCounChange?.Invoke(1);
+            visitorInGroupCountChange?.Invoke(1);
         }
         else
         {
@@ -538,7 +537,7 @@ public class GroupingWindow : UICanvasResizableWindow
                 _parentUI.ShowVisitorProfile(visitorProfile);
             }, (added) =>
             {
-                visitorInGroupCounChange?.Invoke(added ? 1 : -1);
+                visitorInGroupCountChange?.Invoke(added ? 1 : -1);
             });
         }
     }

@@ -185,10 +185,6 @@ public class VisitorsListWindow : UICanvasResizableWindow
     {
         ValidateArgs(new object[] { sender, keyEventArg });
         var participant = ((VivoxUnity.IReadOnlyDictionary<string, IParticipant>)sender)[keyEventArg.Key];
-        string name = participant.Account.Name;
-        ChannelId channel_id = participant.ParentChannelSession.Key;
-        IChannelSession channel = participant.ParentChannelSession;
-
         PrintParticipant(participant);
     }
 
@@ -196,10 +192,6 @@ public class VisitorsListWindow : UICanvasResizableWindow
     {
         ValidateArgs(new object[] { sender, keyEventArg });
         var participant = ((VivoxUnity.IReadOnlyDictionary<string, IParticipant>)sender)[keyEventArg.Key];
-        string name = participant.Account.Name;
-        ChannelId channel_id = participant.ParentChannelSession.Key;
-        IChannelSession channel = participant.ParentChannelSession;
-
         RemoveParticipant(participant);
     }
 
@@ -208,7 +200,6 @@ public class VisitorsListWindow : UICanvasResizableWindow
         ValidateArgs(new object[] { sender, valueEventArg });
         var participant = ((VivoxUnity.IReadOnlyDictionary<string, IParticipant>)sender)[valueEventArg.Key];
         string name = valueEventArg.Value.Account.Name;
-        ChannelId channel_id = valueEventArg.Value.ParentChannelSession.Key;
 
         string propertyName = valueEventArg.PropertyName;
         switch (propertyName)
@@ -338,9 +329,7 @@ public class VisitorsListWindow : UICanvasResizableWindow
         {
             return;
         }
-        var participats = channel.Participants;
-
-        foreach (IParticipant participant in participats)
+        foreach (IParticipant participant in channel.Participants)
         {
             PrintParticipant(participant);
         }

@@ -134,7 +134,7 @@ public class VivoxManager : ICommunicationProvider
 
         _vivoxLoginSession.PropertyChanged -= OnLoginSessionPropertyChanged;
 
-        _vivoxLoginSession.DirectedMessages.AfterItemAdded -= OnDirrectMesssageReceived;
+        _vivoxLoginSession.DirectedMessages.AfterItemAdded -= OnDirrectMessageReceived;
         _vivoxLoginSession.FailedDirectedMessages.AfterItemAdded -= OnFailedDirectedMessageReceived;
 	    
         _vivoxAccount = null;
@@ -253,7 +253,7 @@ public class VivoxManager : ICommunicationProvider
         AudioChannelChangedEvent += OnAudioChannelChanged;	
         _vivoxLoginSession.SetTransmissionMode(TransmissionMode.All);
         
-        _vivoxLoginSession.DirectedMessages.AfterItemAdded += OnDirrectMesssageReceived;
+        _vivoxLoginSession.DirectedMessages.AfterItemAdded += OnDirrectMessageReceived;
         _vivoxLoginSession.FailedDirectedMessages.AfterItemAdded += OnFailedDirectedMessageReceived;
 
         _isInitialized = true;
@@ -407,9 +407,9 @@ public class VivoxManager : ICommunicationProvider
         channelSession?.Disconnect();
     }
     
-    private void LeaveChannel(IChannelSession channelSessionoLeave)
+    private void LeaveChannel(IChannelSession channelSessionToLeave)
     {
-        channelSessionoLeave?.Disconnect();
+        channelSessionToLeave?.Disconnect();
     }
     
     private void OnChannelPropertyChanged(object sender, PropertyChangedEventArgs propertyChangedEventArgs)
@@ -463,9 +463,9 @@ public class VivoxManager : ICommunicationProvider
         if (!_isInitialized)
             return;
 
-        var isChannelAlreadyJoined = _onlyTextChannels.Find(session => session.Channel.Name == potencialChannelID);
+        var alreadyJoinedChannel = _onlyTextChannels.Find(session => session.Channel.Name == potencialChannelID);
 
-        if (isChannelAlreadyJoined != null)
+        if (alreadyJoinedChannel != null)
         {
             Debug.LogError($"Only text channel {potencialChannelID} already connected");
             return;
@@ -594,7 +594,7 @@ public class VivoxManager : ICommunicationProvider
             _currentActivePositionalSoundChannel = null;
     }
 
-    private void OnDirrectMesssageReceived(object sender, QueueItemAddedEventArgs<IDirectedTextMessage> args)
+    private void OnDirrectMessageReceived(object sender, QueueItemAddedEventArgs<IDirectedTextMessage> args)
     {        
         var senderAccount = _worldExhibitionChannel != null && _worldExhibitionChannel.Participants.ContainsKey(args.Value.Sender.ToString())
             ? _worldExhibitionChannel.Participants[args.Value.Sender.ToString()].Account
@@ -695,11 +695,11 @@ public class VivoxManager : ICommunicationProvider
         if (deviceId < 0 || deviceId > _vivoxClient.AudioOutputDevices.AvailableDevices.Count -1)
             deviceId = 0;
         
-        var inputDevice = _vivoxClient.AudioOutputDevices.AvailableDevices.ElementAt(deviceId);
-        if (inputDevice == null || inputDevice == _vivoxClient.AudioOutputDevices.ActiveDevice)
+        var outputDevice = _vivoxClient.AudioOutputDevices.AvailableDevices.ElementAt(deviceId);
+        if (outputDevice == null || outputDevice == _vivoxClient.AudioOutputDevices.ActiveDevice)
             return;
         
-        _vivoxClient.AudioOutputDevices.BeginSetActiveDevice(inputDevice, ar =>
+        _vivoxClient.AudioOutputDevices.BeginSetActiveDevice(outputDevice, ar =>
         {
             try
             {
@@ -710,7 +710,7 @@ public class VivoxManager : ICommunicationProvider
                 Debug.LogError(e.Message);
             }
             
-            Debug.Log("Output audio changed to " + inputDevice.Name);
+            Debug.Log("Output audio changed to " + outputDevice.Name);
         });
     }
 
