@@ -65,7 +65,7 @@ public interface IProgressView
 public interface ICatalogPage
 {
     string ID { get; }
-    Task<bool> RestoreFromRemote(Dictionary<string, ICatalogPage> pages, IProgressView progresssHandler);
+    Task<bool> RestoreFromRemote(Dictionary<string, ICatalogPage> pages, IProgressView progressHandler);
     Task<bool> RestoreFromCache(Dictionary<string, ICatalogPage> pages);
     float GetMediaDataSize();
 }

@@ -93,7 +93,7 @@ public class Catalog
 
         foreach (int languageId in langIds)
         {
-            RequestFabric requestFacric = new RequestFabric(languageId);
+            RequestFabric requestFabric = new RequestFabric(languageId);
 
             var categories = new Dictionary<int, Category>();           
             var holdings = new Dictionary<int, Holding>();
@@ -103,16 +103,16 @@ public class Catalog
             progressHandler?.SetProgressObjectName($"Download catalog. Part {langIds.IndexOf(languageId) + 1}/{langIds.Count}");
 
             // Get collection of categories with IDs
-            var catalogResp = await RequestExecuter.RunApiRequest<RootCatalogResponse>(requestFacric.GetCatalogRequest(), progressHandler);
+            var catalogResp = await RequestExecuter.RunApiRequest<RootCatalogResponse>(requestFabric.GetCatalogRequest(), progressHandler);
             foreach (Category v in catalogResp.data.catalog)
             {
-                await RecursiveFillCategoriesAndProductsListsFromCloud(requestFacric, v, progressHandler, categories, products);
+                await RecursiveFillCategoriesAndProductsListsFromCloud(requestFabric, v, progressHandler, categories, products);
             }
 
-            var holdingsResp = await RequestExecuter.RunApiRequest<HoldingsResponse>(requestFacric.GetHoldingsRequest(), progressHandler);
+            var holdingsResp = await RequestExecuter.RunApiRequest<HoldingsResponse>(requestFabric.GetHoldingsRequest(), progressHandler);
             foreach (var v in holdingsResp.data)
             {
-                var holding = (await RequestExecuter.RunApiRequest<HoldingResponse>(requestFacric.GetHoldingRequest(v.id), progressHandler)).data;
+                var holding = (await RequestExecuter.RunApiRequest<HoldingResponse>(requestFabric.GetHoldingRequest(v.id), progressHandler)).data;
                 holding.content = v.content;
                 holding.products = v.products;
 
@@ -137,7 +137,7 @@ public class Catalog
                     iconData = catKVP.Value.icon_content[0];
                 }
 
-                string parentTag = (catKVP.Value.parent_category_id == 0) ? "Root" : categories[catKVP.Value.parent_category_id].tag;
+                string parentTag = (catKVP.Value.parent_category_id == 0) ? CatalogCategory.RootCategoryTag : categories[catKVP.Value.parent_category_id].tag;
 
                 CatalogCategory category = new CatalogCategory(catKVP.Value, parentTag, 
                     catKVP.Value.categories.Select(cat => cat.tag).ToList(),
@@ -162,20 +162,20 @@ public class Catalog
                     tags.Add(products[armamentId].tag);
                 }
 
-                var manufacutrer = new CatalogManufacturer(holdingKVP.Value, tags, logoData);
-                catalogPages.Add(manufacutrer.ID, manufacutrer);
+                var manufacturer = new CatalogManufacturer(holdingKVP.Value, tags, logoData);
+                catalogPages.Add(manufacturer.ID, manufacturer);
 
-                result.Manufacturers.Add(manufacutrer);
+                result.Manufacturers.Add(manufacturer);
             }
 
-            foreach (var catKVP in products)
+            foreach (var productKVP in products)
             {
                 var images = new List<CatalogImage>();
                 var videos = new List<CatalogVideo>();
                 var models = new List<CatalogModel>();
-                foreach (var contentId in catKVP.Value.content)
+                foreach (var contentId in productKVP.Value.content)
                 {
-                    ContentData content = (await RequestExecuter.RunApiRequest<ContentResponse>(requestFacric.GetContentInfoRequest(contentId), progressHandler)).data;
+                    ContentData content = (await RequestExecuter.RunApiRequest<ContentResponse>(requestFabric.GetContentInfoRequest(contentId), progressHandler)).data;
                     contents.Add(contentId, content);
 
                     if (content.MediaType == ContentType.Image)
@@ -200,17 +200,17 @@ public class Catalog
                 }
 
                 string holdingTag = null;
-                if (holdings.ContainsKey(catKVP.Value.holding_id))
+                if (holdings.ContainsKey(productKVP.Value.holding_id))
                 {
-                    holdingTag = holdings[catKVP.Value.holding_id].tag;
+                    holdingTag = holdings[productKVP.Value.holding_id].tag;
                 }
                 else
                 {
-                    Debug.LogError($"Can not find holding with id: {catKVP.Value.holding_id} for armament {catKVP.Value.name}");
+                    Debug.LogError($"Can not find holding with id: {productKVP.Value.holding_id} for armament {productKVP.Value.name}");
                 }
 
-                CatalogArmament armament = new CatalogArmament(catKVP.Value, holdingTag,
-                                categories[catKVP.Value.parent_category_id].tag,
+                CatalogArmament armament = new CatalogArmament(productKVP.Value, holdingTag,
+                                categories[productKVP.Value.parent_category_id].tag,
                                 images, videos, models);
                 catalogPages.Add(armament.ID, armament);
                 result._armaments.Add(armament);
@@ -274,8 +274,7 @@ public class Catalog
             products.Clear();
             contents.Clear();
             catalogPages.Clear();
-            
-            int productsCount = products.Count;
+
 
             progressHandler?.SetProgressObjectName($"Download catalog. Part {languageId}/{langIds.Count}");
 
@@ -318,7 +317,7 @@ public class Catalog
                     iconData = catKVP.Value.icon_content[0];
                 }
 
-                string parentTag = (catKVP.Value.parent_category_id == 0) ? "Root" : categories[catKVP.Value.parent_category_id].tag;
+                string parentTag = (catKVP.Value.parent_category_id == 0) ? CatalogCategory.RootCategoryTag : categories[catKVP.Value.parent_category_id].tag;
 
                 CatalogCategory category = new CatalogCategory(catKVP.Value, parentTag, 
                     catKVP.Value.categories.Select(cat => cat.tag).ToList(),
@@ -355,24 +354,24 @@ public class Catalog
             Debug.Log("4_" + sw.ElapsedMilliseconds.ToString());
             sw.Restart();
 
-            foreach (var catKVP in products)
+            foreach (var productKVP in products)
             {
                 var images = new List<CatalogImage>();
                 var videos = new List<CatalogVideo>();
                 var models = new List<CatalogModel>();
 
                 string holdingTag = null;
-                if (holdings.ContainsKey(catKVP.Value.holding_id))
+                if (holdings.ContainsKey(productKVP.Value.holding_id))
                 {
-                    holdingTag = holdings[catKVP.Value.holding_id].tag;
+                    holdingTag = holdings[productKVP.Value.holding_id].tag;
                 }
                 else
                 {
-                    Debug.LogError($"Can not find holding with id: {catKVP.Value.holding_id} for armament {catKVP.Value.name}");
+                    Debug.LogError($"Can not find holding with id: {productKVP.Value.holding_id} for armament {productKVP.Value.name}");
                 }
 
-                CatalogArmament armament = new CatalogArmament(catKVP.Value, holdingTag,
-                    categories[catKVP.Value.parent_category_id].tag,
+                CatalogArmament armament = new CatalogArmament(productKVP.Value, holdingTag,
+                    categories[productKVP.Value.parent_category_id].tag,
                     images, videos, models);
                 catalogPages.Add(armament.ID, armament);
                 result._armaments.Add(armament);
@@ -406,7 +405,6 @@ public class Catalog
         categoryInfo.products = targetCategory.products;
 
         categories.Add(categoryInfo.id, categoryInfo);
-        int productsCount = categoryInfo.products.Count;
 
         foreach (var product in categoryInfo.products)
         {
@@ -426,9 +424,7 @@ public class Catalog
 
     public static bool HasCached()
     {
-        bool result = File.Exists(Path.Combine(Cache_EntitysInfoDirectoryPath, "languages.json"));
-
-        return result;
+        return File.Exists(Path.Combine(Cache_EntitysInfoDirectoryPath, "languages.json"));
     }
 
     public static async Task<Catalog> GetCached(int activeLanguageId)
@@ -475,7 +471,7 @@ public class Catalog
                 iconData = catKVP.Value.icon_content[0];
             }
 
-            string parentTag = (catKVP.Value.parent_category_id == 0) ? "Root" : categories[catKVP.Value.parent_category_id].tag;
+            string parentTag = (catKVP.Value.parent_category_id == 0) ? CatalogCategory.RootCategoryTag : categories[catKVP.Value.parent_category_id].tag;
 
             CatalogCategory category = new CatalogCategory(catKVP.Value, parentTag, 
                 catKVP.Value.categories.Select(cat => cat.tag).ToList(),
@@ -500,18 +496,18 @@ public class Catalog
                 tags.Add(products[armamentId].tag);
             }
 
-            var manufacutrer = new CatalogManufacturer(holdingKVP.Value, tags, logoData);
-            catalogPages.Add(manufacutrer.ID, manufacutrer);
+            var manufacturer = new CatalogManufacturer(holdingKVP.Value, tags, logoData);
+            catalogPages.Add(manufacturer.ID, manufacturer);
 
-            result.Manufacturers.Add(manufacutrer);
+            result.Manufacturers.Add(manufacturer);
         }
 
-        foreach (var catKVP in products)
+        foreach (var productKVP in products)
         {
             var images = new List<CatalogImage>();
             var videos = new List<CatalogVideo>();
             var models = new List<CatalogModel>();
-            foreach (var contentId in catKVP.Value.content)
+            foreach (var contentId in productKVP.Value.content)
             {
                 ContentData content = contents[contentId];
 
@@ -537,17 +533,17 @@ public class Catalog
             }
 
             string holdingTag = null;
-            if (holdings.ContainsKey(catKVP.Value.holding_id))
+            if (holdings.ContainsKey(productKVP.Value.holding_id))
             {
-                holdingTag = holdings[catKVP.Value.holding_id].tag;
+                holdingTag = holdings[productKVP.Value.holding_id].tag;
             }
             else
             {
-                Debug.LogError($"Can not find holding with id: {catKVP.Value.holding_id} for armament {catKVP.Value.name}");
+                Debug.LogError($"Can not find holding with id: {productKVP.Value.holding_id} for armament {productKVP.Value.name}");
             }
 
-            CatalogArmament armament = new CatalogArmament(catKVP.Value, holdingTag,
-                categories[catKVP.Value.parent_category_id].tag,
+            CatalogArmament armament = new CatalogArmament(productKVP.Value, holdingTag,
+                categories[productKVP.Value.parent_category_id].tag,
                 images, videos, models);
             catalogPages.Add(armament.ID, armament);
             result._armaments.Add(armament);

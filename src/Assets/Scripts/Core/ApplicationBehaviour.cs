@@ -208,7 +208,7 @@ public class ApplicationBehaviour : MonoBehaviour
         if (fromLectoriy == false)
         {
             UI.OpenCatalog();
-            if (UI.CatalogView.Quamedor==true)
+            if (UI.CatalogView.Quamedor)
             {
                 UI.CatalogView.ShowManufacturer("Manufacturer_39465fce61a7592b9e22c06307843e95");
             }

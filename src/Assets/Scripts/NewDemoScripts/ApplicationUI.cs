@@ -97,7 +97,7 @@ public class ApplicationUI : MonoBehaviour
     {
         if (_activePage == _catalogView)
         {
-            (_catalogView as CatalogView).Reload();
+            CatalogView.Reload();
         }
     }
 }

@@ -57,18 +57,18 @@ public class Galery : MonoBehaviour
         {
             if (imageResource.Binary != null)
             {
-                var newShildView = Instantiate(_recourceViewPrefab, _recourceViewsContainer);
-                newShildView.Initialize(this, GaleryResourceType.Photo, null, imageResource.Binary.DeserializeToSprite());
-                _activeResources.Add(newShildView);
+                var newChildView = Instantiate(_recourceViewPrefab, _recourceViewsContainer);
+                newChildView.Initialize(this, GaleryResourceType.Photo, null, imageResource.Binary.DeserializeToSprite());
+                _activeResources.Add(newChildView);
             }
         }
 
         //upload urlVideos
         foreach (var videoResource in videoResources)
         {
-            var newShildView = Instantiate(_recourceViewPrefab, _recourceViewsContainer);
-            newShildView.Initialize(this, GaleryResourceType.Video, videoResource.URL, videoResource.Preview?.Binary?.DeserializeToSprite());
-            _activeResources.Add(newShildView);
+            var newChildView = Instantiate(_recourceViewPrefab, _recourceViewsContainer);
+            newChildView.Initialize(this, GaleryResourceType.Video, videoResource.URL, videoResource.Preview?.Binary?.DeserializeToSprite());
+            _activeResources.Add(newChildView);
         }
 
         Select(0);

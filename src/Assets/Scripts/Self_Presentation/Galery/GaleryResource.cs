@@ -33,7 +33,7 @@ public class GaleryResource : MonoBehaviour
                 Debug.LogError("SPRITE did not find:" + sourcePath);
                 return;
             }
-            _ratioFitter.aspectRatio = (float)previewImage.texture.width / (float)previewImage.texture.height;
+            _ratioFitter.aspectRatio = (float)previewImage.texture.width / previewImage.texture.height;
             _previewImageContainer.sprite = previewImage;
         }
         else if (type == GaleryResourceType.Video)
@@ -45,13 +45,13 @@ public class GaleryResource : MonoBehaviour
                 return;
             }
             _previewImageContainer.sprite = previewImage;
-            _ratioFitter.aspectRatio = (float)previewImage.texture.width / (float)previewImage.texture.height;
+            _ratioFitter.aspectRatio = (float)previewImage.texture.width / previewImage.texture.height;
         }
     }
 
     public float GetAspectRatio()
     {
-        return (float)Sprite.texture.width / (float)Sprite.texture.height;
+        return (float)Sprite.texture.width / Sprite.texture.height;
     }
 
     //OnClick from inspector

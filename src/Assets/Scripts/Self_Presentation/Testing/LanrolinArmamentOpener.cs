@@ -33,13 +33,13 @@ public class LanrolinArmamentOpener : MonoBehaviour
             }
             else if (contentInfo.MediaType == ContentType.Video)
             {
-                CatalogVideo catalogImage = new CatalogVideo(contentInfo);
-                videos.Add(catalogImage);
+                CatalogVideo catalogVideo = new CatalogVideo(contentInfo);
+                videos.Add(catalogVideo);
             }
             else if (contentInfo.MediaType == ContentType.Model)
             {
-                CatalogModel catalogImage = new CatalogModel(contentInfo);
-                models.Add(catalogImage);
+                CatalogModel catalogModel = new CatalogModel(contentInfo);
+                models.Add(catalogModel);
             }
             else
                 Debug.LogError("Uncnown content " + contentInfo.format);

@@ -67,7 +67,7 @@ public class CatalogModel
             return null;
 
         //Возвращаем его пивот в логичную точку, чтобы нормально работать с его родительской оберткой
-        var modelSnapPoder = CorrectPivotAndScale(rawGo, out var size);
+        var modelSnapHolder = CorrectPivotAndScale(rawGo, out var size);
 
         //Обертка
         var wrappedGo = new GameObject("WrappedModel");
@@ -76,10 +76,10 @@ public class CatalogModel
         wrappedGo.transform.localRotation = Quaternion.identity;
         
         //Родительский объект модели
-        modelSnapPoder.name = _idInCache;
-        modelSnapPoder.transform.parent = wrappedGo.transform;
-        modelSnapPoder.transform.localPosition = Vector3.zero;
-        modelSnapPoder.transform.localRotation = Quaternion.identity;
+        modelSnapHolder.name = _idInCache;
+        modelSnapHolder.transform.parent = wrappedGo.transform;
+        modelSnapHolder.transform.localPosition = Vector3.zero;
+        modelSnapHolder.transform.localRotation = Quaternion.identity;
 
         //Добавленяем освещение, модель в любом случае будет стоять на полу, что бы услать любые трудности с освещением позиционируем ее перед источником света
         GameObject.Instantiate(Resources.Load("ModelLight"), wrappedGo.transform, false);
@@ -131,9 +131,9 @@ public class CatalogModel
         var centreOfGoBottom = go.transform.InverseTransformPoint(boundsOfGo.center - new Vector3(0, boundsOfGo.extents.y, 0));
 
         //Вешаем нулевой обьект на модель в точке с новых пивотом
-        var pivotPoder = new GameObject("Model");
-        pivotPoder.transform.parent = go.transform;
-        pivotPoder.transform.localPosition = centreOfGoBottom;
+        var pivotHolder = new GameObject("Model");
+        pivotHolder.transform.parent = go.transform;
+        pivotHolder.transform.localPosition = centreOfGoBottom;
 
         var rollX = boundsOfGo.extents.x * 2;
         var rollY = boundsOfGo.extents.y * 2;
@@ -141,7 +141,7 @@ public class CatalogModel
 
         //Определяем самую массивную ось нашего обьекта
         var biggestExtentsAxis = SnapAxis.X;
-        var biggestExtentsMagnitude = boundsOfGo.extents.x * 2;
+        var biggestExtentsMagnitude = rollX;
 
         if (rollY > biggestExtentsMagnitude)
         {
@@ -155,24 +155,24 @@ public class CatalogModel
         }
 
         //Определяем коэфф. скейла по самой массивной оси
-        float magnitudeSkal = 1;
+        float magnitudeScale = 1;
         switch (biggestExtentsAxis)
         {
-            case SnapAxis.X: magnitudeSkal = (newPivotOfSnappedGO.x / rollX) * 0.8f; break;
-            case SnapAxis.Y: magnitudeSkal = (newPivotOfSnappedGO.y / rollY) * 0.8f; break;
-            case SnapAxis.Z: magnitudeSkal = (newPivotOfSnappedGO.z / rollZ) * 0.8f; break;
+            case SnapAxis.X: magnitudeScale = (newPivotOfSnappedGO.x / rollX) * 0.8f; break;
+            case SnapAxis.Y: magnitudeScale = (newPivotOfSnappedGO.y / rollY) * 0.8f; break;
+            case SnapAxis.Z: magnitudeScale = (newPivotOfSnappedGO.z / rollZ) * 0.8f; break;
         }
 
-        go.transform.localScale = Vector3.one * magnitudeSkal;
+        go.transform.localScale = Vector3.one * magnitudeScale;
 
-        pivotPoder.transform.parent = null;
-        pivotPoder.transform.localScale = Vector3.one;
+        pivotHolder.transform.parent = null;
+        pivotHolder.transform.localScale = Vector3.one;
 
-        go.transform.parent = pivotPoder.transform;
+        go.transform.parent = pivotHolder.transform;
 
-        size = new Vector3(rollX, rollY, rollZ) * magnitudeSkal;
+        size = new Vector3(rollX, rollY, rollZ) * magnitudeScale;
 
-        return pivotPoder;
+        return pivotHolder;
     }
 
     private void OnError(IContextualizedError obj)

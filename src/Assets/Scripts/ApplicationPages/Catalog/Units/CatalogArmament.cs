@@ -54,7 +54,7 @@ public class CatalogArmament : ICatalogPage
     }
 
 
-    public async Task<bool> RestoreFromRemote(Dictionary<string, ICatalogPage> pages, IProgressView progresssHandler)
+    public async Task<bool> RestoreFromRemote(Dictionary<string, ICatalogPage> pages, IProgressView progressHandler)
     {
         if (pages.ContainsKey(_parentCategoryId))
         {
@@ -85,7 +85,7 @@ public class CatalogArmament : ICatalogPage
         await RestoreModels(progressHolder);
     }
 
-    public async Task RestoreImages(IProgressView progresssHandler, bool fromCache = false)
+    public async Task RestoreImages(IProgressView progressHandler, bool fromCache = false)
     {
         if (_photos != null && _photos.Count > 0)
         {
@@ -94,11 +94,11 @@ public class CatalogArmament : ICatalogPage
                 if (fromCache)
                     await image.RestoreFromCache();
                 else
-                    await image.RestoreFromRemote(progresssHandler);
+                    await image.RestoreFromRemote(progressHandler);
             }
         }
     }
-    public async Task RestoreModels(IProgressView progresssHandler, bool fromCache = false) 
+    public async Task RestoreModels(IProgressView progressHandler, bool fromCache = false) 
     {
         if (_models != null && _models.Count > 0)
         {
@@ -107,11 +107,11 @@ public class CatalogArmament : ICatalogPage
                 if (fromCache)
                     await model.RestoreFromCache();
                 else
-                    await model.RestoreFromRemote(progresssHandler);
+                    await model.RestoreFromRemote(progressHandler);
             }
         }
     }
-    public async Task RestoreVideos(IProgressView progresssHandler, bool fromCache = false)
+    public async Task RestoreVideos(IProgressView progressHandler, bool fromCache = false)
     {
         if (_videos != null && _videos.Count > 0)
         {
@@ -120,7 +120,7 @@ public class CatalogArmament : ICatalogPage
                 if (fromCache)
                     await video.RestoreFromCache();
                 else
-                    await video.RestoreFromRemote(progresssHandler);
+                    await video.RestoreFromRemote(progressHandler);
             }
         }
     }

@@ -42,7 +42,7 @@ public class CatalogCategory : ICatalogPage
             _icon = new CatalogImage(icon);
     }
 
-    public async Task<bool> RestoreFromRemote(Dictionary<string, ICatalogPage> pages, IProgressView progresssHandler) 
+    public async Task<bool> RestoreFromRemote(Dictionary<string, ICatalogPage> pages, IProgressView progressHandler) 
     {
         if (_id == RootCategoryTag) return true;
 
@@ -54,10 +54,10 @@ public class CatalogCategory : ICatalogPage
             if (pages.ContainsKey(armamentId))
                 _childArmaments.Add(pages[armamentId] as CatalogArmament);
         }
-        foreach (var categotyId in _childCategoriesIds)
+        foreach (var categoryId in _childCategoriesIds)
         {
-            if (pages.ContainsKey(categotyId))
-                _childCategories.Add(pages[categotyId] as CatalogCategory);
+            if (pages.ContainsKey(categoryId))
+                _childCategories.Add(pages[categoryId] as CatalogCategory);
         }
 
         return true;
@@ -76,22 +76,22 @@ public class CatalogCategory : ICatalogPage
             if (pages.ContainsKey(armamentId))
                 _childArmaments.Add(pages[armamentId] as CatalogArmament);
         }
-        foreach (var categotyId in _childCategoriesIds)
+        foreach (var categoryId in _childCategoriesIds)
         {
-            if (pages.ContainsKey(categotyId))
-                _childCategories.Add(pages[categotyId] as CatalogCategory);
+            if (pages.ContainsKey(categoryId))
+                _childCategories.Add(pages[categoryId] as CatalogCategory);
         }
 
         return true;
     }
-    public async Task RestoreMedia(IProgressView progresssHandler, bool fromCache = false)
+    public async Task RestoreMedia(IProgressView progressHandler, bool fromCache = false)
     {
         if (_icon == null) return;
 
         if (fromCache)
             await _icon.RestoreFromCache();
         else
-            await _icon.RestoreFromRemote(progresssHandler);
+            await _icon.RestoreFromRemote(progressHandler);
     }
 
     public void AddArmamentToChild(CatalogArmament catalogArmament) => _childArmaments.Add(catalogArmament);

@@ -34,10 +34,10 @@ public class CatalogImage
         }
 
         //Если файла нет в кеше - то скачает в него есть надо
-        UnityWebRequest imageWEbRequest = RequestFabric.GetFileRequest(_url);
+        UnityWebRequest imageWebRequest = RequestFabric.GetFileRequest(_url);
         progressHandler?.SetProgressObjectName("Image:\n" + _idInCache);
 
-        byte[] binary = await RequestExecuter.RunGetFile(imageWEbRequest, progressHandler);
+        byte[] binary = await RequestExecuter.RunGetFile(imageWebRequest, progressHandler);
         if(binary != null) {
             _binary = binary;
             File.WriteAllBytes(Path.Combine(Catalog.Cache_ImagesDirectoryPath, _idInCache), binary);

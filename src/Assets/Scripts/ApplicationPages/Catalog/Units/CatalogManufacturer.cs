@@ -28,9 +28,9 @@ public class CatalogManufacturer : ICatalogPage
             _logo = new CatalogImage(logo);
     }
 
-    public async Task<bool> RestoreFromRemote(Dictionary<string, ICatalogPage> pages, IProgressView progresssHandler) 
+    public async Task<bool> RestoreFromRemote(Dictionary<string, ICatalogPage> pages, IProgressView progressHandler) 
     {
-        await RestoreMedia(progresssHandler);
+        await RestoreMedia(progressHandler);
         if(_childArmamentsIds.Count > 0)
         {
             foreach(var armamentId in _childArmamentsIds)
@@ -56,14 +56,14 @@ public class CatalogManufacturer : ICatalogPage
         return true;
     }
 
-    public async Task RestoreMedia(IProgressView progresssHandler, bool fromCache = false)
+    public async Task RestoreMedia(IProgressView progressHandler, bool fromCache = false)
     {
         if (_logo == null) return;
 
         if (fromCache)
             await _logo.RestoreFromCache();
         else
-            await _logo.RestoreFromRemote(progresssHandler);
+            await _logo.RestoreFromRemote(progressHandler);
     }
 
     public float GetMediaDataSize() => _logo == null ? 0 : _logo.Size;

@@ -34,6 +34,5 @@ public class SimpleProgressView : IProgressView
     public void SetProgressValue(float progress)
     {
         _currentProgressValue = progress;
-        var s = $"{_currentOperationType} {_currentProgressObjectName} {progress}";
     }
 }

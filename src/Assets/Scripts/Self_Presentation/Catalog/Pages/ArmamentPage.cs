@@ -41,11 +41,11 @@ public class ArmamentPage : UICanvasResizableWindow
         _progressHolder = new SimpleProgressView();
         await new WaitForEndOfFrame();
 
-        SetActiveExtencsionsButtons(true);
+        SetActiveExtensionsButtons(true);
 
 
-        CanvasGroup _twixRowsContainerGroup = _twixTthRowsContainer.GetComponent<CanvasGroup>();
-        _twixRowsContainerGroup.alpha = 0f;
+        CanvasGroup twixRowsContainerGroup = _twixTthRowsContainer.GetComponent<CanvasGroup>();
+        twixRowsContainerGroup.alpha = 0f;
 
         var armament = catalogArmament;
 
@@ -122,13 +122,13 @@ public class ArmamentPage : UICanvasResizableWindow
         {
             _backButton.onClick.AddListener(lectoriyCallback);
             _backButton.onClick.AddListener(Hide);
-            SetActiveExtencsionsButtons(false);
+            SetActiveExtensionsButtons(false);
         }
         else if (filter == ArmamentSelectFilter.LectoriyManufacturer)
         {
             _backButton.onClick.AddListener(Hide);
             _backButton.onClick.AddListener(() => { ApplicationBehaviour.Instance.UI.CatalogView.ShowManufacturer(armament.Manufacturer.ID, lectoriyCallback); });
-            SetActiveExtencsionsButtons(false);
+            SetActiveExtensionsButtons(false);
         }
         else
         {
@@ -140,13 +140,13 @@ public class ArmamentPage : UICanvasResizableWindow
 
         ArmamentPage_OnLeftTwixClick();
         await new WaitForSeconds(0.5f);
-        _twixRowsContainerGroup.alpha = 1f;
+        twixRowsContainerGroup.alpha = 1f;
         await new WaitForEndOfFrame();
 
     }
 
 
-    void SetActiveExtencsionsButtons(bool value)
+    void SetActiveExtensionsButtons(bool value)
     {
     }
 
