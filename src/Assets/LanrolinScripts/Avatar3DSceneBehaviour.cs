@@ -25,7 +25,7 @@ public class Avatar3DSceneBehaviour : MonoBehaviour
 
     private int _currentAvatarIndex;
     private OutfitGender _activeGender = OutfitGender.Masculine;
-    private float _selectDurtion = 0.4f;
+    private float _selectDuration = 0.4f;
     private bool _isSelecting;
 
     private int _needLoadCount;
@@ -54,14 +54,12 @@ public class Avatar3DSceneBehaviour : MonoBehaviour
                 if (_menAvatars.Contains(currentAvatar))
                 {
                     ActivateAvatarGroup(OutfitGender.Masculine);
-                    int startIndex = _menAvatars.IndexOf(currentAvatar);
-                    _startAvatarIndex = startIndex;
+                    _startAvatarIndex = _menAvatars.IndexOf(currentAvatar);
                 }
                 else if (_womenAvatars.Contains(currentAvatar))
                 {
                     ActivateAvatarGroup(OutfitGender.Feminine);
-                    int startIndex = _womenAvatars.IndexOf(currentAvatar);
-                    _startAvatarIndex = startIndex;
+                    _startAvatarIndex = _womenAvatars.IndexOf(currentAvatar);
                     _femaleToggle.SetIsOnWithoutNotify(true);
                 }
             }
@@ -201,12 +199,12 @@ public class Avatar3DSceneBehaviour : MonoBehaviour
         Tween.Create(_mensRoot.transform.position, rootMenPosition, (pos) =>
         {
             _mensRoot.transform.position = pos;
-        }, _selectDurtion, Ease.Linear, 1, LoopType.Forward).Play();
+        }, _selectDuration, Ease.Linear, 1, LoopType.Forward).Play();
 
         Tween.Create(_womensRoot.transform.position, rootWomenPosition, (pos) =>
         {
             _womensRoot.transform.position = pos;
-        }, _selectDurtion, Ease.Linear, 1, LoopType.Forward).Play();
+        }, _selectDuration, Ease.Linear, 1, LoopType.Forward).Play();
 
         if (_currentAvatarIndex != number)
         {
@@ -215,7 +213,7 @@ public class Avatar3DSceneBehaviour : MonoBehaviour
             Tween.Create(previousTransform.localPosition, previousPosition, (pos) =>
             {
                 previousTransform.localPosition = pos;
-            }, _selectDurtion, Ease.Linear, 1, LoopType.Forward).Play();
+            }, _selectDuration, Ease.Linear, 1, LoopType.Forward).Play();
         }
 
         {
@@ -224,10 +222,10 @@ public class Avatar3DSceneBehaviour : MonoBehaviour
             Tween.Create(nextTransform.localPosition, nextPosition, (pos) =>
             {
                 nextTransform.localPosition = pos;
-            }, _selectDurtion, Ease.Linear, 1, LoopType.Forward).Play();
+            }, _selectDuration, Ease.Linear, 1, LoopType.Forward).Play();
         }
 
-        await new WaitForSeconds(_selectDurtion);
+        await new WaitForSeconds(_selectDuration);
 
         _currentAvatarIndex = number;
         _isSelecting = false;

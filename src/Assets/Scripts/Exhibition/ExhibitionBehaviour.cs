@@ -369,19 +369,19 @@ public class ExhibitionBehaviour : Singleton<ExhibitionBehaviour>
         location = sdkLocation.gameObject.AddComponent<Location>();
 
 
-        var globalScreenssHolders = new List<GlobalScreensHolder>();
+        var globalScreensHolders = new List<GlobalScreensHolder>();
         if (sdkLocation.GlobalScreens.Count > 0)
         {
             foreach (var sdkGlobalHolder in sdkLocation.GlobalScreens)
             {
-                var globalScreenssHolder = new GlobalScreensHolder();
-                globalScreenssHolder.PositionTypeName = sdkGlobalHolder.PositionTypeName;
+                var globalScreensHolder = new GlobalScreensHolder();
+                globalScreensHolder.PositionTypeName = sdkGlobalHolder.PositionTypeName;
 
-                foreach (var sdkGlobalScreensSlotbase in sdkGlobalHolder.Slots)
+                foreach (var sdkGlobalScreensSlot in sdkGlobalHolder.Slots)
                 {
                     var globalSlot = new GlobalScreensSlot();
 
-                    foreach (var sdkGlobalScreen in sdkGlobalScreensSlotbase.Screens)
+                    foreach (var sdkGlobalScreen in sdkGlobalScreensSlot.Screens)
                     {
                         var globalScreenview =
                             Object.Instantiate(Resources.Load<GlobalScreenView>("ExhibitionContent/GlobalScreen"),
@@ -398,15 +398,15 @@ public class ExhibitionBehaviour : Singleton<ExhibitionBehaviour>
                         Object.Destroy(sdkGlobalScreen.gameObject);
                     }
                     
-                    globalScreenssHolder.Slots.Add(globalSlot);
+                    globalScreensHolder.Slots.Add(globalSlot);
                 }
            
-                globalScreenssHolders.Add(globalScreenssHolder);
+                globalScreensHolders.Add(globalScreensHolder);
             }
         }
         
 
-        location.SetFromSDK(globalScreenssHolders, sdkLocation.StandPoints, sdkLocation.RespawnPoints, sdkLocation.InterestPoints);
+        location.SetFromSDK(globalScreensHolders, sdkLocation.StandPoints, sdkLocation.RespawnPoints, sdkLocation.InterestPoints);
 
         //stands
         List<VSDK_ZoneBase> zonesToDestroy = new List<VSDK_ZoneBase>();
@@ -700,12 +700,12 @@ public class ExhibitionBehaviour : Singleton<ExhibitionBehaviour>
     }
     #region Zones
 
-    public void UnregisterAvalizbleZone(Zone zone)
+    public void UnregisterAvailableZone(Zone zone)
     {
         _avaliableZones.Remove(zone.Id);
     }
     
-    public void RegisterAvaliAbleZone(Zone zone)
+    public void RegisterAvailableZone(Zone zone)
     {
         if (!_avaliableZones.TryAdd(zone.Id, zone))
         {
@@ -713,7 +713,7 @@ public class ExhibitionBehaviour : Singleton<ExhibitionBehaviour>
         }
     }
     
-    public void RegisterAvaliAbleSeatPlace(SittingPlace seat)
+    public void RegisterAvailableSeatPlace(SittingPlace seat)
     {
         if (!_avaliableSeats.TryAdd(seat.SeatId, seat))
         {
@@ -749,7 +749,7 @@ public class ExhibitionBehaviour : Singleton<ExhibitionBehaviour>
         bool isMutedZone = false;
 
         ZoneSoundType zoneSound = ZoneSoundType.Default;
-        string[] additinalEffectChannels = null;
+        string[] additionalEffectChannels = null;
         
         if (zoneName == "Global")
         {
@@ -779,7 +779,7 @@ public class ExhibitionBehaviour : Singleton<ExhibitionBehaviour>
 
                     if (zone.ZoneView.IsConferenceHall)
                     {
-                        additinalEffectChannels = new[] {sipNumber + ".Questions"};
+                        additionalEffectChannels = new[] {sipNumber + ".Questions"};
                         Singleton<LanrolinApplication>.Instance.InputProvider.SetPlayerJumpBlocking(true);
                     }
                 
@@ -814,7 +814,7 @@ public class ExhibitionBehaviour : Singleton<ExhibitionBehaviour>
                 }
             }
         }
-        _communicationProvider.JoinToChannel(sipNumber,isMutedZone,additinalEffectChannels,zoneSound);
+        _communicationProvider.JoinToChannel(sipNumber,isMutedZone,additionalEffectChannels,zoneSound);
     }
     #endregion
     

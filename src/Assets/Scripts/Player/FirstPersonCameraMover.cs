@@ -17,7 +17,7 @@ public class FirstPersonCameraMover : MonoBehaviour, ICameraMoveBehaviour
     {
         if (_cinemachineCamera.Follow == null)
         {
-            _localVisitor = (ExhibitionBehaviour.Instance?.LocalVisitor);
+            _localVisitor = ExhibitionBehaviour.Instance?.LocalVisitor;
             if (_localVisitor != null)
             {
                 var cameraTarget = _localVisitor.transform.Find("CameraTarget");
@@ -44,8 +44,7 @@ public class FirstPersonCameraMover : MonoBehaviour, ICameraMoveBehaviour
     {
         var targetAngle = _verticalAngle + delta.y * (_invertY ? -1 : 1);
         targetAngle = ClampAngle(targetAngle, -40.0f, 45.0f);
-        var smoothAngle = Mathf.LerpAngle(_verticalAngle, targetAngle, Time.deltaTime * _vericalCameraRotateSpeed);
-        _verticalAngle = smoothAngle;
+        _verticalAngle = Mathf.LerpAngle(_verticalAngle, targetAngle, Time.deltaTime * _vericalCameraRotateSpeed);
     }
 
     private float ClampAngle(float lfAngle, float lfMin, float lfMax)

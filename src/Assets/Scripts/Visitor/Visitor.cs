@@ -112,10 +112,10 @@ public class Visitor : MonoBehaviour, IClickableObject, ICameraTargetOwner, ISit
 
         float offsetMultiplier = (_worldviewSettings.CameraTargetMaxZoomOffsetY - _worldviewSettings.CameraTargetMinZoomOffsetY) / 100 * offsetPercent;
         
-        _cameraTargetOffsetCoroutine = StartCoroutine(SmothUpdateTargetOffset(Vector3.up * (_worldviewSettings.CameraTargetMinZoomOffsetY + offsetMultiplier)));
+        _cameraTargetOffsetCoroutine = StartCoroutine(SmoothUpdateTargetOffset(Vector3.up * (_worldviewSettings.CameraTargetMinZoomOffsetY + offsetMultiplier)));
     }
 
-    private IEnumerator SmothUpdateTargetOffset(Vector3 targetOffset)
+    private IEnumerator SmoothUpdateTargetOffset(Vector3 targetOffset)
     {
         const int animationFrameCount = 30;
         float frameCount = 0f;
@@ -229,8 +229,8 @@ public class Visitor : MonoBehaviour, IClickableObject, ICameraTargetOwner, ISit
         if (visibilityChange != _visibilityChanges)
             return;
 
-        var rendereres = GetComponentsInChildren<SkinnedMeshRenderer>(); ;
-        foreach (var renderer in rendereres)
+        var renderers = GetComponentsInChildren<SkinnedMeshRenderer>();
+        foreach (var renderer in renderers)
         {
             renderer.enabled = isVisible;
         }
@@ -272,7 +272,7 @@ public class Visitor : MonoBehaviour, IClickableObject, ICameraTargetOwner, ISit
         _animator.SetFloat("RotateAngle", 0);
     }
 
-    public void OnBodyFly(Vector2 direction, Quaternion deltaRotation, float accelerationPercent, float strongVerticalAcceleration, Vector2 mouseSesivity)
+    public void OnBodyFly(Vector2 direction, Quaternion deltaRotation, float accelerationPercent, float strongVerticalAcceleration, Vector2 mouseSensivity)
     {
         var currentSpeed = _moveSpeed + accelerationPercent * (_moveBoostSpeed - _moveSpeed);
         direction *= currentSpeed;
@@ -280,7 +280,7 @@ public class Visitor : MonoBehaviour, IClickableObject, ICameraTargetOwner, ISit
 
         var rotation = (_transform.rotation * deltaRotation).eulerAngles;
         rotation.z = 0;
-        _transform.rotation = Quaternion.RotateTowards(_transform.rotation, Quaternion.Euler(rotation), _rotationAnglePerSecond * System.Math.Max(mouseSesivity.x, mouseSesivity.y) * Time.deltaTime);
+        _transform.rotation = Quaternion.RotateTowards(_transform.rotation, Quaternion.Euler(rotation), _rotationAnglePerSecond * System.Math.Max(mouseSensivity.x, mouseSensivity.y) * Time.deltaTime);
 
         moveDirection.y += strongVerticalAcceleration * currentSpeed;
         _characterController.Move(moveDirection * Time.deltaTime);

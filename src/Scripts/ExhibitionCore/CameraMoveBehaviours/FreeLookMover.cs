@@ -13,14 +13,14 @@ public class OperatorCameraMover : MonoBehaviour, ICameraMoveBehaviour
     {
         if (_cinemachineCamera.Follow == null)
         {
-            var vis = Singleton<ExhibitionBehaviour>.Instance?.LocalVisitor?.transform;
-            if (vis != null)
+            var visitorTransform = Singleton<ExhibitionBehaviour>.Instance?.LocalVisitor?.transform;
+            if (visitorTransform != null)
             {
-                Transform camTargetTransform = vis.Find("CameraTarget");
+                Transform camTargetTransform = visitorTransform.Find("CameraTarget");
                 if (camTargetTransform == null)
                 {
-                    camTargetTransform = (new GameObject("CameraTarget")).transform;
-                    camTargetTransform.parent = vis;
+                    camTargetTransform = new GameObject("CameraTarget").transform;
+                    camTargetTransform.parent = visitorTransform;
                     camTargetTransform.localRotation = Quaternion.identity;
                     camTargetTransform.localPosition = Vector3.zero;
                 }

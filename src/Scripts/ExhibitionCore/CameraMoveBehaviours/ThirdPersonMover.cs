@@ -70,8 +70,7 @@ public class ThirdPersonCameraMover : MonoBehaviour, ICameraMoveBehaviour
     {
         float tempVerticalAngle = _verticalAngle + delta.y * (_invertY ? -1 : 1);
         tempVerticalAngle = ClampAngle(tempVerticalAngle, -30, 45);
-        var vldt = Mathf.LerpAngle(_verticalAngle, tempVerticalAngle, Time.deltaTime * _vericalCameraRotateSpeed);
-        _verticalAngle = vldt;
+        _verticalAngle = Mathf.LerpAngle(_verticalAngle, tempVerticalAngle, Time.deltaTime * _vericalCameraRotateSpeed);
     }
     
     private float ClampAngle(float lfAngle, float lfMin, float lfMax)
@@ -92,7 +91,7 @@ public class ThirdPersonCameraMover : MonoBehaviour, ICameraMoveBehaviour
         gameObject.SetActive(active);
     }
 
-    public void OnMouseCroll(float scroll)
+    public void OnMouseScroll(float scroll)
     {
         if (followComponent) 
         {

@@ -7,12 +7,12 @@ public class AvatarEditorInputStrategy : MonoBehaviour
     [SerializeField] private string _handledInputMapName;
     [SerializeField] private PlayerInput _input;
 
-    private System.Action<float> OnEvetarRotateEvent;
+    private System.Action<float> OnAvatarRotateEvent;
     private bool _isRightClicked;
 
     public void Activate(System.Action<float> onAvatarRotate)
     {
-        OnEvetarRotateEvent = onAvatarRotate;
+        OnAvatarRotateEvent = onAvatarRotate;
 
         _input.SwitchCurrentActionMap(_handledInputMapName);
     }
@@ -36,7 +36,7 @@ public class AvatarEditorInputStrategy : MonoBehaviour
         {
             var result = context.ReadValue<float>();
             
-            OnEvetarRotateEvent?.Invoke(result);
+            OnAvatarRotateEvent?.Invoke(result);
         }
     }
 }

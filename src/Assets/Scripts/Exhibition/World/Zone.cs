@@ -46,7 +46,7 @@ public class Zone : MonoBehaviour
         _id = id;
         _mutedZone = muted;
         ZoneView =view;
-        Singleton<ExhibitionBehaviour>.Instance.RegisterAvaliAbleZone(this);
+        Singleton<ExhibitionBehaviour>.Instance.RegisterAvailableZone(this);
     }
 
     public void SetFromSDK(VSDK_ZoneBase sdkZone)
@@ -113,7 +113,7 @@ public class Zone : MonoBehaviour
 
     private void OnDestroy()
     {
-        Singleton<ExhibitionBehaviour>.Instance?.UnregisterAvalizbleZone(this);
+        Singleton<ExhibitionBehaviour>.Instance?.UnregisterAvailableZone(this);
     }
 
     private void Start()

@@ -79,7 +79,7 @@ public class UserWorldviewBuilder : InputActionsHandler
     public override void OnZoomDeltaUpdate(float zoomDelta)
     {
         _currentZoom = Mathf.Clamp(_currentZoom += zoomDelta * _zoomSpeed, 0, _centerZoomMaxValue + _centerZoomMaxValue * .05f);
-        SwitchWorldviewTypeByZoomCahngingIfNeed();
+        SwitchWorldviewTypeByZoomChangingIfNeed();
         _currentWorldview.ApplyZoom(_currentZoom);
     }
 
@@ -108,7 +108,7 @@ public class UserWorldviewBuilder : InputActionsHandler
         _currentWorldview.ApplyJump();
     }
 
-    private void SwitchWorldviewTypeByZoomCahngingIfNeed()
+    private void SwitchWorldviewTypeByZoomChangingIfNeed()
     {
         if (_currentZoom <= this._minZoomWorldviewTreshold)
         {

@@ -83,12 +83,12 @@ public class FreeLookCameraManager : CameraManager, AxisState.IInputAxisProvider
             _zoomRoutine = null;
         }
 
-        _zoomRoutine = StartCoroutine(SmothUpdateOrbit(zoomPercent));
+        _zoomRoutine = StartCoroutine(SmoothUpdateOrbit(zoomPercent));
 
         _currentDistance = distance;
     }
 
-    private IEnumerator SmothUpdateOrbit(float zoomPercent)
+    private IEnumerator SmoothUpdateOrbit(float zoomPercent)
     {
         float frameCount = 0;
         float[] originalHeights = new float[3];

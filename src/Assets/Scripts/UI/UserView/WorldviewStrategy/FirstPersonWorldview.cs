@@ -76,15 +76,13 @@ public class FirstPersonWorldview : WorldviewStrategy
         {
             var tempVerticalAngle = this._verticalAngle + value.y * (this._invertY ? -1 : 1);
             tempVerticalAngle = ClampAngle(tempVerticalAngle, this._vericalAngleBottomTreshold, this._vericalAngleTopTreshold);
-            var vldt = Mathf.LerpAngle(this._verticalAngle, tempVerticalAngle, Time.deltaTime * _verticalRotateSpeed);
-            this._verticalAngle = vldt;
+            this._verticalAngle = Mathf.LerpAngle(this._verticalAngle, tempVerticalAngle, Time.deltaTime * _verticalRotateSpeed);
             
-            var accumulatedHorizontalTempTestAle = this._accumulatedHorizontalAngleDelta + value.x;
-            this._accumulatedHorizontalAngleDelta = ClampAngle(accumulatedHorizontalTempTestAle, -360, 360);
-            var tempHorizontalTestAle = this._horizontalAngle + value.x;
-            tempHorizontalTestAle = ClampAngle(tempHorizontalTestAle, -360, 360);
-            var hldt = Mathf.LerpAngle(this._horizontalAngle, tempHorizontalTestAle, Time.deltaTime * _horizontalRotateSpeed);
-            this._horizontalAngle = hldt;
+            var accumulatedHorizontalTempAngle = this._accumulatedHorizontalAngleDelta + value.x;
+            this._accumulatedHorizontalAngleDelta = ClampAngle(accumulatedHorizontalTempAngle, -360, 360);
+            var tempHorizontalAngle = this._horizontalAngle + value.x;
+            tempHorizontalAngle = ClampAngle(tempHorizontalAngle, -360, 360);
+            this._horizontalAngle = Mathf.LerpAngle(this._horizontalAngle, tempHorizontalAngle, Time.deltaTime * _horizontalRotateSpeed);
         }
 
         public sealed override void ApplyBoostChange(bool enabled)

@@ -46,13 +46,13 @@ public class FreeLookAutorotate : WorldviewStrategy
         _cameraTargetOwner.OwnerMoveBehaviour.ApplyMove(moveDir, new Vector3(0,0,moveDirMul) ,this._accelerationPercent);
 
 
-        float moveDirCosAngle = 0;
+        float moveDirAngle = 0;
         if (this._currenInputDirection != Vector3.zero) 
         {
-            moveDirCosAngle = Quaternion.LookRotation(moveDir.normalized, _cameraTargetOwner.Owner.up).eulerAngles.y - this._cameraTargetOwner.Owner.eulerAngles.y;
+            moveDirAngle = Quaternion.LookRotation(moveDir.normalized, _cameraTargetOwner.Owner.up).eulerAngles.y - this._cameraTargetOwner.Owner.eulerAngles.y;
         }
         
-        _cameraTargetOwner.OwnerMoveBehaviour.ApplyTurn(Quaternion.Euler(0,moveDirCosAngle ,0));
+        _cameraTargetOwner.OwnerMoveBehaviour.ApplyTurn(Quaternion.Euler(0,moveDirAngle ,0));
     }
     
     public override void ApplyHorizontalDirectionChange(Vector2 direction)

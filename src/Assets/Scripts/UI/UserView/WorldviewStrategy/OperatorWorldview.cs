@@ -33,8 +33,8 @@ public class OperatorWorldview : FirstPersonWorldview
     {
         var tempVerticalAngle = this._accumulatedVerticalAngleDelta + value.y * (this._invertY ? -1 : 1);
         this._accumulatedVerticalAngleDelta = ClampAngle(tempVerticalAngle, -360, 360);
-        var accumulatedHorizontalTempTestAle = this._accumulatedHorizontalAngleDelta + value.x;
-        this._accumulatedHorizontalAngleDelta = ClampAngle(accumulatedHorizontalTempTestAle, -360, 360);
+        var accumulatedHorizontalTempAngle = this._accumulatedHorizontalAngleDelta + value.x;
+        this._accumulatedHorizontalAngleDelta = ClampAngle(accumulatedHorizontalTempAngle, -360, 360);
     }
 
     public override void ApplyVerticalDirectionChange(float direction)

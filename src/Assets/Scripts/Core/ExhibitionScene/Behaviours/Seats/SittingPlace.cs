@@ -13,7 +13,7 @@ public class SittingPlace : MonoBehaviour, ILookObject, IClickableObject
     private void Start()
     {
         _collider = GetComponent<Collider>();
-        Singleton<ExhibitionBehaviour>.Instance.RegisterAvaliAbleSeatPlace(this);
+        Singleton<ExhibitionBehaviour>.Instance.RegisterAvailableSeatPlace(this);
     }
     
     public void SetActive(bool value, int visitorId = -1)
@@ -47,7 +47,7 @@ public class SittingPlace : MonoBehaviour, ILookObject, IClickableObject
     }
     
     [ContextMenu("SetIds")]
-    public void SetIdForAllAeats()
+    public void SetIdForAllSeats()
     {
     }
 }
