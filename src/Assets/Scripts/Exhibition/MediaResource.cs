@@ -206,8 +206,8 @@ public abstract class MediaResource : INetworkFile, IDisposable
 		if (obj is MediaResource){
 			var other = obj as MediaResource;
             var otherHaveCatalogInfo = other.CatalogArmamentInfo != null;
-            var thisHaveCatalogIno = CatalogArmamentInfo != null;
-            if (otherHaveCatalogInfo != thisHaveCatalogIno)
+            var thisHaveCatalogInfo = CatalogArmamentInfo != null;
+            if (otherHaveCatalogInfo != thisHaveCatalogInfo)
             {
                 return false;
             }

@@ -647,37 +647,37 @@ public struct AnimationInfo
         return list.ToArray();
     }
 
-    public void Deserialize(byte[] data, int offfset)
+    public void Deserialize(byte[] data, int offset)
     {
-        if (data == null || offfset < 0 || offfset >= data.Length)
+        if (data == null || offset < 0 || offset >= data.Length)
         {
             HasAnimation = false;
             return;
         }
 
-        HasAnimation = BitConverter.ToBoolean(data, offfset);
-        offfset++;
+        HasAnimation = BitConverter.ToBoolean(data, offset);
+        offset++;
 
         if (HasAnimation)
         {
-            if (data.Length - offfset < 4)
+            if (data.Length - offset < 4)
             {
                 HasAnimation = false;
                 return;
             }
 
-            int length = BitConverter.ToInt32(data, offfset);
-            offfset += 4;
+            int length = BitConverter.ToInt32(data, offset);
+            offset += 4;
 
-            if (length < 0 || length > data.Length - offfset - 4)
+            if (length < 0 || length > data.Length - offset - 4)
             {
                 HasAnimation = false;
                 return;
             }
 
-            ActiveAnimationName = System.Text.Encoding.UTF8.GetString(data, offfset, length);
-            offfset += length;
-            AnimationState = (LanrolinAnimationState)BitConverter.ToInt32(data, offfset);
+            ActiveAnimationName = System.Text.Encoding.UTF8.GetString(data, offset, length);
+            offset += length;
+            AnimationState = (LanrolinAnimationState)BitConverter.ToInt32(data, offset);
         }
     }
 }

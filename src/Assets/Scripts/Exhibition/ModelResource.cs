@@ -74,7 +74,7 @@ public class ModelResource : MediaResource
         (CachedPlayable as GameObject)?.SetActive(value);
     }
 
-    public void SetProgresForce(float progress)
+    public void SetProgressForce(float progress)
     {
         ProgressProcessEvent?.Invoke(progress);
     }

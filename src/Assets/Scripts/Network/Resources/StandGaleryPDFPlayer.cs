@@ -93,10 +93,10 @@ public class StandGaleryPDFPlayer : SimpleWindow, IPointerHoverUiHandler
 
     public async Task<int> Deserialize(byte[] buffer, int offset)
     {
-        int pageNumder = BitConverter.ToInt32(buffer, offset);
+        int pageNumber = BitConverter.ToInt32(buffer, offset);
         offset += sizeof(int);
 
-        this.ScrollTo(pageNumder);
+        this.ScrollTo(pageNumber);
 
         return offset;
     }

@@ -130,7 +130,7 @@ public class StandGaleryVideoPlayer : SimpleWindow , IPointerHoverUiHandler
         this._lastOnVideoActionTimeSinceStartVideoMs = _videoPlayer.Info.GetDurationMs() * percentOfVideo;
         this._playVideoTime = System.DateTime.UtcNow;
 
-        _parentGalery.HandleVideoPlayeEvent_Seek();
+        _parentGalery.HandleVideoPlayerEvent_Seek();
     }
 
     //Слегка костыль для воспроизведения видео с первого фрейма
@@ -153,7 +153,7 @@ public class StandGaleryVideoPlayer : SimpleWindow , IPointerHoverUiHandler
             _parentGalery.HandleVideoPlayerEvent_Pause();
     }
 
-    public async Task<int> Deserialize(byte[] buffer, int offset,int lenght)
+    public async Task<int> Deserialize(byte[] buffer, int offset,int length)
     {
         if (buffer == null || buffer.Length == 0)
             return offset;
@@ -163,7 +163,7 @@ public class StandGaleryVideoPlayer : SimpleWindow , IPointerHoverUiHandler
         this._lastOnVideoActionTimeSinceStartVideoMs = BitConverter.ToSingle(buffer, offset);
         offset += sizeof(float);
 
-        string playVideoTimeSTR = Encoding.UTF8.GetString(buffer, offset, lenght - offset);
+        string playVideoTimeSTR = Encoding.UTF8.GetString(buffer, offset, length - offset);
         DateTime playVideoTime = DateTime.ParseExact(playVideoTimeSTR, "O", CultureInfo.InvariantCulture);
 
         while (_isVideoLoading)

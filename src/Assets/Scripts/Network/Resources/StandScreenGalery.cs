@@ -357,7 +357,7 @@ public class StandScreenGalery : NetworkContent
         _videoPlayer.StopVideo();
     }
 
-    public void HandleVideoPlayeEvent_Seek()
+    public void HandleVideoPlayerEvent_Seek()
     {
         if (_enableNetworkSynchronization)
         {
