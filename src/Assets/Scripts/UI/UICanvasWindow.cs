@@ -67,7 +67,7 @@ public abstract class UICanvasWindow : UIBehaviour
         AfterOpen?.Invoke();
     }
 
-    public void OpenWindowImmideatly()
+    public void OpenWindowImmediately()
     {
         _ = OpenWindow();
     }

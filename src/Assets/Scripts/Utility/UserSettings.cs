@@ -18,7 +18,7 @@ public static class UserSettings
 {
     private static string _settingsPath;
 
-    #region Setings fields
+    #region Settings fields
     private static string _language = "English";
     private static string _audioInput = string.Empty;
     private static string _audioOutput = string.Empty;
@@ -98,7 +98,6 @@ public static class UserSettings
         {
             _mouseHorizontalSensivity = value;
             Singleton<LanrolinApplication>.Instance.InputProvider.OnSensivityHorizontalChanged(value);
-            Singleton<LanrolinApplication>.Instance.InputProvider.OnSensivityHorizontalChanged(value);
             OnSettingChanged();
         }
     }
@@ -109,7 +108,6 @@ public static class UserSettings
         set
         {
             _mouseVerticalSensivity = value;
-            Singleton<LanrolinApplication>.Instance.InputProvider.OnSensivityVerticalChanged(value);
             Singleton<LanrolinApplication>.Instance.InputProvider.OnSensivityVerticalChanged(value);
             OnSettingChanged();
         }
@@ -168,8 +166,6 @@ public static class UserSettings
         QualitySettings.SetQualityLevel(QualitySettings.names.ToList().IndexOf(_graphicQuality));
 
         Singleton<LanrolinApplication>.Instance.InputProvider.OnSensivityHorizontalChanged(_mouseHorizontalSensivity);
-        Singleton<LanrolinApplication>.Instance.InputProvider.OnSensivityHorizontalChanged(_mouseHorizontalSensivity);
-        Singleton<LanrolinApplication>.Instance.InputProvider.OnSensivityVerticalChanged(_mouseVerticalSensivity);
         Singleton<LanrolinApplication>.Instance.InputProvider.OnSensivityVerticalChanged(_mouseVerticalSensivity);
 
     }
@@ -209,8 +205,7 @@ public static class UserSettings
             mouse_sensivity_horizontal = _mouseHorizontalSensivity,
             mouse_sensivity_vertical = _mouseVerticalSensivity,
         };
-        var txt = JsonConvert.SerializeObject(settings);
-        File.WriteAllText(_settingsPath, txt);
+        File.WriteAllText(_settingsPath, JsonConvert.SerializeObject(settings));
         PlayerPrefs.SetString("input_device", _audioInput);
         PlayerPrefs.SetString("output_device", _audioOutput);
         PlayerPrefs.Save();

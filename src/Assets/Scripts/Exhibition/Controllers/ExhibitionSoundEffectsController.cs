@@ -24,7 +24,7 @@ public class ExhibitionSoundEffectsController : MonoBehaviour
         if (_hasCustomAmbient)
         {
             _ambientSource.loop = false;
-            StartCoroutine(PlayingAmbienProcess());
+            StartCoroutine(PlayingAmbientProcess());
         }
         else
         {
@@ -89,7 +89,7 @@ public class ExhibitionSoundEffectsController : MonoBehaviour
         }
     }
 
-    private IEnumerator PlayingAmbienProcess()
+    private IEnumerator PlayingAmbientProcess()
     {
         int _currentSoundIndex = 0;
         while (true)

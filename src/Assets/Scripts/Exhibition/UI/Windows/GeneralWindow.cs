@@ -292,7 +292,7 @@ public class GeneralWindow : UICanvasWindow
     }
 }
 
-public static class CanvagGroupExtensions
+public static class CanvasGroupExtensions
 {
     public static void Show(this CanvasGroup group)
     {

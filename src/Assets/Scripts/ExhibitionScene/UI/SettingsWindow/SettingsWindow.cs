@@ -58,9 +58,6 @@ public class SettingsWindow : UICanvasResizableWindow
         AfterOpen -= SettingsWindow_AfterOpen;
         _mouseVerticalSensivityChanged = v => { };
         _mouseHorizontalSensivityChanged = v => { };
-
-        _mouseVerticalSensivityChanged = v => { };
-        _mouseHorizontalSensivityChanged = v => { };
     }
 
     public void OnCloseCLick()
@@ -102,14 +99,14 @@ public class SettingsWindow : UICanvasResizableWindow
     {
         _audioInputDropdown.onValueChanged.RemoveAllListeners();
         _audioInputDropdown.ClearOptions();
-        _audioInputDropdown.AddOptions(_communicationProvider.AvaliableInputAudioDevices.AvailableDevices.Select(kvp => kvp.Name).ToList());
+        _audioInputDropdown.AddOptions(_communicationProvider.AvaliableInputAudioDevices.AvailableDevices.Select(device => device.Name).ToList());
         var inputChoises = _audioInputDropdown.options.Find(option => option.text == _communicationProvider.AvaliableInputAudioDevices.ActiveDevice.Name);
         _audioInputDropdown.value = inputChoises != null ? _audioInputDropdown.options.IndexOf(inputChoises) : -1;
         _audioInputDropdown.onValueChanged.AddListener(deviceNum => { UserSettings.AudioInput = _audioInputDropdown.options[deviceNum].text; });
 
         _audioOutputDropdown.onValueChanged.RemoveAllListeners();
         _audioOutputDropdown.ClearOptions();
-        _audioOutputDropdown.AddOptions(_communicationProvider.AvaliableOutputAudioDevices.AvailableDevices.Select(kvp => kvp.Name).ToList());
+        _audioOutputDropdown.AddOptions(_communicationProvider.AvaliableOutputAudioDevices.AvailableDevices.Select(device => device.Name).ToList());
         var outputChoises = _audioOutputDropdown.options.Find(option => option.text == _communicationProvider.AvaliableOutputAudioDevices.ActiveDevice.Name);
         _audioOutputDropdown.value = outputChoises != null ? _audioOutputDropdown.options.IndexOf(outputChoises) : -1;
         _audioOutputDropdown.onValueChanged.AddListener(deviceNum => { UserSettings.AudioOutput = _audioOutputDropdown.options[deviceNum].text; });

@@ -9,13 +9,13 @@ public class EventTeleportRow : MonoBehaviour
     [SerializeField] private TMP_Text _eventNameField;
     private Action _onCreateTeleportClick;
 
-    public async void Initialize(ExhibitionData eventData, Action<ExhibitionData> onCreateTeleportClcik)
+    public async void Initialize(ExhibitionData eventData, Action<ExhibitionData> onCreateTeleportClick)
     {
         _eventNameField.text = eventData.Name;
 
         _onCreateTeleportClick = () =>
         {
-            onCreateTeleportClcik.Invoke(eventData);
+            onCreateTeleportClick.Invoke(eventData);
         };
 
         if (eventData.ExhibitionImage == null)
