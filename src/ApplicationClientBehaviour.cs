@@ -165,11 +165,11 @@ public class ApplicationClientBehaviour : MonoBehaviour
         SendNetworkMessage(data.ToArray());
     }
 
-    public void SendLocalZoneSwitch(string zoneId, bool enterCollizion)
+    public void SendLocalZoneSwitch(string zoneId, bool enterCollision)
     {
         List<byte> data = new List<byte>();
         data.AddRange(BitConverter.GetBytes(((int)MessageType.SwitchArea)));
-        data.AddRange(BitConverter.GetBytes(enterCollizion));
+        data.AddRange(BitConverter.GetBytes(enterCollision));
         data.AddRange(Encoding.UTF8.GetBytes(zoneId));
         SendNetworkMessage(data.ToArray());
     }
