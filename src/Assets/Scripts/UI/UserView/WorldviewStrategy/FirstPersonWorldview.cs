@@ -8,7 +8,7 @@ public class FirstPersonWorldview : WorldviewStrategy
         [SerializeField] protected float _boostMultiplayer = 3f;
         [SerializeField] protected bool _invertY = true;
         
-        protected Vector3 _currenInputDirection = Vector3.zero;
+        protected Vector3 _currentInputDirection = Vector3.zero;
         protected float _verticalAngle = 0f;
         protected float _horizontalAngle = 0f;
         protected float _accumulatedHorizontalAngleDelta = 0f;
@@ -22,7 +22,7 @@ public class FirstPersonWorldview : WorldviewStrategy
         {
             this._verticalAngle = 0f;
             this._horizontalAngle = 0f;
-            this._currenInputDirection = Vector3.zero;
+            this._currentInputDirection = Vector3.zero;
             this._accumulatedHorizontalAngleDelta = 0f;
             this._boostEnabled = false;
             this._accelerationPercent = 0f;
@@ -47,7 +47,7 @@ public class FirstPersonWorldview : WorldviewStrategy
                     this._accelerationPercent = 0;
                 }
             }
-            var moveDir = _cameraTargetOwner.Owner.TransformDirection(this._currenInputDirection);
+            var moveDir = _cameraTargetOwner.Owner.TransformDirection(this._currentInputDirection);
             if (this._targetOwnerAsSitable.IsSitting)
             {
                 _cameraTargetOwner.CameraTarget.rotation = Quaternion.Euler(this._verticalAngle, _cameraTargetOwner.CameraTarget.rotation.eulerAngles.y, _cameraTargetOwner.CameraTarget.rotation.eulerAngles.z);
@@ -57,7 +57,7 @@ public class FirstPersonWorldview : WorldviewStrategy
             else
             {
                 _cameraTargetOwner.CameraTarget.rotation = Quaternion.Euler(this._verticalAngle, _cameraTargetOwner.CameraTarget.rotation.eulerAngles.y, _cameraTargetOwner.CameraTarget.rotation.eulerAngles.z);
-                _cameraTargetOwner.OwnerMoveBehaviour.ApplyMove(moveDir,this._currenInputDirection, this._accelerationPercent);
+                _cameraTargetOwner.OwnerMoveBehaviour.ApplyMove(moveDir,this._currentInputDirection, this._accelerationPercent);
                 _cameraTargetOwner.OwnerMoveBehaviour.ApplyTurn(Quaternion.Euler(0, this._accumulatedHorizontalAngleDelta, 0));
             }
             this._accumulatedHorizontalAngleDelta = 0;
@@ -65,7 +65,7 @@ public class FirstPersonWorldview : WorldviewStrategy
         
         public override void ApplyHorizontalDirectionChange(Vector2 direction)
         {
-            this._currenInputDirection = new Vector3(direction.x, 0, direction.y);
+            this._currentInputDirection = new Vector3(direction.x, 0, direction.y);
             if (this._targetOwnerAsSitable.IsSitting && direction != Vector2.zero)
             {
                 this._targetOwnerAsSitable.StandUp();

@@ -4,7 +4,7 @@ public class FreeLookAutorotate : WorldviewStrategy
 {
     [SerializeField] protected float _boostMultiplayer = 3f;
 
-    private Vector3 _currenInputDirection = Vector3.zero;
+    private Vector3 _currentInputDirection = Vector3.zero;
     private bool _boostEnabled;
     private float _accelerationPercent;
     private FreeLookCameraManager _freeLookCameraManager;
@@ -12,7 +12,7 @@ public class FreeLookAutorotate : WorldviewStrategy
     protected override void ResetParameters()
     {
         this._freeLookCameraManager = this._cameraManager as FreeLookCameraManager;
-        this._currenInputDirection = Vector3.zero;
+        this._currentInputDirection = Vector3.zero;
         this._boostEnabled = false;
         this._accelerationPercent = 0f;
         this._targetOwnerAsSitable = _cameraTargetOwner as ISitable;
@@ -41,13 +41,13 @@ public class FreeLookAutorotate : WorldviewStrategy
                 this._accelerationPercent = 0;
             }
         }
-        var moveDir = Camera.main.transform.TransformDirection(this._currenInputDirection);
-        int moveDirMul = this._currenInputDirection == Vector3.zero ? 0 : 1;
+        var moveDir = Camera.main.transform.TransformDirection(this._currentInputDirection);
+        int moveDirMul = this._currentInputDirection == Vector3.zero ? 0 : 1;
         _cameraTargetOwner.OwnerMoveBehaviour.ApplyMove(moveDir, new Vector3(0,0,moveDirMul) ,this._accelerationPercent);
 
 
         float moveDirAngle = 0;
-        if (this._currenInputDirection != Vector3.zero) 
+        if (this._currentInputDirection != Vector3.zero) 
         {
             moveDirAngle = Quaternion.LookRotation(moveDir.normalized, _cameraTargetOwner.Owner.up).eulerAngles.y - this._cameraTargetOwner.Owner.eulerAngles.y;
         }
@@ -57,7 +57,7 @@ public class FreeLookAutorotate : WorldviewStrategy
     
     public override void ApplyHorizontalDirectionChange(Vector2 direction)
     {
-        this._currenInputDirection = new Vector3(direction.x, 0, direction.y);
+        this._currentInputDirection = new Vector3(direction.x, 0, direction.y);
         if (this._targetOwnerAsSitable.IsSitting && direction != Vector2.zero)
         {
             this._targetOwnerAsSitable.StandUp();

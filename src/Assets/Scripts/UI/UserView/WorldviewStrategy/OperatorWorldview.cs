@@ -22,8 +22,8 @@ public class OperatorWorldview : FirstPersonWorldview
                 this._accelerationPercent = 0;
             }
         }
-        var moveDir = _cameraTargetOwner.Owner.TransformDirection(this._currenInputDirection);  
-        _cameraTargetOwner.OwnerMoveBehaviour.ApplyMove(moveDir,this._currenInputDirection, this._accelerationPercent);
+        var moveDir = _cameraTargetOwner.Owner.TransformDirection(this._currentInputDirection);  
+        _cameraTargetOwner.OwnerMoveBehaviour.ApplyMove(moveDir,this._currentInputDirection, this._accelerationPercent);
         _cameraTargetOwner.OwnerMoveBehaviour.ApplyTurn(Quaternion.Euler(this._accumulatedVerticalAngleDelta, this._accumulatedHorizontalAngleDelta, 0f));
         this._accumulatedHorizontalAngleDelta = 0;
         this._accumulatedVerticalAngleDelta = 0;
@@ -39,11 +39,11 @@ public class OperatorWorldview : FirstPersonWorldview
 
     public override void ApplyVerticalDirectionChange(float direction)
     {
-        this._currenInputDirection = new Vector3(this._currenInputDirection.x, direction, this._currenInputDirection.z);
+        this._currentInputDirection = new Vector3(this._currentInputDirection.x, direction, this._currentInputDirection.z);
     }
 
     public override void ApplyHorizontalDirectionChange(Vector2 direction)
     {
-        this._currenInputDirection = new Vector3(direction.x, this._currenInputDirection.y, direction.y);
+        this._currentInputDirection = new Vector3(direction.x, this._currentInputDirection.y, direction.y);
     }
 }

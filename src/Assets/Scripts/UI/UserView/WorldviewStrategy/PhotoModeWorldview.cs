@@ -27,8 +27,8 @@ public class PhotoModeWorldview : OperatorWorldview
                 this._accelerationPercent = 0;
             }
         }
-        var moveDir = _cameraTargetOwner.CameraTarget.TransformDirection(this._currenInputDirection);  
-        _cameraTargetOwner.OwnerMoveBehaviour.ApplyMove(moveDir,this._currenInputDirection, this._accelerationPercent);
+        var moveDir = _cameraTargetOwner.CameraTarget.TransformDirection(this._currentInputDirection);  
+        _cameraTargetOwner.OwnerMoveBehaviour.ApplyMove(moveDir,this._currentInputDirection, this._accelerationPercent);
         _cameraTargetOwner.OwnerMoveBehaviour.ApplyTurn(Quaternion.Euler(this._accumulatedVerticalAngleDelta, this._accumulatedHorizontalAngleDelta, 0f));
         this._accumulatedHorizontalAngleDelta = 0;
         this._accumulatedVerticalAngleDelta = 0;
