@@ -1145,7 +1145,7 @@ public class ExhibitionBehaviour : Singleton<ExhibitionBehaviour>
                 Debug.LogError($"Can not find galery {slotNumber} on stand {standNumber} for sync galery fullscreen state");
                 return;
             }
-            galeryOnStand.SetFullcreenModeFromRemote(isFullscreenGaleryActive);
+            galeryOnStand.SetFullscreenModeFromRemote(isFullscreenGaleryActive);
         }
     }
     #endregion

@@ -187,7 +187,7 @@ public abstract class MediaResource : INetworkFile, IDisposable
         IsSelected = value;
         SelectStatusChanged?.Invoke(this, value);
     }
-	public virtual void SetRepeatabletatus(bool value, bool fromRemote = false)
+	public virtual void SetRepeatableStatus(bool value, bool fromRemote = false)
 	{
 		if (IsRepeatable == value)
 			return;

@@ -43,7 +43,7 @@ public class StandGalerySettingsWindow : UICanvasResizableWindow
         _shareModeToggle.SetIsOnWithoutNotify(value);
     }
 
-    public void StandScreenGalery_OnRepeatableionChanged(bool value)
+    public void StandScreenGalery_OnRepeatableStatusChanged(bool value)
     {
         _repeatAllToggle.SetIsOnWithoutNotify(value);
     }

@@ -402,16 +402,16 @@ public class StandScreenGalery : NetworkContent
 
     public void OnFullscreenClick()
     {
-        SetFullcreenMode(!_isFullscreen);
+        SetFullscreenMode(!_isFullscreen);
         Singleton<ExhibitionBehaviour>.Instance.SynchronizeGaleryFullscreenStateInGroup(_standNumber, _slotNumber, _isFullscreen);
     }
 
-    public void SetFullcreenModeFromRemote(bool isFullscreen)
+    public void SetFullscreenModeFromRemote(bool isFullscreen)
     {
-        SetFullcreenMode(isFullscreen);
+        SetFullscreenMode(isFullscreen);
     }
 
-    private void SetFullcreenMode(bool isFullscreen)
+    private void SetFullscreenMode(bool isFullscreen)
     {
         if (_isFullscreen == isFullscreen)
         {

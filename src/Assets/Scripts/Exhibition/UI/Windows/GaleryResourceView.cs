@@ -36,7 +36,7 @@ public class GaleryResourceView : MonoBehaviour
 
 	private void OnRepeatableChange(bool value)
 	{
-		_resource.SetRepeatabletatus(value, false);
+		_resource.SetRepeatableStatus(value, false);
 	}
 	
 	private void OnSelectedChange(bool value)
