@@ -275,7 +275,6 @@ public class Catalog
             contents.Clear();
             catalogPages.Clear();
 
-
             progressHandler?.SetProgressObjectName($"Download catalog. Part {languageId}/{langIds.Count}");
 
             Stopwatch sw = new Stopwatch();
